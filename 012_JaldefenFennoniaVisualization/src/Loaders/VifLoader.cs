@@ -1,0 +1,7 @@
+using OpenTK;
+using Jaldefen.Fennonia.Core;
+using Jaldefen.Fennonia.Visualization.Processing;
+
+namespace Jaldefen.Fennonia.Visualization.Loaders
+{
+}
