@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 using Jaldefen.Fennonia.Core;
 
 namespace Jaldefen.Fennonia.Elementals

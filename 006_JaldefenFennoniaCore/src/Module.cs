@@ -48,7 +48,7 @@ namespace Jaldefen.Fennonia.Core
 
     private Dictionary<string, object> userSettings = new Dictionary<string, object>(127);
 
-    private ModuleState state = ModuleState.Ready;
+    private ModuleState state = ModuleState.Waiting;
 
     private ModuleMap moduleMap;
     internal int mapLvl = 0;

@@ -16,7 +16,7 @@ namespace Jaldefen.Fennonia.Numerics
 	[PortInfo("Arg1", "First argument")]
 	[PortInfo("Arg2", "Second argument")]
 	[PortInfo("Result", "Result of the binary operation")]
-	class ComplexBinaryOp : Module
+	class ComplexBinaryOp : Jaldefen.Fennonia.Core.Module
 	{
 		delegate Complex func(Complex a, Complex b);
 		

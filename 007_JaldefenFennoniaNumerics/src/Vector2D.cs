@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms.Design;
-using System.Windows.Forms;
 using System.Globalization;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
@@ -10,7 +9,7 @@ namespace Jaldefen.Fennonia.Numerics {
   /// <summary>
   /// This structure represents a 2D vector defined by two elements - X and Y.
   /// </summary>
-  [DataObject("This structure represents a 2D vector defined by two elements - X and Y.")]
+  [Core.DataObject("This structure represents a 2D vector defined by two elements - X and Y.")]
   public struct Vector2D : IVector, IDataObject {
 
     /// <summary>

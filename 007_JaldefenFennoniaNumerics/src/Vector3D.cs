@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms.Design;
-using System.Windows.Forms;
 using System.Globalization;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
@@ -10,7 +9,7 @@ namespace Jaldefen.Fennonia.Numerics {
   /// <summary>
   /// This structure represents a 3D vector defined by three elements - X, Y and Z.
   /// </summary>
-  [DataObject("This structure represents a 3D vector defined by three elements - X, Y and Z.")]
+  [Core.DataObject("This structure represents a 3D vector defined by three elements - X, Y and Z.")]
   [TypeConverter(typeof(Vector3DConverter))]
   public struct Vector3D : IVector, IDataObject {
 

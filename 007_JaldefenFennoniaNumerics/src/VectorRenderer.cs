@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using Jaldefen.Fennonia.Core;
+
+namespace Jaldefen.Fennonia.Tests
+{
+	/// <summary>
+	/// Loads a map from XML text and runs it as RunMap does, returning what the modules wrote to the console.
+	/// </summary>
+	static class MapRunner
+	{
+		private static readonly object consoleLock = new object();
+
+		public static ModuleMap Load(string xml)
+		{
+			string file = Path.Combine(Path.GetTempPath(), "fennonia-test-" + Guid.NewGuid().ToString("N") + ".xml");
+			File.WriteAllText(file, xml);
+			new CoreTestConfig();
+			ModuleMap map = new ModuleMap();
+			map.LoadFromXML(file);
+			return map;
+		}
+
+		public static string Run(string xml)
+		{
+			return Run(Load(xml));
+		}
+
+		public static string Run(ModuleMap map)
+		{
+			lock (consoleLock)
+			{
+				TextWriter old = Console.Out;
+				StringWriter output = new StringWriter();
+				Console.SetOut(output);
+				try
+				{
+					Runtime runtime = new Runtime();
+					runtime.Map = map;
+					if (map.Program.Count > 0)
+						for (int line = 0; line < map.Program.Count; line++)
+						{
+							map.gotoLine(line);
+							runtime.Execute(map.NRuns);
+						}
+					else
+						runtime.Execute(map.NRuns);
+				}
+				finally
+				{
+					Console.SetOut(old);
+				}
+				return output.ToString();
+			}
+		}
+
+		/// <summary>
+		/// Sets the core's lib paths as a program's configuration does.
+		/// </summary>
+		private class CoreTestConfig : AbstractConfig
+		{
+			protected override void Init() { new CoreConfig(); }
+			protected override System.Xml.XmlNode MakeXmlSchema()
+			{
+				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+				doc.LoadXml("<configSections/>");
+				return doc.DocumentElement;
+			}
+		}
+	}
+}
