@@ -42,6 +42,8 @@ namespace Jaldefen.Fennonia.RunMap
 				});
 				wfThread.SetApartmentState(ApartmentState.STA);
 				wfThread.Start();
+				while (Globals.FormsHost == null && wfThread.IsAlive)
+					Thread.Sleep(10);
 
 				Runtime runtime = new Runtime();
 				RMConfig conf=new RMConfig();
@@ -89,6 +91,7 @@ namespace Jaldefen.Fennonia.RunMap
 				{
 					Console.Error.WriteLine(ex);
 					Debug.WriteLine(ex);
+					if(Globals.FormsHost.ActiveFormsCount==0) ((Form)Globals.FormsHost).Close();
 				}
 				finally
 				{
