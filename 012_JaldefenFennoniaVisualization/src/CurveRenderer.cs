@@ -452,7 +452,7 @@ namespace Jaldefen.Fennonia.Visualization
 		private void ParseErrorDebugLn(string message)
 		{
 			string error = "An error occurred while ReadConfig(): " + message;
-			this.DebugLn(error);	
+			this.WriteDebug(error);	
 		}
 		public override ModuleSetup InvokeSetup()
 		{

@@ -1,5 +1,4 @@
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Core.Types;
 
 using System;
 using System.Drawing;
@@ -461,7 +460,7 @@ namespace Jaldefen.Fennonia.Visualization
 
 			if (renderer.showGraphLine)
 			{
-				if (renderer.interpolation == CurveRenderer.Interpolation.Polyline)
+				if (renderer.interpolation == CurveRenderer.Interpolation.PolyLine)
 				{
 					g.DrawLines(graphPen, transformationPoints);
 				}

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Elementals;
-using Jaldefen.Fennonia.Visualization.Conversion;
-using Jaldefen.Fennonia.Visualization.IO;
 using System.Collections;
-using Jaldefen.Fennonia.Visualization.Interfaces;
 using System.Xml;
 
 

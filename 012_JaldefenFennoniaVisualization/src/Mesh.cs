@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Visualization.IO;
 
 namespace Jaldefen.Fennonia.Visualization
 {
@@ -39,8 +38,8 @@ namespace Jaldefen.Fennonia.Visualization
     /// </summary>
     public override UnstrGrid ShallowCopy()
     {
-      // Always creates a Mesh, so for subclasses the result is a Mesh and not the subclass type.
-      Mesh output = new Mesh();
+      // Creates the grid's own type, so a TriangleMesh copies into a TriangleMesh.
+      Mesh output = (Mesh)System.Activator.CreateInstance(this.GetType());
       output.Points =  this.Points;
       System.Collections.Generic.ICollection<string> cellIds = this.GetCellIds();
       foreach (string cellId in cellIds)

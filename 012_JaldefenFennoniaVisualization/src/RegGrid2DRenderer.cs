@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Design;
 using Jaldefen.Fennonia.Numerics;
+using Jaldefen.Fennonia.Visualization.Renderers;
 
 namespace Jaldefen.Fennonia.Visualization {
     /// <summary>

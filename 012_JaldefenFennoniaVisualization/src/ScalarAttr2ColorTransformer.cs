@@ -86,7 +86,7 @@ namespace Jaldefen.Fennonia.Visualization
 			this.PortDisconnecting += new PortDisconnectingEventHandler(ScalarAttr2ColorTransformer_OnDisconnectEvent);
 		}
 
-		private void ScalarAttr2ColorTransformer_OnDisconnectEvent(object source, InPort portTo, out bool allowed)
+		private void ScalarAttr2ColorTransformer_OnDisconnectEvent(object source, OutPort portFrom, InPort portTo, out bool allowed)
 		{
 			if (portTo == this.GetInPort("UnstrGrid"))
 				if (outset)

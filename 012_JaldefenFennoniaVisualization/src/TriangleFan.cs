@@ -3,9 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Elementals;
-using Jaldefen.Fennonia.Visualization.Conversion;
-using Jaldefen.Fennonia.Visualization.IO;
-using Jaldefen.Fennonia.Visualization.Interfaces;
 
 
 namespace Jaldefen.Fennonia.Visualization

@@ -10,6 +10,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Visualization;
+using Jaldefen.Fennonia.Visualization.Loaders;
 
 namespace Jaldefen.Fennonia.Visualization {
 	/// <summary>

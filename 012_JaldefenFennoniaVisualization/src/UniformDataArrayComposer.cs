@@ -27,7 +27,7 @@ namespace Jaldefen.Fennonia.Visualization
             this.PortDisconnecting += new PortDisconnectingEventHandler(UniformDataArrayComposer_OnDisconnectEvent);
         }
 
-        private void UniformDataArrayComposer_OnDisconnectEvent(object source, InPort portTo, out bool allowed)
+        private void UniformDataArrayComposer_OnDisconnectEvent(object source, OutPort portFrom, InPort portTo, out bool allowed)
         {
             allowed = true;
             // Only the most recently connected port may be unlinked, and only then is the trailing

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Drawing;
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Visualization.IO;
 
 namespace Jaldefen.Fennonia.Visualization
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Visualization.IO;
 
 namespace Jaldefen.Fennonia.Visualization
 {

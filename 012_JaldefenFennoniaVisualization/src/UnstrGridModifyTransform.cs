@@ -60,7 +60,7 @@ namespace Jaldefen.Fennonia.Visualization
 			transformOperation=TransformOperation.Replace;
 		}
 
-		private void UnstrGridTransform_OnDisconnectEvent(object source, InPort portTo, out bool allowed)
+		private void UnstrGridTransform_OnDisconnectEvent(object source, OutPort portFrom, InPort portTo, out bool allowed)
 		{
 			if (portTo.Name == "inData")
 				RemoveOutPort("outData");

@@ -33,7 +33,7 @@ namespace Jaldefen.Fennonia.Visualization
             PortDisconnecting += new PortDisconnectingEventHandler(UnstrGridTransform_OnDisconnectEvent);
         }
 
-        private void UnstrGridTransform_OnDisconnectEvent(object source, InPort portTo, out bool allowed)
+        private void UnstrGridTransform_OnDisconnectEvent(object source, OutPort portFrom, InPort portTo, out bool allowed)
         {            
             if (portTo.Name == "Data") {
                 // Removing the port on disconnect keeps a stale typed output from surviving a

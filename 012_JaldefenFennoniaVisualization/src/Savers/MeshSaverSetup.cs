@@ -210,7 +210,7 @@ namespace Jaldefen.Fennonia.Visualization.Savers
 		{
 			// The name and flags are written before the format check, so a rejected OK still
 			// leaves them changed on meshSaver.
-			meshSaver.nameOfFile = tBoxFilename.Text;
+			meshSaver.NameOfFile = tBoxFilename.Text;
 			meshSaver.flags[0] = chbTriangles.Checked;
 			meshSaver.flags[1] = chbTriangleNormals.Checked;
 			meshSaver.flags[2] = chbTriangleNeighbors.Checked;

@@ -1,7 +1,6 @@
 using Jaldefen.Fennonia.Core;
 using System.IO;
 using Jaldefen.Fennonia.Strings;
-using OpenDicom;
 
 namespace Jaldefen.Fennonia.Visualization.Savers
 {
