@@ -222,14 +222,16 @@ namespace Jaldefen.Fennonia.Visualization
                 args[i + 1] = lengths[i];
             }
                 
-            // The constructor is called reflectively with (type, lengths...). A subclass must
-            // therefore offer a matching constructor.
+            // The constructor is called reflectively with (type, lengths...), or with (type,
+            // lengths[]) where the lengths are a params array. A subclass must offer one of them.
+            if (this.GetType().GetConstructor(new Type[] { typeof(Type), typeof(int[]) }) != null)
+                args = new object[] { this.ElemType, this.Lengths };
             FennoniaArray result = (FennoniaArray)Activator.CreateInstance(this.GetType(), args);
-            // A shallow copy first. Elements are replaced by their own deep copies only when the
-            // check below passes.
+            // A shallow copy first. Elements of a DataObject type (reference types) are then
+            // replaced by their own deep copies; value-type elements are copied by the clone.
             result.array = (Array)this.array.Clone();
             
-            if (typeof(DataObject).IsInstanceOfType(this.ElemType))
+            if (typeof(DataObject).IsAssignableFrom(this.ElemType))
             {
                 this.CloneDimension(result.array, this.Rank, new int[this.Rank]);            
             }

@@ -121,11 +121,10 @@ namespace Jaldefen.Fennonia.Visualization {
 			Grid2D copy = (Grid2D)Activator.CreateInstance(this.GetType());
 			copy.width = this.width;
 			copy.height = this.height;
-			// Attribute arrays are shared with the copy, not cloned, even though this is DeepCopy.
 			foreach (string str in GetCellAttrIds())
-				copy.AddCellAttrs(str, GetCellAttrs(str));
+				copy.AddCellAttrs(str, (UniformDataArray2D)GetCellAttrs(str).DeepCopy());
 			foreach (string str in GetPointAttrIds())
-				copy.AddPointAttrs(str, GetPointAttrs(str));	
+				copy.AddPointAttrs(str, (UniformDataArray2D)GetPointAttrs(str).DeepCopy());	
 			return copy;
 		}
 

@@ -181,18 +181,18 @@ namespace Jaldefen.Fennonia.Visualization
         {
 			Type selfType = this.GetType();
             // Builds the copy through a constructor that takes the dimensions as int[], so every
-            // concrete subclass must offer one. No attribute array is cloned here.
+            // concrete subclass must offer one. The attribute arrays are deep-copied.
             GridND newInstance = (GridND)Activator.CreateInstance(selfType, dimensions);
 			
             // The copy has the same dimensions, so the shape checks in AddCellAttrs and
             // AddPointAttrs pass for every entry.
             foreach (string cid in GetCellAttrIds())
             {	
-                newInstance.AddCellAttrs(cid, GetCellAttrs(cid));
+                newInstance.AddCellAttrs(cid, (FennoniaArray)GetCellAttrs(cid).DeepCopy());
             }
             foreach (string pid in GetPointAttrIds())
             {
-                newInstance.AddPointAttrs(pid, GetPointAttrs(pid));
+                newInstance.AddPointAttrs(pid, (FennoniaArray)GetPointAttrs(pid).DeepCopy());
             }
             
             return newInstance;
@@ -218,8 +218,10 @@ namespace Jaldefen.Fennonia.Visualization
         protected void ReadHeader(XmlTextReader xmlTextReader)
         {
             // Steps through start tag, text and end tag in the order WriteHeader produces. The
-            // dimensionCount element must come first.
-            xmlTextReader.Read();
+            // dimensionCount element must come first. Reading the user tags may already have
+            // stepped onto it (when no UserTags element was written).
+            if (xmlTextReader.Name != "dimensionCount")
+                xmlTextReader.Read();
             if (xmlTextReader.Name == "dimensionCount")
             {
                 xmlTextReader.Read();
@@ -250,7 +252,7 @@ namespace Jaldefen.Fennonia.Visualization
             }
         }
 
-        protected void ReadNode(XmlTextReader xmlTextReader)
+        protected virtual void ReadNode(XmlTextReader xmlTextReader)
         {
             // Only start elements are dispatched. End tags and text between attribute blocks are
             // passed over.
@@ -284,11 +286,9 @@ namespace Jaldefen.Fennonia.Visualization
 
         protected void WritePointAttrs(XmlTextWriter xmlTextWriter)
         {
-            // Entries are cast to UniformDataArrayND when written, while ToString reads them as
-            // FennoniaArray.
             foreach (DictionaryEntry entry in pointAttrs) 
             {
-                UniformDataArrayND value = (UniformDataArrayND)(entry.Value);
+                FennoniaArray value = (FennoniaArray)(entry.Value);
                 xmlTextWriter.WriteStartElement("pointattrs");
                 xmlTextWriter.WriteAttributeString("attrid" , entry.Key.ToString());
                 value.WriteData(xmlTextWriter);
@@ -300,7 +300,7 @@ namespace Jaldefen.Fennonia.Visualization
         {
             foreach (DictionaryEntry entry in cellAttrs) 
             {
-                UniformDataArrayND value = (UniformDataArrayND)(entry.Value);
+                FennoniaArray value = (FennoniaArray)(entry.Value);
                 xmlTextWriter.WriteStartElement("cellattrs");
                 xmlTextWriter.WriteAttributeString("attrid" , entry.Key.ToString());
                 value.WriteData(xmlTextWriter);

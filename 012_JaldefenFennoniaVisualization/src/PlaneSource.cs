@@ -84,10 +84,10 @@ namespace Jaldefen.Fennonia.Visualization
                 result = new TriangleMesh();
                 // create a points of the mesh
                 UniformDataArray points = new UniformDataArray(typeof(Point3D), xs*ys);
-                // The step is 1/xs, so the last row stops at A+V1*(xs-1)/xs and never reaches
-                // A+V1. For example, xs=10 gives coefficients 0, 0.1, ..., 0.9.
-                double incX = 1.0/xs;
-                double incY = 1.0/ys;
+                // The step is 1/(xs-1), so the last row reaches A+V1, a corner of the plane. For
+                // example, xs=11 gives coefficients 0, 0.1, ..., 1. A single point stays at A.
+                double incX = 1.0/System.Math.Max(xs-1, 1);
+                double incY = 1.0/System.Math.Max(ys-1, 1);
                 for (int i=0; i<xs; i++) {
                     for (int j=0; j<ys; j++) {
                         // Points are stored row by row along V1, so the point at (i, j) sits at

@@ -120,5 +120,46 @@ namespace Jaldefen.Fennonia.Visualization {
 			return ret;
 		}
 
+		/// <summary>
+		/// Copies the grid with its bounds and deep copies of its attribute arrays.
+		/// </summary>
+		public override IDataObject DeepCopy() {
+			RegGridND ret = (RegGridND)base.DeepCopy();
+			ret.mins = (double[])mins.Clone();
+			ret.maxs = (double[])maxs.Clone();
+			ret.spans = (double[])spans.Clone();
+			return ret;
+		}
+
+		/// <summary>
+		/// Writes the GridND data followed by the bounds as "mins" and "maxs" elements.
+		/// </summary>
+		public override void WriteData(System.Xml.XmlTextWriter xmlTextWriter) {
+			base.WriteData(xmlTextWriter);
+			xmlTextWriter.WriteElementString("mins", string.Join(" ", Array.ConvertAll(mins, v => v.ToString("R", Globals.nfi))));
+			xmlTextWriter.WriteElementString("maxs", string.Join(" ", Array.ConvertAll(maxs, v => v.ToString("R", Globals.nfi))));
+		}
+
+		/// <summary>
+		/// Reads the bounds written by WriteData; other nodes go to GridND.
+		/// </summary>
+		protected override void ReadNode(System.Xml.XmlTextReader xmlTextReader) {
+			if (xmlTextReader.NodeType == System.Xml.XmlNodeType.Element && (xmlTextReader.Name == "mins" || xmlTextReader.Name == "maxs")) {
+				bool isMins = xmlTextReader.Name == "mins";
+				double[] values = Array.ConvertAll(xmlTextReader.ReadString().Trim().Split(' '), s => double.Parse(s, Globals.nfi));
+				if (isMins)
+					mins = values;
+				else
+					maxs = values;
+				if (mins != null && maxs != null) {
+					spans = new double[mins.Length];
+					for (int i=0; i<mins.Length; i++)
+						spans[i] = maxs[i] - mins[i];
+				}
+			}
+			else
+				base.ReadNode(xmlTextReader);
+		}
+
 	}
 }

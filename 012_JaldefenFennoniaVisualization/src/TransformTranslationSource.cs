@@ -25,7 +25,7 @@ namespace Jaldefen.Fennonia.Visualization
         public double X
         {
             get { return x; }
-            set { x = value; }
+            set { x = value; paramsChanged = true; }
         }
 
         private double y = 0.0;
@@ -37,7 +37,7 @@ namespace Jaldefen.Fennonia.Visualization
         public double Y
         {
             get { return y; }
-            set { y = value; }
+            set { y = value; paramsChanged = true; }
         }
 
         private double z = 0.0;
@@ -49,7 +49,7 @@ namespace Jaldefen.Fennonia.Visualization
         public double Z
         {
             get { return z; }
-            set { z = value; }
+            set { z = value; paramsChanged = true; }
         }
         #endregion
 
@@ -61,9 +61,9 @@ namespace Jaldefen.Fennonia.Visualization
 
         public TransformTranslationSource()
         {
-            AddInPort("X", typeof(Scalar));
-            AddInPort("Y", typeof(Scalar));
-            AddInPort("Z", typeof(Scalar));
+            AddInPort("X", typeof(Scalar), false);
+            AddInPort("Y", typeof(Scalar), false);
+            AddInPort("Z", typeof(Scalar), false);
             AddOutPort("Transform", typeof(Transform3D));
         }
 
@@ -87,8 +87,6 @@ namespace Jaldefen.Fennonia.Visualization
                 paramsChanged = true;
             }
 
-            // Setting X, Y or Z through the properties does not set paramsChanged. Once a result
-            // exists, such a change is not picked up until a linked input changes.
             if (paramsChanged || (result == null))
             {
                 result = new Transform3D();

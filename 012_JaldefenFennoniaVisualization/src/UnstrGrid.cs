@@ -391,11 +391,10 @@ namespace Jaldefen.Fennonia.Visualization
 
     public override IDataObject DeepCopy()
     {
-      UnstrGrid output = new UnstrGrid();
-      // The cast assumes the transform's copy is a Transform3D; any other transform type makes
-      // this throw.
+      // The copy has the grid's own type (a Mesh stays a Mesh) and keeps any transform type.
+      UnstrGrid output = (UnstrGrid)Activator.CreateInstance(this.GetType());
       if (transform != null)
-        output.transform = (Transform3D)transform.DeepCopy();
+        output.transform = (AbstractTransform)transform.DeepCopy();
       if (points != null)
         output.points = (UniformDataArray)points.DeepCopy();
       output.libNames.AddRange(this.libNames);

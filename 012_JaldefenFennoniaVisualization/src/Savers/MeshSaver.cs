@@ -84,6 +84,10 @@ namespace Jaldefen.Fennonia.Visualization.Savers
 
             SetOutput("Output", mesh);
         }
+        public override ModuleSetup InvokeSetup()
+        {
+            return new MeshSaverSetup(this, nameOfFile);
+        }
         public override void WriteConfig(XmlElement config)
         {
             XmlElement cfg = config.OwnerDocument.CreateElement("Output_file");
