@@ -223,10 +223,10 @@ namespace Jaldefen.Fennonia.Visualization
 				panel = new CurveRendererPanel(this);
 
 				// The panel runs on its own thread so that Execute returns at once. STA is
-				// required for Windows Forms. As a background thread it does not keep the process
-				// alive after the main threads end.
+				// required for Windows Forms. The thread is a foreground one, so a program that
+				// ends after its map (RunMap) keeps running until the panel is closed.
 				Thread t = new Thread(new ThreadStart(RunRenderer));
-				t.IsBackground = true;
+				t.IsBackground = false;
 				t.SetApartmentState(ApartmentState.STA);
 				t.Start();
 			}
