@@ -15,7 +15,7 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			string file = Path.Combine(Path.GetTempPath(), "fennonia-test-" + Guid.NewGuid().ToString("N") + ".xml");
 			File.WriteAllText(file, xml);
-			new CoreTestConfig();
+			new CoreConfig();
 			ModuleMap map = new ModuleMap();
 			map.LoadFromXML(file);
 			return map;
@@ -51,20 +51,6 @@ namespace Jaldefen.Fennonia.Tests
 					Console.SetOut(old);
 				}
 				return output.ToString();
-			}
-		}
-
-		/// <summary>
-		/// Sets the core's lib paths as a program's configuration does.
-		/// </summary>
-		private class CoreTestConfig : AbstractConfig
-		{
-			protected override void Init() { new CoreConfig(); }
-			protected override System.Xml.XmlNode MakeXmlSchema()
-			{
-				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-				doc.LoadXml("<configSections/>");
-				return doc.DocumentElement;
 			}
 		}
 	}

@@ -199,6 +199,11 @@ namespace Jaldefen.Fennonia.Elementals
 
 		}
 
+		public override ModuleSetup InvokeSetup()
+		{
+			return new XmlLoaderSetup(this);
+		}
+
 		/// <summary>
 		/// Static generic data parser.
 		/// </summary>
@@ -428,20 +433,20 @@ namespace Jaldefen.Fennonia.Elementals
 		{
 			if (portTo == p0)
 			{
-				p0 = null;
-				if (p1 == null)
+				if (p1.Link == null)
 				{
 					RemoveOutPort("Output");
+					o = null;
 					p1.PortType = typeof(IDataObject);
 					p0.PortType = typeof(IDataObject);
 				}
 			}
 			if (portTo == p1)
 			{
-				p1 = null;
-				if (p0 == null)
+				if (p0.Link == null)
 				{
 					RemoveOutPort("Output");
+					o = null;
 					p1.PortType = typeof(IDataObject);
 					p0.PortType = typeof(IDataObject);
 				}

@@ -1145,6 +1145,7 @@ namespace Jaldefen.Fennonia.Core
 		{
 			modules.Clear();
 			libraries.Clear();
+			program.Clear();
 		}
 
         #region POMOCNE SLUZBICKY
