@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using Jaldefen.Fennonia.Core;
 
+// Maps change the working directory and the core's globals, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Jaldefen.Fennonia.Tests
 {
 	/// <summary>
@@ -15,6 +18,8 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			string file = Path.Combine(Path.GetTempPath(), "fennonia-test-" + Guid.NewGuid().ToString("N") + ".xml");
 			File.WriteAllText(file, xml);
+			// The core's lib paths are taken against the working directory, which loading a map changes.
+			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 			new CoreConfig();
 			ModuleMap map = new ModuleMap();
 			map.LoadFromXML(file);

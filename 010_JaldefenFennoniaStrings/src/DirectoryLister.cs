@@ -88,8 +88,8 @@ namespace Jaldefen.Fennonia.Strings
                 }
                 _res = (FennoniaString)_files[fNum];
                     
-                // Takes the text after the last backslash. For "C:\dir\a.txt" this gives "a.txt".
-                _resWithout = (FennoniaString)(_files[fNum].Substring(_files[fNum].LastIndexOf('\\')+1));
+                // Takes the file name after the directory. For "C:\dir\a.txt" this gives "a.txt".
+                _resWithout = (FennoniaString)System.IO.Path.GetFileName(_files[fNum]);
                                 
                 SetOutput("FileName", _resWithout, false);
                 SetOutput("FileNameWithPath", _res, false);

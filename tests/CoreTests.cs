@@ -1,0 +1,84 @@
+using System;
+using System.Xml;
+using Jaldefen.Fennonia.Core;
+using Xunit;
+
+namespace Jaldefen.Fennonia.Tests
+{
+	public class CoreTests
+	{
+		private const string Libs = "<libraries><lib>FennoniaCore.dll</lib><lib>Numerics.dll</lib><lib>Strings.dll</lib><lib>Elementals.dll</lib></libraries>";
+
+		private static string Str(string name, string value)
+		{
+			return "<mod name='" + name + "' type='StringSource'><config><Properties><Value type='System.String'>" + value + "</Value></Properties></config></mod>";
+		}
+
+		[Fact]
+		public void DelayModuleRunsFeedbackLoopStepByStep()
+		{
+			string output = MapRunner.Run("<modulemap runs='3'>" + Libs + "<modules>" + Str("src", "a") +
+				"<mod name='delay' type='Jaldefen.Fennonia.Core.DelayModule'/>" +
+				"<mod name='re' type='RegExReplacer'><config><Properties><MatchPattern type='System.String'>$</MatchPattern><ReplacePattern type='System.String'>x</ReplacePattern></Properties></config></mod>" +
+				"<mod name='print' type='ConsolePrinter'/></modules><connections>" +
+				"<conn modfrom='src' modto='delay' portto='Initial'/><conn modfrom='delay' modto='re'/>" +
+				"<conn modfrom='re' modto='delay' portto='Input'/><conn modfrom='re' modto='print'/></connections></modulemap>");
+			Assert.Contains("ax\r\n", output.Replace("\n", "\r\n").Replace("\r\r", "\r"));
+			Assert.Contains("axx", output);
+			Assert.Contains("axxx", output);
+		}
+
+		[Fact]
+		public void ConnectChecksPortTypes()
+		{
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Str("s", "x") +
+				"<mod name='i' type='IntegerSource'/><mod name='sum' type='Summation'/></modules></modulemap>");
+			Module sum = map.GetModule("sum");
+			Assert.Throws<FennoniaConnectException>(() => map.AddConnection(map.GetModule("s").GetOutPort("String"), sum.GetInPort("a")));
+			// Integer converts to Scalar implicitly, as GetInput does.
+			map.AddConnection(map.GetModule("i").GetOutPort("Integer"), sum.GetInPort("a"));
+			Assert.Same(map.GetModule("i"), sum.GetInPort("a").Link.Owner);
+			Assert.Throws<FennoniaConnectException>(() => map.AddConnection(map.GetModule("i").GetOutPort("Integer"), sum.GetInPort("a")));
+		}
+
+		[Fact]
+		public void LevelMarkingRefusesUnconnectedAndDeadEndModules()
+		{
+			FennoniaException e = Assert.Throws<FennoniaException>(() => MapRunner.Run("<modulemap>" + Libs +
+				"<modules><mod name='re' type='RegExReplacer'/><mod name='print' type='ConsolePrinter'/></modules>" +
+				"<connections><conn modfrom='re' modto='print'/></connections></modulemap>"));
+			Assert.Contains("InString in module re is not connected", e.Message);
+			e = Assert.Throws<FennoniaException>(() => MapRunner.Run("<modulemap>" + Libs + "<modules>" + Str("s", "x") +
+				"<mod name='re' type='RegExReplacer'/><mod name='print' type='ConsolePrinter'/></modules>" +
+				"<connections><conn modfrom='s' modto='print'/></connections></modulemap>"));
+			Assert.Contains("has no connection", e.Message);
+		}
+
+		[Fact]
+		public void ProgramLinesReconfigureModulesAndClearWithTheMap()
+		{
+			string xml = "<modulemap>" + Libs + "<modules>" + Str("s", "first") + "<mod name='print' type='ConsolePrinter'/></modules>" +
+				"<connections><conn modfrom='s' modto='print'/></connections><Program><ProgramLine/>" +
+				"<ProgramLine><ProgramElement><ModuleName>s</ModuleName><ModuleConfig><Properties><Value type='System.String'>second</Value></Properties></ModuleConfig></ProgramElement></ProgramLine>" +
+				"</Program></modulemap>";
+			ModuleMap map = MapRunner.Load(xml);
+			Assert.Equal(2, map.Program.Count);
+			string output = MapRunner.Run(map);
+			Assert.True(output.IndexOf("first") < output.IndexOf("second"));
+			map.Clear();
+			Assert.Empty(map.Program);
+		}
+
+		[Fact]
+		public void ModuleConfigRoundTrip()
+		{
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" +
+				"<mod name='re' type='RegExReplacer'><config><Properties><MatchPattern type='System.String'>a b</MatchPattern></Properties></config></mod>" +
+				"<mod name='copy' type='RegExReplacer'/></modules></modulemap>");
+			XmlElement config = new XmlDocument().CreateElement("config");
+			map.GetModule("re").WriteConfig(config);
+			map.GetModule("copy").ReadConfig(config);
+			Assert.Equal("a b", map.GetModule("copy").GetType().GetProperty("MatchPattern").GetValue(map.GetModule("copy"), null));
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using System;
+using Jaldefen.Fennonia.Core;
+using Xunit;
+
+namespace Jaldefen.Fennonia.Tests
+{
+	public class NumericsTests
+	{
+		private const string Libs = "<libraries><lib>Numerics.dll</lib><lib>Elementals.dll</lib></libraries>";
+
+		private static string Scalar(string name, double value)
+		{
+			return "<mod name='" + name + "' type='ScalarSource'><config><Properties><Value type='System.Double'>" + value + "</Value></Properties></config></mod>";
+		}
+
+		[Fact]
+		public void ScalarOperationsChosenByName()
+		{
+			string output = MapRunner.Run("<modulemap>" + Libs + "<modules>" + Scalar("a", -3) + Scalar("b", 5) +
+				"<mod name='mul' type='ScalarBinaryOp'><config><Properties><Operation type='System.String'>op_Multiply</Operation></Properties></config></mod>" +
+				"<mod name='abs' type='ScalarAbsoluteValue'/><mod name='sum' type='Summation'/><mod name='toInt' type='Scalar2IntegerConvertor'/>" +
+				"<mod name='lin' type='LinearTransform'><config><Properties><A type='System.Double'>2</A><B type='System.Double'>1</B></Properties></config></mod>" +
+				"<mod name='p1' type='ConsolePrinter'/><mod name='p2' type='ConsolePrinter'/></modules><connections>" +
+				"<conn modfrom='a' modto='mul' portto='Arg1'/><conn modfrom='b' modto='mul' portto='Arg2'/><conn modfrom='mul' modto='abs'/><conn modfrom='abs' modto='p1'/>" +
+				"<conn modfrom='a' modto='sum' portto='a'/><conn modfrom='b' modto='sum' portto='b'/><conn modfrom='sum' modto='toInt'/>" +
+				"<conn modfrom='toInt' modto='lin'/><conn modfrom='lin' modto='p2'/></connections></modulemap>");
+			Assert.Contains("p1: \r\nScalar: 15", output);
+			Assert.Contains("p2: \r\nScalar: 5", output);
+		}
+
+		[Fact]
+		public void VectorsComposedScaledAndMeasured()
+		{
+			string output = MapRunner.Run("<modulemap>" + Libs + "<modules>" + Scalar("a", 3) + Scalar("b", 4) +
+				"<mod name='comp' type='VectorComposer'/><mod name='norm' type='VectorNorm'/>" +
+				"<mod name='v' type='VectorSource'><config type='Vector2D'>1 2</config></mod><mod name='mul' type='VectMultScalar'/>" +
+				"<mod name='p1' type='ConsolePrinter'/><mod name='p2' type='ConsolePrinter'/></modules><connections>" +
+				"<conn modfrom='a' modto='comp' portto='V1'/><conn modfrom='b' modto='comp' portto='V2'/><conn modfrom='comp' modto='norm'/><conn modfrom='norm' modto='p1'/>" +
+				"<conn modfrom='v' modto='mul' portto='vector'/><conn modfrom='a' modto='mul' portto='scalar'/><conn modfrom='mul' modto='p2'/></connections></modulemap>");
+			Assert.Contains("Scalar: 5", output);
+			Assert.Contains("p2: \r\nVector2D: [3; 6]", output);
+		}
+	}
+}
