@@ -2,17 +2,13 @@ using System;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.MapRunner;
 
 namespace Jaldefen.Fennonia.Tests
 {
 	public class CoreTests
 	{
 		private const string Libs = "<libraries><lib>FennoniaCore.dll</lib><lib>Numerics.dll</lib><lib>Strings.dll</lib><lib>Elementals.dll</lib></libraries>";
-
-		private static string Str(string name, string value)
-		{
-			return "<mod name='" + name + "' type='StringSource'><config><Properties><Value type='System.String'>" + value + "</Value></Properties></config></mod>";
-		}
 
 		[Fact]
 		public void DelayModuleRunsFeedbackLoopStepByStep()

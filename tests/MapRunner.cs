@@ -14,6 +14,20 @@ namespace Jaldefen.Fennonia.Tests
 	{
 		private static readonly object consoleLock = new object();
 
+		/// <summary>
+		/// A map's module element for a source module whose Value property is set.
+		/// </summary>
+		public static string Source(string name, string type, string valueType, object value)
+		{
+			return "<mod name='" + name + "' type='" + type + "'><config><Properties><Value type='" + valueType + "'>" + value + "</Value></Properties></config></mod>";
+		}
+
+		public static string Str(string name, string value) { return Source(name, "StringSource", "System.String", value); }
+
+		public static string Int(string name, int value) { return Source(name, "IntegerSource", "System.Int32", value); }
+
+		public static string Scalar(string name, double value) { return Source(name, "ScalarSource", "System.Double", value); }
+
 		public static ModuleMap Load(string xml)
 		{
 			string file = Path.Combine(Path.GetTempPath(), "fennonia-test-" + Guid.NewGuid().ToString("N") + ".xml");

@@ -1,17 +1,13 @@
 using System;
 using Jaldefen.Fennonia.Core;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.MapRunner;
 
 namespace Jaldefen.Fennonia.Tests
 {
 	public class NumericsTests
 	{
 		private const string Libs = "<libraries><lib>Numerics.dll</lib><lib>Elementals.dll</lib></libraries>";
-
-		private static string Scalar(string name, double value)
-		{
-			return "<mod name='" + name + "' type='ScalarSource'><config><Properties><Value type='System.Double'>" + value + "</Value></Properties></config></mod>";
-		}
 
 		[Fact]
 		public void ScalarOperationsChosenByName()
