@@ -142,7 +142,7 @@ namespace Jaldefen.Fennonia.Tests
 				+ Mod("plane", V + "PlaneSource", Props("XS", "System.Int32", "2", "YS", "System.Int32", "2"))
 				+ Mod("matrix", V + "Transform3DSource", "<Properties><Transform3D>2 0 0 0; 0 2 0 0; 0 0 2 0; 0 0 0 1</Transform3D></Properties>")
 				+ Mod("rotation", V + "RotationTransformSource", Props("Unit", V + "AngleUnits", "Degrees", "RotationAxis", V + "Axis", "Z", "Angle", "System.Single", "90"))
-				+ Mod("factor", "Jaldefen.Fennonia.Numerics.ScalarSource", Props("Value", "System.Double", "3"))
+				+ MapRunner.Scalar("factor", 3)
 				+ Mod("scale", V + "ScaleTransformSource")
 				+ Mod("translation", V + "TransformTranslationSource", Props("X", "System.Double", "10", "Y", "System.Double", "20", "Z", "System.Double", "30"))
 				+ Mod("rotate", V + "UnstrGridTransform")
@@ -171,7 +171,7 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			string file = SaveXml(Square());
 			ModuleMap map = MapRunner.Load(Map(
-				Mod("value", "Jaldefen.Fennonia.Numerics.ScalarSource", Props("Value", "System.Double", "0.25"))
+				MapRunner.Scalar("value", 0.25)
 				+ Mod("linear", V + "PaletteLinear", "<C1>255, 0, 0</C1><C2>0, 0, 255</C2>")
 				+ Mod("rainbow", V + "PaletteRainbow", "<C1>255, 0, 0</C1>")
 				+ Mod("load", "Jaldefen.Fennonia.Elementals.XmlLoader", Props("FileName", "System.String", file))
@@ -204,8 +204,8 @@ namespace Jaldefen.Fennonia.Tests
 				Mod("load", "Jaldefen.Fennonia.Elementals.XmlLoader", Props("FileName", "System.String", mesh))
 				+ Mod("histogram", V + "AttributeHistogram", Props("ClassCount", "System.Int32", "4", "AttributeName", "System.String", "height"))
 				+ Point("point", "1,2")
-				+ Mod("five", "Jaldefen.Fennonia.Numerics.ScalarSource", Props("Value", "System.Double", "5"))
-				+ Mod("seven", "Jaldefen.Fennonia.Numerics.ScalarSource", Props("Value", "System.Double", "7"))
+				+ MapRunner.Scalar("five", 5)
+				+ MapRunner.Scalar("seven", 7)
 				+ Mod("adder", V + "CoordinateAdder") + Mod("composer", V + "UniformDataArrayComposer") + Mod("fixer", V + "TriangleMeshFixer")
 				+ Mod("loadGrid", "Jaldefen.Fennonia.Elementals.XmlLoader", Props("FileName", "System.String", grid))
 				+ Mod("tags", V + "UserTagChecker")
@@ -266,7 +266,7 @@ namespace Jaldefen.Fennonia.Tests
 		public void CurveRendererRejectsArraysOfOtherTypes()
 		{
 			Exception e = Assert.ThrowsAny<Exception>(() => MapRunner.Run(Map(
-				Mod("five", "Jaldefen.Fennonia.Numerics.ScalarSource", Props("Value", "System.Double", "5"))
+				MapRunner.Scalar("five", 5)
 				+ Mod("composer", V + "UniformDataArrayComposer") + Mod("curve", V + "CurveRenderer"),
 				Conn("five", "Scalar", "composer", "Head") + Conn("composer", "Result", "curve", "Input"))));
 			Assert.Contains("Point2D", e.ToString());
