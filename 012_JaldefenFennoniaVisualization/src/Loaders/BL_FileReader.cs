@@ -5,7 +5,6 @@ using System.IO;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Strings;
-using Jaldefen.Fennonia.Artifacts;
 
 
 
@@ -485,8 +484,8 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
                 // Add scalars.
                 if (dataDescription.AttributesDimensions[i] == 1)
                 {
-                    // Float or int?
-                    if (dataDescription.AttributeDataTypeNames[i].Contains("int"))
+                    // Float or int? 64-bit integers do not fit in Integer and are read as Scalars.
+                    if (dataDescription.AttributeDataTypeNames[i].Contains("int") && !dataDescription.AttributeDataTypeNames[i].Contains("64"))
                         this.OutputGrid.AddCellAttrs(dataDescription.AttributesNames[i], new FennoniaArray(typeof(Integer), dataDescription.ExtractionSizes));
 
                     else
@@ -525,8 +524,8 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
                 // Add scalars.
                 if (dataDescription.AttributesDimensions[i] == 1)
                 {
-                    // Float or int?
-                    if (dataDescription.AttributeDataTypeNames[i].Contains("int"))
+                    // Float or int? 64-bit integers do not fit in Integer and are read as Scalars.
+                    if (dataDescription.AttributeDataTypeNames[i].Contains("int") && !dataDescription.AttributeDataTypeNames[i].Contains("64"))
                         this.OutputGrid.AddPointAttrs(dataDescription.AttributesNames[i], new FennoniaArray(typeof(Integer), dataDescription.ExtractionSizes));
 
                     else

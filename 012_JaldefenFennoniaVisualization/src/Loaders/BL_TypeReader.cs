@@ -409,11 +409,9 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             fourBytesB[1] = fourBytesA[2];
             fourBytesB[2] = fourBytesA[1];
             fourBytesB[3] = fourBytesA[0];
-            // This Inv scalar is stored as a Scalar holding a double, while the plain ReadUInt32
-            // scalar is stored as an Integer. The two paths therefore put different types into the
-            // array.
-            scalarValue.Value = (double)BitConverter.ToUInt32(fourBytesB, 0);
-            MvearrayToWriteTo[indecesToWriteTo] = scalarValue;
+            // Stored as an Integer, as the plain readUInt32scal stores it.
+            integerValue = new Integer((int)BitConverter.ToUInt32(fourBytesB, 0));
+            MvearrayToWriteTo[indecesToWriteTo] = integerValue;
         }
         public void ReadUInt32vec2Inv()
         {
@@ -502,10 +500,9 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             fourBytesB[1] = fourBytesA[2];
             fourBytesB[2] = fourBytesA[1];
             fourBytesB[3] = fourBytesA[0];
-            // This Inv scalar is stored as a Scalar (double), unlike the plain ReadInt32scal,
-            // which stores an Integer.
-            scalarValue.Value = (double)BitConverter.ToInt32(fourBytesB, 0);
-            MvearrayToWriteTo[indecesToWriteTo] = scalarValue;
+            // Stored as an Integer, as the plain ReadInt32scal stores it.
+            integerValue = (Integer)BitConverter.ToInt32(fourBytesB, 0);
+            MvearrayToWriteTo[indecesToWriteTo] = integerValue;
         }
         public void ReadInt32vec2Inv()
         {

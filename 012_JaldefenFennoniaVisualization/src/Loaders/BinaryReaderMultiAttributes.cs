@@ -164,7 +164,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
         public BinaryReaderMultiAttributes()
         {
             AddInPort(fileNamePort, typeof(FennoniaString), false);
-            AddInPort(dataSubsetDefinitionPort, typeof(FennoniaArray), false);
+            AddInPort(dataSubsetDefinitionPort, typeof(VectorND), false);
             AddOutPort(outputPort, typeof(RegGridND));
 
             // last module setings - it will be compared with moduleSettings - if same - execution skipped.

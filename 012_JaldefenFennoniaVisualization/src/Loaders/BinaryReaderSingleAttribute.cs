@@ -131,7 +131,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             }
         }
 
-        string mins = "0,0,0";
+        string mins = "0;0;0";
         [System.ComponentModel.Category("Data settings")]
         [System.ComponentModel.Description("Minimal coordinate values in each axis. Syntax: <double>;<double>;...;<double>")]
         public string MinimalValues
@@ -143,7 +143,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             }
         }
 
-        string maxs = "1,1,1";
+        string maxs = "1;1;1";
         [System.ComponentModel.Category("Data settings")]
         [System.ComponentModel.Description("Maximal coordinate values in each axis. Syntax: <double>;<double>;...;<double>")]
         public string MaximalValues

@@ -127,6 +127,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 
             Initialize();
             dicomFiles = System.IO.Directory.GetFiles(path, "*.dcm");
+            Array.Sort(dicomFiles, StringComparer.Ordinal);
             dataElementDictionary = new openDicom.Registry.DataElementDictionary();
             uidDictionary = new openDicom.Registry.UidDictionary();
             try

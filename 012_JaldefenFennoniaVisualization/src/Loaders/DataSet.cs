@@ -140,11 +140,26 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 
         public void AddTriangle(Int32 index, Triangle triangle)
         {
-            cellArray[index] = triangle;
+            if (containsPolygons)
+                cellArray[index] = new Polygon(triangle.V1, triangle.V2, triangle.V3);
+            else
+                cellArray[index] = triangle;
         }
 
         public void AddPolygon(Int32 index, Polygon polygon)
         {
+            // The first polygon turns the triangles added before it into polygons, so that one
+            // Polygon array holds all cells.
+            if (!containsPolygons && cellArray.ElemType == typeof(Triangle))
+            {
+                UniformDataArray polygons = new UniformDataArray(typeof(Polygon), numberOfCells);
+                for (int i = 0; i < index; i++)
+                {
+                    Triangle t = (Triangle)cellArray[i];
+                    polygons[i] = new Polygon(t.V1, t.V2, t.V3);
+                }
+                cellArray = polygons;
+            }
             // Setting this flag changes the key under which GetMesh registers the cells.
             containsPolygons = true;
             cellArray[index] = polygon;

@@ -118,6 +118,11 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
                 SetOutput("Output", mesh, true);
         }
 
+        public override ModuleSetup InvokeSetup()
+        {
+            return new MeshLoaderSetup(this, nameOfFile);
+        }
+
         public override void WriteConfig(XmlElement config)
         {
             var el = config.OwnerDocument.CreateElement("Output_file");

@@ -190,6 +190,11 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             }
             else SetOutput("Output", mesh, true);
         }
+
+		public override ModuleSetup InvokeSetup()
+		{
+			return new TriangleLoaderSetup(this);
+		}
 		#endregion Modul's methods
         /// <summary>
         /// Headers must match exactly after trimming. A section runs until a line containing "[" or

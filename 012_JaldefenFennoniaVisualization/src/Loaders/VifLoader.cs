@@ -1,4 +1,3 @@
-using OpenTK;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Visualization.Processing;
 

@@ -1,5 +1,4 @@
 using System.Drawing.Design;
-using OpenTK;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Visualization.Processing;
 using Jaldefen.Fennonia.Visualization.Renderers;

@@ -15,14 +15,19 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
         private double _min;
         private double _max;
         private FennoniaArray _data;
-        private Module.ProgressInfoChangedEventHandler _barHandler;
+        private ProgressHandler _barHandler;
         #endregion
+
+        /// <summary>
+        /// Receives the share of the volume read so far, from 0 to 1.
+        /// </summary>
+        public delegate void ProgressHandler(object sender, double progress);
 
         #region ctor
         /// <summary>
         /// Converts data from VOL to FennoniaArray.
         /// </summary>
-        public Vol(BinaryReader br, Vif vif, Module.ProgressInfoChangedEventHandler barHandler)
+        public Vol(BinaryReader br, Vif vif, ProgressHandler barHandler)
         {
             _barHandler = barHandler;
 

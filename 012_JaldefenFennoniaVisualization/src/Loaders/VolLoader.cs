@@ -12,7 +12,6 @@ using Jaldefen.Fennonia.Strings;
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Visualization.Processing;
 
-using Jaldefen.Graphics;
 
 
 namespace Jaldefen.Fennonia.Visualization.Loaders
@@ -98,9 +97,8 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
       {
          if (volFileName.EndsWith(".vol") || volFileName.EndsWith(".VOL"))
          {
-            // The descriptor path is derived by lowercasing the whole path and then replacing
-            // ".vol". Any other ".vol" text inside a directory name is replaced as well.
-            vifFileName = volFileName.ToLower().Replace(".vol", ".vif");
+            // The descriptor is the file of the same name with the extension ".vif".
+            vifFileName = volFileName.Substring(0, volFileName.Length - 4) + ".vif";
 
             if (File.Exists(vifFileName))
             {
@@ -111,7 +109,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
                Vif vif = new Vif(streamReader.ReadToEnd(), vifFileName);
 
 
-               ProgressInfoChangedEventHandler progresinfo = new ProgressInfoChangedEventHandler(UpdateProgress);
+               Vol.ProgressHandler progresinfo = new Vol.ProgressHandler(UpdateProgress);
 
                // FileShare.None locks the .vol file against other readers while it is being
                // parsed.

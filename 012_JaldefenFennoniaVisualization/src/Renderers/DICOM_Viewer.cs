@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
-using Jaldefen.Fennonia.Primitives;
 using Jaldefen.Fennonia.Strings;
 using Jaldefen.Fennonia.Visualization.Renderers;
 

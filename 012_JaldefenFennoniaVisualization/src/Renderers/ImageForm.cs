@@ -18,6 +18,17 @@ namespace Jaldefen.Fennonia.Visualization.Renderers {
     private Button buttonZoomIn;
     private Button buttonZoomOut;
     private VolumeSliceViewer viewer;
+    private Bitmap image;
+
+    /// <summary>
+    /// Shows one ready bitmap under the given title, as DICOM_Viewer opens it.
+    /// </summary>
+    public ImageForm(Bitmap bmp, string text) {
+      this.image = bmp;
+      this.Text = text;
+      this.FormBorderStyle = FormBorderStyle.FixedSingle;
+      this.ClientSize = bmp.Size;
+    }
 
     public ImageForm(VolumeSliceViewer viewer) {
       this.viewer = viewer;
@@ -251,7 +262,8 @@ namespace Jaldefen.Fennonia.Visualization.Renderers {
     protected override void OnPaint(PaintEventArgs e) {
       Graphics g = e.Graphics;
       // The bitmap is drawn at its own size. Zoom is applied when the bitmap is built, not here.
-      g.DrawImage(viewer.bmp, 0, 0, viewer.bmp.Width, viewer.bmp.Height);
+      Bitmap b = viewer != null ? viewer.bmp : image;
+      g.DrawImage(b, 0, 0, b.Width, b.Height);
       base.OnPaint(e);
     }
 

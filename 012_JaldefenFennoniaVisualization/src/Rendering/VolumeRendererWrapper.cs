@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 
-using Jaldefen.Graphics;
 
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
@@ -42,7 +41,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
       /// <summary>
       /// Working directory, where the execute file of Pre-Integrated Volume Renderer is.
       /// </summary>
-      private string directory = ".\\data\\volume_renderer\\";
+      private string directory = ".\\data\\volume_renderer\\".Replace('\\', Path.DirectorySeparatorChar);
       [Category("Renderer Setup")]
       [Description("Working directory, where the execute file of Pre-Integrated Volume Renderer is.")]
       public string Directory
@@ -232,10 +231,10 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
                   return;
             }
 
-            UniformDataArrayND dataSource = (UniformDataArrayND)grid.GetCellAttrs(scalarAttributeName);
+            FennoniaArray dataSource = grid.GetCellAttrs(scalarAttributeName);
             // The data is deep copied because ResampleData rescales cells in place. Without the
             // copy, the grid shared by other modules would be changed.
-            UniformDataArrayND data = (UniformDataArrayND)dataSource.DeepCopy();
+            FennoniaArray data = (FennoniaArray)dataSource.DeepCopy();
             thickness = AnalyzeGridThickness(grid);
             ProcessData(data, dimensions, thickness);
 
@@ -324,7 +323,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          return dimensions;
       }
 
-      private void ProcessData(UniformDataArrayND cells, int[] dimensions, double[] thickness)
+      private void ProcessData(FennoniaArray cells, int[] dimensions, double[] thickness)
       {
          // The overload is picked from the element type of the first cell. All cells are assumed
          // to share that type.
@@ -363,7 +362,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          }
       }
 
-      private void ResampleData(UniformDataArrayND cells, int[] dimensions, Integer number, byte maxValue)
+      private void ResampleData(FennoniaArray cells, int[] dimensions, Integer number, byte maxValue)
       {
          double[] minMax = FindMinMax(cells, dimensions);
          // Values are rescaled only when they fall outside 0..maxValue. In that case the whole
@@ -386,7 +385,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          }
       }
 
-      private void ResampleData(UniformDataArrayND cells, int[] dimensions, Integer number, ushort maxValue)
+      private void ResampleData(FennoniaArray cells, int[] dimensions, Integer number, ushort maxValue)
       {
          double[] minMax = FindMinMax(cells, dimensions);
          if (minMax[0] < 0 || minMax[1] > maxValue)
@@ -405,7 +404,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          }
       }
 
-      private void ResampleData(UniformDataArrayND cells, int[] dimensions, Scalar number, byte maxValue)
+      private void ResampleData(FennoniaArray cells, int[] dimensions, Scalar number, byte maxValue)
       {
          double[] minMax = FindMinMax(cells, dimensions);
          if (minMax[0] < 0 || minMax[1] > maxValue)
@@ -426,7 +425,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          }
       }
 
-      private void ResampleData(UniformDataArrayND cells, int[] dimensions, Scalar number, ushort maxValue)
+      private void ResampleData(FennoniaArray cells, int[] dimensions, Scalar number, ushort maxValue)
       {
          double[] minMax = FindMinMax(cells, dimensions);
          if (minMax[0] < 0 || minMax[1] > maxValue)
@@ -445,7 +444,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          }
       }
 
-      private double[] FindMinMax(UniformDataArrayND cells, int[] dimensions)
+      private double[] FindMinMax(FennoniaArray cells, int[] dimensions)
       {
          // The start values ensure the first cell sets both min and max. If a dimension is zero,
          // the result stays MaxValue and MinValue.
@@ -503,7 +502,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          sr.Close();
       }
 
-      private void CreateRawFile(UniformDataArrayND cells, int[] dimensions, Scalar number, ushort maxValue)
+      private void CreateRawFile(FennoniaArray cells, int[] dimensions, Scalar number, ushort maxValue)
       {
          string rawFilename = targetFile + ".raw";
 
@@ -528,7 +527,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
       }
 
 
-      private void CreateRawFile(UniformDataArrayND cells, int[] dimensions, Scalar number, byte maxValue)
+      private void CreateRawFile(FennoniaArray cells, int[] dimensions, Scalar number, byte maxValue)
       {
          string rawFilename = targetFile + ".raw";
 
@@ -550,7 +549,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          bw.Close();
       }
 
-      private void CreateRawFile(UniformDataArrayND cells, int[] dimensions, Integer number, ushort maxValue)
+      private void CreateRawFile(FennoniaArray cells, int[] dimensions, Integer number, ushort maxValue)
       {
          string rawFilename = targetFile + ".raw";
 
@@ -572,7 +571,7 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
          bw.Close();
       }
 
-      private void CreateRawFile(UniformDataArrayND cells, int[] dimensions, Integer number, byte maxValue)
+      private void CreateRawFile(FennoniaArray cells, int[] dimensions, Integer number, byte maxValue)
       {
          string rawFilename = targetFile + ".raw";
 
