@@ -56,7 +56,6 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 			Integer[,,] dataArray = (Integer[,,])Data.Array;
             int rowLength = (int)_data.Lengths[0];
 			byte[] line = new Byte[rowLength];
-			long pos = 0;
 			//set inverse charactersitics to the first value
 			byte currentValue = 0xFF, min = 0x0;
 			byte tmp;
@@ -73,7 +72,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 							tmp = line[k];
 							currentValue = currentValue > tmp ? tmp : currentValue;
 							min = min < tmp ? tmp : min;
-							*(Integer*)(dataPointer + pos++) = (Integer)tmp;
+							*(Integer*)(dataPointer + ((long)k * _data.Lengths[1] + j) * _data.Lengths[2] + i) = (Integer)tmp;
 						}
 					}
 					_barHandler(this, (i+1) * increment);
@@ -89,7 +88,6 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 			//read by line
             int rowLength = (int)(Data.Lengths[0] * 2);
 			byte[] line = new byte[rowLength];
-			long pos = 0;
 			//set inverse charactersitics to the first value
 			ushort currentValueUShort = 0xFFFF, minUShort = 0;
 			ushort tmpUShort;
@@ -115,7 +113,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 								minShort = minShort < tmpShort
 									? tmpShort
 									: minShort;
-								*(Integer*)(dataPointer + pos++) = (Integer)tmpShort;
+								*(Integer*)(dataPointer + ((long)(k / 2) * _data.Lengths[1] + j) * _data.Lengths[2] + i) = (Integer)tmpShort;
 							}
 							else
 							{
@@ -126,7 +124,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 								minUShort = minUShort < tmpUShort
 									? tmpUShort
 									: minUShort;
-								*(Integer*)(dataPointer + pos++) = (Integer)tmpUShort;
+								*(Integer*)(dataPointer + ((long)(k / 2) * _data.Lengths[1] + j) * _data.Lengths[2] + i) = (Integer)tmpUShort;
 							}
 						}
 					}
@@ -151,7 +149,6 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             //read by line
             int rowLength = (int)(Data.Lengths[0] * 4);
             byte[] line = new byte[rowLength];
-            long pos = 0;
             //set inverse charactersitics to the first value
             int currentValueUInt = Int32.MaxValue, minUInt = Int32.MinValue;
             int tmpInt;
@@ -172,7 +169,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 								minUInt = minUInt < tmpInt
 									? tmpInt
 									: minUInt;
-								*(Integer*)(dataPointer + pos++) = (Integer)tmpInt;
+								*(Integer*)(dataPointer + ((long)(k / 4) * _data.Lengths[1] + j) * _data.Lengths[2] + i) = (Integer)tmpInt;
 						}
 					}
 					_barHandler(this, (i+1) * increment);

@@ -602,7 +602,9 @@ namespace Jaldefen.Fennonia.Visualization.Rendering
 
          System.Diagnostics.ProcessStartInfo process = new System.Diagnostics.ProcessStartInfo();
          process.WorkingDirectory = directory;
-         process.FileName = directory + file;
+         // Taken against this process's directory, as Windows does; Mono would take a relative
+         // name against WorkingDirectory.
+         process.FileName = Path.GetFullPath(directory + file);
          process.Arguments = runArguments;
          // The renderer is started without waiting for it to finish, so Execute returns while the
          // renderer is still running.
