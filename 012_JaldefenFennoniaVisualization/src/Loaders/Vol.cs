@@ -56,6 +56,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 			Integer[,,] dataArray = (Integer[,,])Data.Array;
             int rowLength = (int)_data.Lengths[0];
 			byte[] line = new Byte[rowLength];
+			long pos = 0;
 			//set inverse charactersitics to the first value
 			byte currentValue = 0xFF, min = 0x0;
 			byte tmp;
@@ -72,7 +73,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 							tmp = line[k];
 							currentValue = currentValue > tmp ? tmp : currentValue;
 							min = min < tmp ? tmp : min;
-							*(Integer*)(dataPointer + ((long)k * _data.Lengths[1] + j) * _data.Lengths[2] + i) = (Integer)tmp;
+							*(Integer*)(dataPointer + pos++) = (Integer)tmp;
 						}
 					}
 					_barHandler(this, (i+1) * increment);
@@ -88,6 +89,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 			//read by line
             int rowLength = (int)(Data.Lengths[0] * 2);
 			byte[] line = new byte[rowLength];
+			long pos = 0;
 			//set inverse charactersitics to the first value
 			ushort currentValueUShort = 0xFFFF, minUShort = 0;
 			ushort tmpUShort;
@@ -113,7 +115,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 								minShort = minShort < tmpShort
 									? tmpShort
 									: minShort;
-								*(Integer*)(dataPointer + ((long)(k / 2) * _data.Lengths[1] + j) * _data.Lengths[2] + i) = (Integer)tmpShort;
+								*(Integer*)(dataPointer + pos++) = (Integer)tmpShort;
 							}
 							else
 							{
@@ -124,7 +126,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 								minUShort = minUShort < tmpUShort
 									? tmpUShort
 									: minUShort;
-								*(Integer*)(dataPointer + ((long)(k / 2) * _data.Lengths[1] + j) * _data.Lengths[2] + i) = (Integer)tmpUShort;
+								*(Integer*)(dataPointer + pos++) = (Integer)tmpUShort;
 							}
 						}
 					}
@@ -149,6 +151,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             //read by line
             int rowLength = (int)(Data.Lengths[0] * 4);
             byte[] line = new byte[rowLength];
+            long pos = 0;
             //set inverse charactersitics to the first value
             int currentValueUInt = Int32.MaxValue, minUInt = Int32.MinValue;
             int tmpInt;
@@ -169,7 +172,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 								minUInt = minUInt < tmpInt
 									? tmpInt
 									: minUInt;
-								*(Integer*)(dataPointer + ((long)(k / 4) * _data.Lengths[1] + j) * _data.Lengths[2] + i) = (Integer)tmpInt;
+								*(Integer*)(dataPointer + pos++) = (Integer)tmpInt;
 						}
 					}
 					_barHandler(this, (i+1) * increment);
