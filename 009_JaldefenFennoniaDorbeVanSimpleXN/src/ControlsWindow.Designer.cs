@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Graphics;
 using System.ComponentModel;
 
 namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer

@@ -5,10 +5,7 @@ using System.ComponentModel;
 using System.Threading;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Design;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Jaldefen.Fennonia.Numerics;
 
 
@@ -30,7 +27,7 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
             base()
         {
             // Add ports.
-            AddInPort("UnstrGrid", typeof(UnstrGrid), true);
+            AddInPort("UnstrGrid", typeof(UnstrGrid), true, false);
             // MeshCount is optional. When it is unlinked, Execute falls back to the MeshCount
             // parameter instead.
             AddInPort("MeshCount", typeof(Integer), false);
