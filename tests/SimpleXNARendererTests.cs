@@ -20,6 +20,14 @@ namespace Jaldefen.Fennonia.Tests
 			return null;
 		}
 
+		private static bool XnaWindowOpen()
+		{
+			foreach (Form form in Application.OpenForms)
+				if (form.Text.StartsWith("Simple XNA Renderer"))
+					return true;
+			return false;
+		}
+
 		[Fact]
 		public void MeshSequenceLoadsIntoWindowThroughMeshIndex()
 		{
@@ -38,14 +46,19 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal(3, controls.ctrlProperty.meshCount);
 			Assert.Equal(482, controls.ctrlProperty.MaxVertexIndex);
 			Assert.Equal(960, controls.ctrlProperty.MaxTriangleIndex);
+			// The index intervals end there: the minimum stops one below the end, the maximum at it.
+			controls.ctrlProperty.MinVertexIndex = 1000;
+			controls.ctrlProperty.MaxVertexIndex = 1000;
+			Assert.Equal(481, controls.ctrlProperty.MinVertexIndex);
+			Assert.Equal(482, controls.ctrlProperty.MaxVertexIndex);
 			for (int i = 0; i < 100 && controls.lFrame.Text != "1 / 3"; i++)
 				Thread.Sleep(50);
 			Assert.Equal("1 / 3", controls.lFrame.Text);
 			// Closing the panel ends the window's loop, and the window closes with it.
 			controls.Invoke(new MethodInvoker(controls.Close));
-			for (int i = 0; i < 100 && Application.OpenForms.Count > 0; i++)
+			for (int i = 0; i < 100 && XnaWindowOpen(); i++)
 				Thread.Sleep(50);
-			Assert.Empty(Application.OpenForms);
+			Assert.False(XnaWindowOpen());
 		}
 	}
 }

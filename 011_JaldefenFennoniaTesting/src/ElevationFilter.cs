@@ -5,6 +5,7 @@ namespace Jaldefen.Fennonia.Testing
 	using Jaldefen.Fennonia.Numerics;
 	using Jaldefen.Fennonia.Core;
 	using Jaldefen.Fennonia.Visualization;
+	using Jaldefen.Fennonia.Visualization.Processing;
 
 	public class ElevationFilter : Module
 	{
@@ -13,18 +14,27 @@ namespace Jaldefen.Fennonia.Testing
 		/// </summary>
 		internal int axis = 0;
 
+		/// <summary>
+		/// The Elevation that ElevationSetup edits; the axis follows the largest component of its elevation vector.
+		/// </summary>
+		private Elevation setup = new Elevation();
+
 		// Initialize
 		public ElevationFilter()
 		{
 			this.AddInPort("Mesh", typeof(Mesh));
 
 			this.AddOutPort("Mesh", typeof(Mesh));
+			this.PortConnecting += new PortConnectingEventHandler(Connect);
+			setup.UserElevationVector = new Vector3D(1, 0, 0);
 		}
 
 		// Process
 		public override void Execute()
 		{
 			Mesh input = (Mesh)this.GetInput("Mesh");
+			Vector3D v = setup.UserElevationVector;
+			axis = Math.Abs(v.Z) > Math.Max(Math.Abs(v.X), Math.Abs(v.Y)) ? 2 : Math.Abs(v.Y) > Math.Abs(v.X) ? 1 : 0;
 
 			if (input.Points.ElemType != typeof(Point3D))
 				throw new FennoniaException(this, "Only Point3D are allowed in ElevationFilter.");
@@ -63,7 +73,7 @@ namespace Jaldefen.Fennonia.Testing
 		/// <returns> Returns a panel that is used to interact with this module. </returns>
 		public override ModuleSetup InvokeSetup()
 		{
-			return new ElevationSetup(this);
+			return new ElevationSetup(setup);
 		}
 
 

@@ -5,6 +5,9 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
+// Testing's ElevationFilter opens this setup on an Elevation of its own and reads the vector set in it.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Testing")]
+
 namespace Jaldefen.Fennonia.Visualization.Processing
 {
 	public class ElevationSetup : ModuleSetup
