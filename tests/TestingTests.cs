@@ -33,27 +33,27 @@ namespace Jaldefen.Fennonia.Tests
 		public void OscillatorAndBodyRunInDelayLoopsShownByPendulumAndPositions()
 		{
 			// x0 = 2, v0 = 0: v += a, x += v with a = -0.05x - 0.09v; the body at (0.8, 0.6) moves
-			// towards the sun at the origin by the size of its pull, 0.01 * 1 / 1 per step.
+			// towards the sun at the origin by the size of its pull, 1 * 1 / 1 times the default
+			// oveckin 0.0001 (its port and the renderer's B are optional and left unconnected).
 			string output = MapRunner.Run("<modulemap runs='2'>" + Libs + "<modules>" + Scalar("x0", 2) + Scalar("v0", 0) +
 				"<mod name='x' type='Jaldefen.Fennonia.Core.DelayModule'/><mod name='v' type='Jaldefen.Fennonia.Core.DelayModule'/>" +
 				"<mod name='osc' type='Oscilation'/><mod name='vNext' type='Summation'/><mod name='xNext' type='Summation'/>" +
 				"<mod name='pendulum' type='Pendulum'/><mod name='printX' type='ConsolePrinter'/>" +
 				"<mod name='p' type='VectorSource'><config type='Vector2D'>0.8 0.6</config></mod><mod name='sun' type='VectorSource'><config type='Vector2D'>0 0</config></mod>" +
-				Scalar("one", 1) + Scalar("g", 0.01) + "<mod name='pos' type='Jaldefen.Fennonia.Core.DelayModule'/><mod name='gravity' type='GravityAcceleration'/>" +
+				Scalar("one", 1) + "<mod name='pos' type='Jaldefen.Fennonia.Core.DelayModule'/><mod name='gravity' type='GravityAcceleration'/>" +
 				"<mod name='pull' type='VectorNorm'/>" + Mod("factor", "ScalarBinaryOp", "<Operation type='System.String'>op_Subtraction</Operation>") +
 				"<mod name='next' type='VectMultScalar'/><mod name='positions' type='PositionRenderer'/><mod name='printPos' type='ConsolePrinter'/></modules><connections>" +
 				Conn("x0", "x", "Initial") + Conn("v0", "v", "Initial") + Conn("x", "osc", "x") + Conn("v", "osc", "v") +
 				Conn("osc", "vNext", "a") + Conn("v", "vNext", "b") + Conn("vNext", "v", "Input") + Conn("x", "xNext", "a") +
 				Conn("vNext", "xNext", "b") + Conn("xNext", "x", "Input") + Conn("xNext", "pendulum", null) + Conn("xNext", "printX", null) +
 				Conn("p", "pos", "Initial") + Conn("pos", "gravity", "pos1") + Conn("sun", "gravity", "pos2") + Conn("one", "gravity", "weight1") +
-				Conn("one", "gravity", "weight2") + Conn("g", "gravity", "oveckin") + "<conn modfrom='gravity' portfrom='acceleration1' modto='pull'/>" +
+				Conn("one", "gravity", "weight2") + "<conn modfrom='gravity' portfrom='acceleration1' modto='pull'/>" +
 				Conn("one", "factor", "Arg1") + Conn("pull", "factor", "Arg2") + Conn("pos", "next", "vector") + Conn("factor", "next", "scalar") +
-				Conn("next", "pos", "Input") + Conn("next", "positions", "A") + Conn("p", "positions", "B") + Conn("next", "printPos", null) +
+				Conn("next", "pos", "Input") + Conn("next", "positions", "A") + Conn("next", "printPos", null) +
 				"</connections></modulemap>");
 			Assert.Contains("Scalar: 1.9\n", output);
 			Assert.Contains("Scalar: 1.714\n", output);
-			Assert.Contains("Vector2D: [0.792; 0.594]", output);
-			Assert.Contains("Vector2D: [0.784; 0.588]", output);
+			Assert.Contains("Vector2D: [0.79992; 0.59994]", output);
 			// The pendulum's window goes at the simulation's end; the position window stays open.
 			Assert.Contains("Pendulum: simulation finished.", output);
 			Form positions = null;

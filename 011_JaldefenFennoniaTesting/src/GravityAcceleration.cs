@@ -33,8 +33,9 @@ namespace Jaldefen.Fennonia.Testing
 			double m2 = ((Scalar)GetInput("weight2")).Value;
 			Vector2D pos1 = (Vector2D)GetInput("pos1");
 			Vector2D pos2 = (Vector2D)GetInput("pos2");
-            Scalar oveokin = (Scalar)GetInput("oveckin");
-            oveckin = oveokin.Value;
+            // oveckin is optional: unconnected, the default stays.
+            if (GetInput("oveckin") != null)
+                oveckin = ((Scalar)GetInput("oveckin")).Value;
 
 			double deltaX = pos1.X - pos2.X;
 			double deltaY = pos1.Y - pos2.Y;

@@ -41,8 +41,11 @@ namespace Jaldefen.Fennonia.Testing
 		/// </summary>
 		public override void Execute()
 		{
-			pos1 = (Vector2D)GetInput("A");
-			pos2 = (Vector2D)GetInput("B");
+			// Both ports are optional: an unconnected one keeps its last position.
+			if (GetInput("A") != null)
+				pos1 = (Vector2D)GetInput("A");
+			if (GetInput("B") != null)
+				pos2 = (Vector2D)GetInput("B");
 
 			// After the panel is closed, positions are still stored but nothing is redrawn until
 			// the next simulation start.
