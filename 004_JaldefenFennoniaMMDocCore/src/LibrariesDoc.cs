@@ -9,7 +9,6 @@ using System.Threading;
 using Jaldefen.Fennonia;
 using Jaldefen.Fennonia.Core;
 
-using Jaldefen.Fennonia.MMDocCore.ResOutput;
 
 namespace Jaldefen.Fennonia.MMDocCore
 {
@@ -69,6 +68,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 		/// </summary>
 		private void PrepareOutput()
 		{
+			CreateSaveDir();
 			MakeXml();
 			SaveXml();
 

@@ -66,11 +66,9 @@ namespace Jaldefen.Fennonia.MMDocCore
                 // has no members element, comments is null and the loop throws a
                 // NullReferenceException, which the IOException handler does not catch.
                 XmlNode comments = doc.DocumentElement.SelectSingleNode("members");
-                // Matching uses a prefix, so "T:Ns.Foo" also matches members named "T:Ns.FooBar"
-                // or "T:Ns.Foo.Inner". The first such member in document order wins.
                 string name = "T:" + this.type.FullName;
                 foreach (XmlElement commentElement in comments.SelectNodes("member"))
-                    if (commentElement.GetAttribute("name").StartsWith(name))
+                    if (commentElement.GetAttribute("name").Equals(name))
                         return commentElement.SelectSingleNode("summary");
                 return null;
             }

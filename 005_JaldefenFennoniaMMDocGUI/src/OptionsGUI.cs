@@ -15,7 +15,7 @@ namespace Jaldefen.Fennonia.MMDocGUI
     internal class OptionsGUI
     {
         private ArrayList libraries=new ArrayList();
-        private OutTypes outType=OutTypes.CHM;
+        private OutTypes outType=OutTypes.chm;
         private string resourceDir=string.Empty;
         private string outputDirectory=".";
         private string outputName="library-doc";
@@ -63,7 +63,7 @@ namespace Jaldefen.Fennonia.MMDocGUI
         {if (index>-1 && index<libraries.Count)libraries.RemoveAt(index);
         }
 
-        [DefaultValue (OutTypes.CHM)]
+        [DefaultValue (OutTypes.chm)]
         [Description("A folder, where images and other files referenced in the commentaries are placed. They will be copied to a destination folder.")]
         [Category("Behavior")]
         #region DocumentationType
