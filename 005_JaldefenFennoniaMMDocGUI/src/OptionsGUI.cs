@@ -64,7 +64,7 @@ namespace Jaldefen.Fennonia.MMDocGUI
         }
 
         [DefaultValue (OutTypes.chm)]
-        [Description("A folder, where images and other files referenced in the commentaries are placed. They will be copied to a destination folder.")]
+        [Description("Format of the generated documentation.")]
         [Category("Behavior")]
         #region DocumentationType
         public OutTypes DocumentationType
