@@ -49,7 +49,7 @@ namespace Jaldefen.Fennonia.Tests
 		[InlineData(OutTypes.chm, "strdoc.chm", "ITSF")]
 		[InlineData(OutTypes.xml, "index.xml", "<port name=\"String\" type=\"out\">Output FennoniaString.</port>")]
 		[InlineData(OutTypes.lhtml, "strdoc/linear-strdoc.html", "Output FennoniaString.")]
-		[InlineData(OutTypes.mht, "strdoc/linear-strdoc.mht", "Content-Location: file:index.css")]
+		[InlineData(OutTypes.mht, "strdoc/linear-strdoc.mht", "Content-Type: text/css")]
 		[InlineData(OutTypes.doc, "strdoc/linear-strdoc.doc", "Output FennoniaString.")]
 		[InlineData(OutTypes.rtf, "strdoc/linear-strdoc.rtf", "Output FennoniaString.\\par")]
 		public void DocumentsStringsLibrary(OutTypes type, string file, string expected)

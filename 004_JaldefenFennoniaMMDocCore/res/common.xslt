@@ -3,7 +3,8 @@
      footer of a page, the text of doc comments and the signature of a member. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
 
-	<!-- Prefixed to the links of the files beside the page (styles, images), "file:" for MHT. -->
+	<!-- Prefixed to the links of the files MMDoc writes beside the page (styles, art, module icons), "file:" for MHT.
+	     Images of the comments already carry it then. -->
 	<xsl:param name="prefix" select="''"/>
 
 	<xsl:template name="head">
@@ -62,7 +63,7 @@
 		<b><xsl:apply-templates mode="doc"/></b>&#160;
 	</xsl:template>
 	<xsl:template match="img" mode="doc">
-		<img src="{$prefix}{@src}" alt="{@alt}"/>
+		<img src="{@src}" alt="{@alt}"/>
 	</xsl:template>
 	<xsl:template match="*" mode="doc">
 		<xsl:apply-templates mode="doc"/>

@@ -65,7 +65,7 @@ namespace CDO
 				sb.Append("\r\n--" + boundary + "\r\n");
 				sb.Append("Content-Type: " + ContentType(file) + "\r\n");
 				sb.Append("Content-Transfer-Encoding: base64\r\n");
-				sb.Append("Content-Location: " + link + "\r\n\r\n");
+				sb.Append("Content-Location: " + new Uri(Path.GetFullPath(file)).AbsoluteUri + "\r\n\r\n");
 				sb.Append(Base64(File.ReadAllBytes(file)));
 			}
 			sb.Append("\r\n--" + boundary + "--\r\n");
