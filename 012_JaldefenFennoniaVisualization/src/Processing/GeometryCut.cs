@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Jaldefen.Fennonia.Core;
 using System.ComponentModel;
-using Jaldefen.Fennonia.Visualization.UI;
-using System.Windows.Forms;
 using Jaldefen.Fennonia.Numerics;
 using System.Collections;
 

@@ -52,7 +52,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             this.type           = values.ElemType;
             this.dims           = values.Lengths;
 
-            if (interpolation == EInterpolation.LINEAR)
+            if (interpolation == EInterpolation.Linear)
             {
                 this.interpolateFunction = InterpolateLinearAt;
             }

@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using OpenTK;
-using OpenTK.Graphics.OpenGL;
 using Jaldefen.Fennonia.Core;
 
 namespace Jaldefen.Fennonia.Visualization.Processing

@@ -1,5 +1,4 @@
 using Jaldefen.Fennonia.Core;
-using OpenTK;
 
 namespace Jaldefen.Fennonia.Visualization.Processing
 {

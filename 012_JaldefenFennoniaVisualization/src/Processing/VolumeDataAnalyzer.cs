@@ -1,6 +1,4 @@
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Graphics;
-using Jaldefen.Fennonia.Math;
 using Jaldefen.Fennonia.Numerics;
 using System;
 using System.Collections.Generic;
