@@ -15,7 +15,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
 #region DATA ATTRIBUTES .........................................................
 
-        private UniformDataArrayND values;
+        private FennoniaArray values;
         private Point3D min;
         private Point3D max;
         private Point2D cellSize;
@@ -37,7 +37,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         /// The element type of the values decides which lerp and cubic helpers are bound. An
         /// unsupported type throws here, so Compute never meets it.
         /// </summary>
-        public Interpolator2D   (UniformDataArrayND values,
+        public Interpolator2D   (FennoniaArray values,
                                  Point3D min, Point3D max,
                                  Point2D cellSize,
                                  bool force3DOutput,

@@ -11,7 +11,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing {
         /// <summary>
         /// Grid of input values. 
         /// </summary>
-        UniformDataArrayND values;
+        FennoniaArray values;
 
         /// <summary>
         /// Minimum extent point.
@@ -43,7 +43,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing {
 
         InterpolateAt interpolateFunction;
 
-        public Interpolator3D(UniformDataArrayND values, Point3D min, Point3D max, Point3D cellSize, bool force3DOutput, EInterpolation interpolation) {
+        public Interpolator3D(FennoniaArray values, Point3D min, Point3D max, Point3D cellSize, bool force3DOutput, EInterpolation interpolation) {
             this.values = values;
             this.min = min;
             this.max = max;

@@ -78,12 +78,14 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 				|| (triangle.v2 == neighborTetra[j])
 				|| (triangle.v3 == neighborTetra[j]); ++j);
 			neighbors[j] = i;
+			this.neighbors[neighbor] = neighbors;
 
 			neighbors = (Tetrahedron)this.neighbors[(int)i];
 			for (j = 0; (triangle.v1 == tetra[j]) 
 				|| (triangle.v2 == tetra[j]) 
 				|| (triangle.v3 == tetra[j]); ++j);
 			neighbors[j] = (int)neighbor;
+			this.neighbors[(int)i] = neighbors;
 
 			// Removing paired faces means that when the run ends, only boundary faces are left in
 			// the table.

@@ -50,6 +50,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing {
         public override void Execute() {
             if(IsAllDataSame() && IsAllUserSettingsSame()) {
                 SetOutput("Attribute",result,true);
+                return;
             }
 
         	Vis.UnstrGrid unstrGrid = (Vis.UnstrGrid)GetInput("UnstrGrid");

@@ -86,7 +86,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
     private RegGridND vectorGrid;
 
-    private UniformDataArrayND vectors;
+    private FennoniaArray vectors;
 
     private Interpolator interpolator;
     
@@ -182,7 +182,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
     #endregion Public Properties
     #region Public Methods
 
-    public void ComputeStreamlines(RegGridND vectorGrid, UniformDataArrayND vectors, 
+    public void ComputeStreamlines(RegGridND vectorGrid, FennoniaArray vectors, 
       int terminateCountF, int terminateCountB, 
       double terminateSpeed, double dt, 
       List<Point3D> seeds, bool storeInputAttributes, 
@@ -596,7 +596,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         vectorGrid.GetPointAttrIds();
       foreach (string id in al)
       {
-        UniformDataArrayND attrs = (UniformDataArrayND)vectorGrid.GetPointAttrs(id);
+        FennoniaArray attrs = vectorGrid.GetPointAttrs(id);
         try
         {
           Interpolator attrInterpolator;

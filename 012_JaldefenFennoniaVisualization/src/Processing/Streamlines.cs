@@ -451,7 +451,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                     // vector-typed attribute found is kept as a fallback.
                     foreach (string key in attributesList)
                     {
-                        UniformDataArrayND attr = (UniformDataArrayND)rg.GetPointAttrs(key);
+                        FennoniaArray attr = rg.GetPointAttrs(key);
 
                         if (key == vectorAttributeName)// if name is given, use it
                         {
@@ -480,7 +480,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                         else throw new FennoniaException(rg, "Vector field '" + vectorAttributeName + "' not found / has bad type.");
                     }
 
-                    UniformDataArrayND vectorGrid = (UniformDataArrayND)rg.GetPointAttrs(vectorAttributeName);
+                    FennoniaArray vectorGrid = rg.GetPointAttrs(vectorAttributeName);
 
                     #endregion
 

@@ -87,7 +87,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             // With no input, data keeps the grid from the previous run and that grid is converted
             // again.
             if (GetInput("InVolDataInt") != null)
-                data = (RegGridND)GetInput("InVolDataInt");
+                data = ((RegGridND)GetInput("InVolDataInt")).ShallowCopy();
 
             {//convert part
                 Console.Write("Converting data...");
@@ -130,8 +130,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 base.ProgressInfo((i + 1) / maxIter);
             }
 
-            // Replaces the attribute in the input grid itself, so upstream holders of that grid
-            // see the converted values too.
+            // Replaces the attribute in the copy of the input grid; the input grid keeps its
+            // values.
             data.RemovePointAttrs(pointAttributesName);
             data.AddPointAttrs(pointAttributesName, newPointsAttributes);
             return data;
