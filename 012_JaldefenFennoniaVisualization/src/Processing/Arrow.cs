@@ -40,11 +40,11 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
             double tipL = arrowLength * tipLength;
             double shaftL = arrowLength - tipL;
-            Cone tip = new Cone(shaftReslution, shaftL, shaftRadius, true,
-                new Center(0, 0, tipL));
+            Cone tip = new Cone(tipResoulution, tipL, tipRadius, true,
+                new Center(0, 0, shaftL));
 
-            Cylinder shaft = new Cylinder(tipResoulution, tipL, tipRadius, true,
-                new Center(0, 0, tipL / 2));
+            Cylinder shaft = new Cylinder(shaftReslution, shaftL, shaftRadius, true,
+                new Center(0, 0, shaftL / 2));
 
             glyphPoints.AddRange(tip.GlyphPoints);
             // Shaft points are appended after the tip points, so shaft indices start at this

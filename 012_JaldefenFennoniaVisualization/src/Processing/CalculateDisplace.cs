@@ -416,32 +416,32 @@ namespace Jaldefen.Fennonia.Visualization.Processing
          resultPoints = new UniformDataArray2D(typeof(Jaldefen.Fennonia.Numerics.Scalar), pointRows, pointsColumns);
          
          // compute corners
-         resultPoints[0, 0] = new Scalar(Intensity(cellColors[0, 0]));
+         resultPoints[0, 0] = new Scalar(Intensity((ColorRGBA)cellColors[0, 0]));
          // Corner point (pointRows-1, 0) touches only the last pixel row's first pixel, because
          // pixel rows end at pointRows-2.
-         resultPoints[pointRows - 1, 0] = new Scalar(Intensity(cellColors[pointRows - 2, 0]));
-         resultPoints[0, pointsColumns - 1] = new Scalar(Intensity(cellColors[0, pointsColumns - 2]));
+         resultPoints[pointRows - 1, 0] = new Scalar(Intensity((ColorRGBA)cellColors[pointRows - 2, 0]));
+         resultPoints[0, pointsColumns - 1] = new Scalar(Intensity((ColorRGBA)cellColors[0, pointsColumns - 2]));
          resultPoints[pointRows - 1, pointsColumns - 1] = new Scalar(
-            Intensity(cellColors[pointRows - 2, pointsColumns - 2]));
+            Intensity((ColorRGBA)cellColors[pointRows - 2, pointsColumns - 2]));
 
          // compute top and bottom borders (but not corners) (two)
          for (int j = 1; j < pointsColumns - 1; j++)
          {
             // Top and bottom border points average the two pixels on either side of the point. For
             // example, intensities 0.2 and 0.6 give 0.4.
-            resultPoints[0, j] = new Scalar(lerp(Intensity(cellColors[0, j - 1]), 
-                                                 Intensity(cellColors[0, j])));
-            resultPoints[pointRows - 1, j] = new Scalar(lerp(Intensity(cellColors[pointRows - 2, j - 1]), 
-                                                             Intensity(cellColors[pointRows - 2, j])));
+            resultPoints[0, j] = new Scalar(lerp(Intensity((ColorRGBA)cellColors[0, j - 1]), 
+                                                 Intensity((ColorRGBA)cellColors[0, j])));
+            resultPoints[pointRows - 1, j] = new Scalar(lerp(Intensity((ColorRGBA)cellColors[pointRows - 2, j - 1]), 
+                                                             Intensity((ColorRGBA)cellColors[pointRows - 2, j])));
          }
          // left and right borders (but not corners) (two)
          for (int i = 1; i < pointRows - 1; i++)
          {
             // Left and right border points average the pixel above and the pixel below.
-            resultPoints[i, 0] = new Scalar(lerp(Intensity(cellColors[i - 1, 0]), 
-                                                 Intensity(cellColors[i, 0])));
-            resultPoints[i, pointsColumns - 1] = new Scalar(lerp(Intensity(cellColors[i - 1, pointsColumns - 2]), 
-                                                                 Intensity(cellColors[i, pointsColumns - 2])));
+            resultPoints[i, 0] = new Scalar(lerp(Intensity((ColorRGBA)cellColors[i - 1, 0]), 
+                                                 Intensity((ColorRGBA)cellColors[i, 0])));
+            resultPoints[i, pointsColumns - 1] = new Scalar(lerp(Intensity((ColorRGBA)cellColors[i - 1, pointsColumns - 2]), 
+                                                                 Intensity((ColorRGBA)cellColors[i, pointsColumns - 2])));
          }
          // computing inner points
          for (int j = 1; j < pointsColumns - 1; j++)
@@ -450,10 +450,10 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             {
                // An inner point (i, j) is the mean of the four pixels sharing that corner, from
                // rows i-1..i and columns j-1..j. For example, 0, 0.4, 0.4 and 0.8 give 0.4.
-               resultPoints[i, j] = new Scalar(blin(Intensity(cellColors[i - 1, j - 1]), 
-                                                    Intensity(cellColors[i - 1, j]), 
-                                                    Intensity(cellColors[i, j - 1]), 
-                                                    Intensity(cellColors[i, j])));
+               resultPoints[i, j] = new Scalar(blin(Intensity((ColorRGBA)cellColors[i - 1, j - 1]), 
+                                                    Intensity((ColorRGBA)cellColors[i - 1, j]), 
+                                                    Intensity((ColorRGBA)cellColors[i, j - 1]), 
+                                                    Intensity((ColorRGBA)cellColors[i, j])));
             }
          }
 

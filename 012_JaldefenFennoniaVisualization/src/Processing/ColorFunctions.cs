@@ -1,4 +1,3 @@
-using OpenTK;
 namespace Jaldefen.Fennonia.Visualization.Processing
 {
 	/// <summary>

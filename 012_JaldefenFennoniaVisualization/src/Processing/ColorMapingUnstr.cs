@@ -1,7 +1,6 @@
 using System;
 using Jaldefen.Fennonia.Core;
 using System.Collections;
-using Jaldefen.Fennonia.Visualization.Palettes;
 
 namespace Jaldefen.Fennonia.Visualization.Processing
 {

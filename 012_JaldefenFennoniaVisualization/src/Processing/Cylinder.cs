@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Jaldefen.Graphics;
-using Jaldefen.Graphics.Geometry;
-using Jaldefen.Graphics.Solid;
 
 namespace Jaldefen.Fennonia.Visualization.Processing {
   /// <summary>

@@ -214,8 +214,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 		}		
 
 		/// <summary>
-		/// The order is height, radius, center x, y, z, capping, and SetParametrs reads in the same
-		/// order. Resolution is not included. Numbers use Globals.nfi so the text round-trips
+		/// The order is height, radius, center x, y, z, capping, resolution, and SetParametrs reads in the same
+		/// order. Numbers use Globals.nfi so the text round-trips
 		/// regardless of locale.
 		/// </summary>
 		public override List<string> GetParametrs()
@@ -227,11 +227,12 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			parametrs.Add(center.y.ToString(Globals.nfi));
 			parametrs.Add(center.z.ToString(Globals.nfi));
 			parametrs.Add(capping.ToString());
+			parametrs.Add(resolution.ToString(Globals.nfi));
 			return parametrs;	
 		}
 
 		/// <summary>
-		/// Expects at least six entries, in the order written by GetParametrs. Double.Parse and
+		/// Expects at least seven entries, in the order written by GetParametrs. Double.Parse and
 		/// Boolean.Parse throw on malformed text. The controls are refreshed afterwards.
 		/// </summary>
 		public override void SetParametrs(List<string> paramets)
@@ -242,6 +243,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			this.center.y = Double.Parse(paramets[3], Globals.nfi);
 			this.center.z = Double.Parse(paramets[4], Globals.nfi);
 			this.capping = Boolean.Parse(paramets[5]);
+			this.resolution = Int32.Parse(paramets[6], Globals.nfi);
 			InitGuiValues();
 		
 		}

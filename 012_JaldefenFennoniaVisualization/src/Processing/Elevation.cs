@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Drawing;
 using Jaldefen.Fennonia.Core;

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Jaldefen.Fennonia.Visualization.DataBranch;
-using Jaldefen.Fennonia.Visualization.Structures;
-using Jaldefen.Fennonia.Visualization.Rendering;
 
 namespace Jaldefen.Fennonia.Visualization.Processing
 {

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Jaldefen.Fennonia.Core;
 
-using opendicom.visualization;
-using opendicom.visualization.processing;
-using opendicom.visualization.processing.glyph;
 
 namespace Jaldefen.Fennonia.Visualization.Processing
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Jaldefen.Fennonia.Visualization.DataBranch;
-using Jaldefen.Fennonia.Visualization.Structures;
-using Jaldefen.Fennonia.Visualization.Rendering;
 
 using Jaldefen.Fennonia.Core;
 
