@@ -370,13 +370,12 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 this.symbolPosition = this.GetChar();
 
             // A number may start with its separator: ".5" and ",5" both read as 0.5. Either '.' or
-            // ',' is accepted, and is always replaced by ','.
+            // ',' is accepted, and is always replaced by '.'.
             if (c == '.' || c == ',')
             {
                 string text = "";
-                // The digits are joined with ',' as the separator, so this parse relies on the
-                // format in Globals.nfi reading ',' as the decimal point.
-                text += ',';
+                // The digits are joined with '.', the decimal point of Globals.nfi.
+                text += '.';
                 pos = this.GetChar();
                 while (Char.IsDigit(this.c))
                 {
@@ -410,7 +409,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 // '.' starts a new number.
                 if (c == '.' || c == ',')
                 {
-                    text += ',';
+                    text += '.';
                     pos = this.GetChar();
                     while (Char.IsDigit(this.c))
                     {

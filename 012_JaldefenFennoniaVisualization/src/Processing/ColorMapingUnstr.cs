@@ -6,9 +6,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 {
 
     [PortInfo("UnstrGridIN", "UnstrGrid Input")]
-    [PortInfo("ScalarOUT", "Output port with scalar values for ColorPalette.")]
-    [PortInfo("ColorIN", "ColorRGBA value returned by palette.")]
-    [PortInfo("UnstrGridOUT", "UnstrGrid Output - compound of input UnstrGrid + new color attribute.")]
+    [PortInfo("ScalarOut", "Output port with scalar values for ColorPalette.")]
+    [PortInfo("ColorRGBAIN", "ColorRGBA value returned by palette.")]
+    [PortInfo("UnstrGridOut", "UnstrGrid Output - compound of input UnstrGrid + new color attribute.")]
     public class ColorMapingUnstr :  Module
     {
         #region fields

@@ -128,7 +128,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                         zB = yA * (pos - pom.x);
                         // Alpha comes from the point's y, with y 0 giving 255 and y 59 giving 0,
                         // and it slopes linearly toward the right point's y.
-                        int alpha = (int)(255.0f - pom.y / 59.0f * 255.0f + (pos - pom.x) * yB);
+                        int alpha = (int)(255.0f - pom.y / 59.0f * 255.0f + (pos - pom.x) * yB / 59.0f * 255.0f);
                         int red = (int)(zA * pom.color.R + zB * pom.right.color.R);
                         int green = (int)(zA * pom.color.G + zB * pom.right.color.G);
                         int blue = (int)(zA * pom.color.B + zB * pom.right.color.B);
@@ -151,7 +151,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                         double second;
                         double range = pom.right.x - pom.x;
                         float aplhaA = -1 * ((float)(pom.right.y - pom.y) / (float)(pom.right.x - pom.x));
-                        int alpha = (int)(255.0f - pom.y / 59.0f * 255.0f + (pos - pom.x) * aplhaA);
+                        int alpha = (int)(255.0f - pom.y / 59.0f * 255.0f + (pos - pom.x) * aplhaA / 59.0f * 255.0f);
                         // Cosine weight runs from 1 at the left point to 0 at the right. Example:
                         // halfway gives 0.5 + 0.5 * cos(pi/2) = 0.5.
                         first = 0.5 + 0.5 * Math.Cos((Math.PI * (pos - pom.x)) / range);

@@ -385,7 +385,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			{
 				outputMesh.AddPointAttrs(id, inputTriMesh.GetPointAttrs(id));
 			}
-			string triType = typeof(Triangle).Name;
+			string triType = inputTriMesh.GetCellIds(typeof(Triangle))[0];
 			outputMesh.AddCells(triType, inputTriMesh.GetCells(triType));
 			foreach (string id in inputTriMesh.GetCellAttrsIds(triType))
 			{	

@@ -63,6 +63,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 				shapeGui.SetParametrs(parameters);
 			shapeGui.Location = new Point(308, 28);
 			Controls.Add(shapeGui);
+			Size = new Size(Math.Max(Width, shapeGui.Right), Math.Max(Height, shapeGui.Bottom));
 		}
 
 		private void shapeBox_SelectedIndexChanged(object sender, EventArgs e)

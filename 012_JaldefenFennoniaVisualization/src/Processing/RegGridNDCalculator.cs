@@ -8,7 +8,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 {
     [PortInfo("Input",
         "Input RegGridND data structure. Must contain attributes used in the expression.")]
-    [PortInfo("Ouptut",
+    [PortInfo("Output",
         "Output RegGridND containing resulting attribute of the specified name. If attribute with such name already exists, it will be overwritten.")]
     public class RegGridNDCalculator
         : Core.Module
@@ -83,6 +83,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         private bool Increment()
         {
             index[0]++;
+            dIndex[0] = index[0];
             idxIterator = 0;
 
             while (idxIterator < index.Length - 1)
@@ -170,6 +171,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
                 if (cs.CellData)
                 {
+                    varNames.Remove("index");
+
                     foreach (string n in varNames)
                     {
                         attr = data.GetCellAttrs(n);
