@@ -226,7 +226,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			int pointCount = glyph.GlyphPoints.Count;
 			int cellCount = glyph.GlyphCells.Count;
 			int index = 0;
-			for (int i = 0; i < count && index + cellCount <= cells.Count && cellCount > 0; i++)
+			for (int i = 0; i < count && index + cellCount <= cells.Count; i++)
 			{
 				int offset = i * pointCount;
 				foreach (Triangle t in glyph.GlyphCells)
