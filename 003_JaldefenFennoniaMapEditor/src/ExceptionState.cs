@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.OfficeWrapper;
 
 namespace Jaldefen.Fennonia.MapEditor
 {

@@ -531,7 +531,7 @@ namespace Jaldefen.Fennonia.MapEditor
             // GetClipboardContent copies only selected cells, so everything is selected first and
             // the selection is cleared afterwards.
             dataGridView.SelectAll();
-            DataObject dataObj = dataGridView.GetClipboardContent();
+            System.Windows.Forms.DataObject dataObj = dataGridView.GetClipboardContent();
             if (dataObj != null)
                 Clipboard.SetDataObject(dataObj, true);
             dataGridView.ClearSelection();

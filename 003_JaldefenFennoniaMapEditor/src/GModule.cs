@@ -139,18 +139,18 @@ namespace Jaldefen.Fennonia.MapEditor {
 		private void OnPortsChanged(Object source, Port port, PortChangeType change) {
 			GPort gPort;
 			switch (change) {
-				case PortChangeType.Add:
+				case PortChangeType.AddPort:
 					this.AddPort(port);
 					break;
-				case PortChangeType.Remove:
+				case PortChangeType.RemovePort:
 					gPort = this.FindPort(port);
 					this.RemovePort(gPort);
 					break;
-				case PortChangeType.TypeUpdate:
+				case PortChangeType.TypeChange:
 					gPort = this.FindPort(port);
 					if (gPort != null) gPort.UpdateType();
 					break;
-				case PortChangeType.RepositionUpdate:
+				case PortChangeType.PositionChange:
 					this.ModuleUpdate();
 					break;
 			}

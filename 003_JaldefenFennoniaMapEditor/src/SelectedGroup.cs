@@ -619,7 +619,7 @@ namespace Jaldefen.Fennonia.MapEditor
                   cc.visible=false;
                   cc.points = new Point[p.Path.Count];
                   for (int s=0; s<p.Path.Count; s++)
-                    cc.points[s] = p.Path[s].Point;
+                    cc.points[s] = ((ControlPoint)p.Path[s]).Point;
                   mapCopy.connections.Add(cc);
                 }
                 catch (Exception e)

@@ -317,6 +317,10 @@ namespace Jaldefen.Fennonia.Core
 		public const string ApplicationVersion="2.0";
 		public const string ApplicationWebsite="http://fennonia.example/research/fennonia2";
 		public const string ApplicationCopyright="©2004–2010 Example University";
+		/// <summary>
+		/// Architecture the application runs as, shown beside its version ("32-bit" or "64-bit").
+		/// </summary>
+		public static string ApplicationArchitecture{get{return IntPtr.Size==8?"64-bit":"32-bit";}}
 
 		/// <summary>
 		/// writeTarget codes for debug level

@@ -1502,12 +1502,19 @@ namespace Jaldefen.Fennonia.Core
     }
 
     /// <summary>
+    /// Called when the module's setup dialog has been shown.
+    /// </summary>
+    public virtual void OnSetupDialogOpened()
+    {
+    }
+
+    /// <summary>
     /// Handles SetupDialogClosed event.
     /// </summary>
     /// <param name="cancelled">
     /// Specifies if the setup was cancelled or not.
     /// </param>
-    protected internal virtual void OnSetupDialogClosed(bool cancelled)
+    public virtual void OnSetupDialogClosed(bool cancelled)
     {
       if (SetupDialogClosed != null)
         SetupDialogClosed(this, cancelled);

@@ -1191,6 +1191,26 @@ namespace Jaldefen.Fennonia.Core
         /// </summary>
         public event Module.SimulationStartedEventHandler SimulationStarted;
 
+        /// <summary>
+        /// Asks what to do with a module whose type was not found while loading: true skips it.
+        /// </summary>
+        public delegate bool ModuleNotFoundHandler(string moduleName, string typeName);
+
+        /// <summary>
+        /// Asks for the name of a type to use instead of a type that was not found; null if none.
+        /// </summary>
+        public delegate string FindModuleHandler(string typeName);
+
+        /// <summary>
+        /// Occurs when a module of the loaded map cannot be created.
+        /// </summary>
+        public event ModuleNotFoundHandler ModuleNotFoundEvent;
+
+        /// <summary>
+        /// Occurs when a type of the loaded map is to be looked for.
+        /// </summary>
+        public event FindModuleHandler FindModuleEvent;
+
 		internal void InvokeSimulationEnd()
 		{
             foreach (Module module in modules.Values)
