@@ -543,7 +543,8 @@ namespace Jaldefen.Fennonia.MapEditor
         /// </summary>
         private void edit_Validating(object sender, CancelEventArgs evn)
         {
-            if (!NameValidate()) // Validate
+            // Only while renaming: Mono validates the hidden box too when the tile loses focus.
+            if (edit.Visible && !NameValidate()) // Validate
                 evn.Cancel = true;
         }
 

@@ -271,13 +271,19 @@ namespace Jaldefen.Fennonia.MapEditor {
 		}
 		private void OnStateChanged(Object source, ModuleState newState) {
 			// Updatuje stav ve vlastnostech
-			if (((MapEditor)this.gMap.MdiParent).ShowStatusChange)
+			// The run thread waits while the tile is updated on its own thread.
+			if (this.InvokeRequired) this.Invoke(new Module.StateChangedEventHandler(this.OnStateChanged), source, newState);
+			else if (((MapEditor)this.gMap.MdiParent).ShowStatusChange)
 				this.gContent.State = newState;
 		}
 
 		public event Module.ProgressInfoChangedEventHandler ProgressInfoChanged;
 
 		private void OnProgressInfoChanged(object sender, ProgressInfoChangedEventArgs e) {
+			if (this.InvokeRequired) {
+				this.Invoke(new Module.ProgressInfoChangedEventHandler(this.OnProgressInfoChanged), sender, e);
+				return;
+			}
 			this.gContent.ProgressBar = e.ModuleProgress;
 			// Re-raised with this control as the sender.
 			if (this.ProgressInfoChanged != null) this.ProgressInfoChanged(this, e);

@@ -6,6 +6,8 @@ using System.IO;
 using System.Windows.Forms;
 using Jaldefen.Fennonia.Core;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Fennonia.Tests")]
+
 namespace Jaldefen.Fennonia.MapEditor
 {
 	/// <summary>
@@ -35,6 +37,7 @@ namespace Jaldefen.Fennonia.MapEditor
 		private bool autoExperimentIncrement = true;
 		private bool lineAntialiasing = true;
 		private bool cancelClose = false;
+		private bool runInfoPosted = false;
 
 		private MenuStripEx menuStrip;
 		private ToolStripMenuItem menuFile;
@@ -301,6 +304,8 @@ namespace Jaldefen.Fennonia.MapEditor
 
 		private void ShowMap(GMap gMap)
 		{
+			// no scaling to the font when shown: it would move the modules off their map positions
+			gMap.AutoScale = false;
 			gMap.MdiParent = this;
 			gMap.StateChanged += new EventHandler(gMap_StateChanged);
 			gMap.StepChanged += new EventHandler(gMap_StepChanged);
@@ -415,12 +420,25 @@ namespace Jaldefen.Fennonia.MapEditor
 
 		private void gMap_StepChanged(object sender, EventArgs e)
 		{
-			if (IsHandleCreated) BeginInvoke(new MethodInvoker(UpdateRunInfo));
+			PostRunInfo();
 		}
 
 		private void gMap_ProgressInfoChanged(object sender, EventArgs e)
 		{
-			if (IsHandleCreated) BeginInvoke(new MethodInvoker(UpdateRunInfo));
+			PostRunInfo();
+		}
+
+		/// <summary>
+		/// Asks the window's thread to show the run info, once until it has done so.
+		/// </summary>
+		private void PostRunInfo()
+		{
+			lock (this)
+			{
+				if (runInfoPosted || !IsHandleCreated) return;
+				runInfoPosted = true;
+			}
+			BeginInvoke(new MethodInvoker(UpdateRunInfo));
 		}
 
 		/// <summary>
@@ -428,6 +446,7 @@ namespace Jaldefen.Fennonia.MapEditor
 		/// </summary>
 		private void UpdateRunInfo()
 		{
+			lock (this) runInfoPosted = false;
 			GMap gMap = ActiveMdiChild as GMap;
 			if (gMap == null) return;
 			stepLabel.Text = "Step: " + gMap.Step + " / " + gMap.ModuleMap.NRuns;

@@ -37,9 +37,10 @@ namespace Jaldefen.Fennonia.MapEditor
 		public override void Write(string text)
 		{
 			if (string.IsNullOrEmpty(text) || richTextBox.IsDisposed) return;
-			// Text written before the box has a window, or on its thread, is appended at once.
+			// Text written before the box has a window, or on its thread, is appended at once; other
+			// threads wait for the box, so a running map can't flood the window.
 			if (richTextBox.IsHandleCreated && richTextBox.InvokeRequired)
-				richTextBox.BeginInvoke(new AppendCallback(Append), new object[] { text });
+				richTextBox.Invoke(new AppendCallback(Append), new object[] { text });
 			else
 				Append(text);
 		}

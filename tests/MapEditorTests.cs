@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Jaldefen.Fennonia.Core;
+using Jaldefen.Fennonia.Elementals;
+using Jaldefen.Fennonia.MapEditor;
+using Jaldefen.Fennonia.Strings;
+using Xunit;
+using Editor = Jaldefen.Fennonia.MapEditor.MapEditor;
+
+namespace Jaldefen.Fennonia.Tests
+{
+	/// <summary>
+	/// The map editor's jobs as its main form drives them: maps (GMap) in an editor window.
+	/// The editor sends the console to its Output window, so each test holds the console that MapRunner uses.
+	/// </summary>
+	public class MapEditorTests
+	{
+		private const string HelloMap = @"<modulemap runs='3'>
+  <libraries><lib>Strings.dll</lib><lib>Elementals.dll</lib></libraries>
+  <modules>
+    <mod name='src' type='Jaldefen.Fennonia.Strings.StringSource' x='40' y='60'><config><Properties><Value type='System.String'>Hello world</Value></Properties></config></mod>
+    <mod name='re' type='RegExReplacer' x='240' y='60'><config><Properties><MatchPattern type='System.String'>world</MatchPattern><ReplacePattern type='System.String'>map</ReplacePattern></Properties></config></mod>
+    <mod name='print' type='ConsolePrinter' x='440' y='60'/>
+  </modules>
+  <connections>
+    <conn modfrom='src' modto='re'/><conn modfrom='re' modto='print'/>
+  </connections>
+</modulemap>";
+
+		private static readonly object consoleLock = typeof(MapRunner).GetField("consoleLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+		/// <summary>
+		/// Runs the test with an editor whose console redirection is undone, the console going to output.
+		/// </summary>
+		private static void WithEditor(Action<Editor> test, StringWriter output = null)
+		{
+			lock (consoleLock)
+			{
+				TextWriter oldOut = Console.Out, oldError = Console.Error;
+				int listeners = System.Diagnostics.Trace.Listeners.Count;
+				Editor editor = new Editor(new string[0]);
+				while (System.Diagnostics.Trace.Listeners.Count > listeners)
+					System.Diagnostics.Trace.Listeners.RemoveAt(listeners);
+				Console.SetOut(output ?? oldOut);
+				Console.SetError(oldError);
+				try
+				{
+					test(editor);
+				}
+				finally
+				{
+					Console.SetOut(oldOut);
+					editor.Dispose();
+				}
+			}
+		}
+
+		private static string TempFile()
+		{
+			return Path.Combine(Path.GetTempPath(), "fennonia-editor-" + Guid.NewGuid().ToString("N") + ".xml");
+		}
+
+		private static GMap Open(Editor editor, string xml)
+		{
+			string file = TempFile();
+			File.WriteAllText(file, xml);
+			GMap gMap = new GMap(editor, file);
+			gMap.MdiParent = editor;
+			return gMap;
+		}
+
+		[Fact]
+		public void MapLoadsAndSavesBack()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Open(editor, HelloMap);
+				Assert.Equal(3, gMap.ModuleMap.Modules.Count);
+				Assert.Equal(2, gMap.GConnections.Count);
+				Assert.False(gMap.Modified);
+
+				gMap.ModuleMap.GetModule("print").Position = new System.Drawing.Point(500, 80);
+				string saved = TempFile();
+				gMap.SaveToFile(saved);
+				Assert.Equal(saved, gMap.FileName);
+				Assert.True(gMap.MapSave);
+
+				GMap again = Open(editor, File.ReadAllText(saved));
+				Assert.Equal(new System.Drawing.Point(500, 80), again.ModuleMap.GetModule("print").Position);
+				Assert.Same(again.ModuleMap.GetModule("re").GetOutPort("OutString"),
+					again.ModuleMap.GetModule("print").GetInPort("input").Link);
+			});
+		}
+
+		[Fact]
+		public void ModulesAreAddedAndConnected()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = new GMap(editor);
+				gMap.MdiParent = editor;
+				GModule src = gMap.AddModule("src", typeof(StringSource));
+				GModule print = gMap.AddModule("print", typeof(ConsolePrinter));
+				Assert.True(gMap.Modified);
+
+				GOutPort outPort = (GOutPort)src.FindPort(src.Module.GetOutPort("String"));
+				GInPort inPort = (GInPort)print.FindPort(print.Module.GetInPort("input"));
+				gMap.AddConnection(outPort, inPort);
+				Assert.Same(src.Module.GetOutPort("String"), print.Module.GetInPort("input").Link);
+				Assert.Single(gMap.GConnections);
+			});
+		}
+
+		[Fact]
+		public void IncompatiblePortsAreNotConnected()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = new GMap(editor);
+				GModule number = gMap.AddModule("number", typeof(Jaldefen.Fennonia.Numerics.ScalarSource));
+				GModule re = gMap.AddModule("re", typeof(RegExReplacer));
+
+				GOutPort outPort = (GOutPort)number.FindPort(number.Module.GetOutPort("Scalar"));
+				GInPort inPort = (GInPort)re.FindPort(re.Module.GetInPort("InString"));
+				Assert.Throws<FennoniaException>(() => gMap.AddConnection(outPort, inPort));
+				Assert.Null(re.Module.GetInPort("InString").Link);
+				Assert.Empty(gMap.GConnections);
+			});
+		}
+
+		[Fact]
+		public void MapRunsThroughStart()
+		{
+			StringWriter output = new StringWriter();
+			WithEditor(editor =>
+			{
+				GMap gMap = Open(editor, HelloMap);
+				gMap.Start(false, false);
+				for (int i = 0; i < 200 && gMap.State != MapState.Idle; i++)
+					Thread.Sleep(50);
+				Assert.Equal(MapState.Idle, gMap.State);
+				Assert.Equal(3, gMap.Step);
+			}, output);
+			Assert.Equal(3, output.ToString().Split(new string[] { "Hello map" }, StringSplitOptions.None).Length - 1);
+		}
+	}
+}
