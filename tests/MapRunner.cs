@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using Jaldefen.Fennonia.Core;
 
+// Maps change the working directory and the core's globals, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Jaldefen.Fennonia.Tests
 {
 	/// <summary>
@@ -11,11 +14,27 @@ namespace Jaldefen.Fennonia.Tests
 	{
 		private static readonly object consoleLock = new object();
 
+		/// <summary>
+		/// A map's module element for a source module whose Value property is set.
+		/// </summary>
+		public static string Source(string name, string type, string valueType, object value)
+		{
+			return "<mod name='" + name + "' type='" + type + "'><config><Properties><Value type='" + valueType + "'>" + value + "</Value></Properties></config></mod>";
+		}
+
+		public static string Str(string name, string value) { return Source(name, "StringSource", "System.String", value); }
+
+		public static string Int(string name, int value) { return Source(name, "IntegerSource", "System.Int32", value); }
+
+		public static string Scalar(string name, double value) { return Source(name, "ScalarSource", "System.Double", value); }
+
 		public static ModuleMap Load(string xml)
 		{
 			string file = Path.Combine(Path.GetTempPath(), "fennonia-test-" + Guid.NewGuid().ToString("N") + ".xml");
 			File.WriteAllText(file, xml);
-			new CoreTestConfig();
+			// The core's lib paths are taken against the working directory, which loading a map changes.
+			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+			new CoreConfig();
 			ModuleMap map = new ModuleMap();
 			map.LoadFromXML(file);
 			return map;
@@ -51,20 +70,6 @@ namespace Jaldefen.Fennonia.Tests
 					Console.SetOut(old);
 				}
 				return output.ToString();
-			}
-		}
-
-		/// <summary>
-		/// Sets the core's lib paths as a program's configuration does.
-		/// </summary>
-		private class CoreTestConfig : AbstractConfig
-		{
-			protected override void Init() { new CoreConfig(); }
-			protected override System.Xml.XmlNode MakeXmlSchema()
-			{
-				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-				doc.LoadXml("<configSections/>");
-				return doc.DocumentElement;
 			}
 		}
 	}
