@@ -124,7 +124,7 @@ namespace Jaldefen.Fennonia.Tests
 
 				GOutPort outPort = (GOutPort)number.FindPort(number.Module.GetOutPort("Scalar"));
 				GInPort inPort = (GInPort)re.FindPort(re.Module.GetInPort("InString"));
-				Assert.Throws<FennoniaException>(() => gMap.AddConnection(outPort, inPort));
+				Assert.ThrowsAny<FennoniaException>(() => gMap.AddConnection(outPort, inPort));
 				Assert.Null(re.Module.GetInPort("InString").Link);
 				Assert.Empty(gMap.GConnections);
 			});

@@ -1,5 +1,5 @@
 // Stand-in for Jaldefen.Fennonia.OfficeWrapper.ExcelExporter, which filled an Excel workbook from a
-// grid through Office interop; Excel can't be had here. Compiled into MapEditor.exe. It writes the
+// grid through Office interop; Excel can't be had here. Part of the OfficeWrapper stand-in. It writes the
 // grid (header row, then the rows as shown) as a tab-separated file that a spreadsheet opens.
 using System.IO;
 using System.Windows.Forms;
