@@ -35,10 +35,10 @@ namespace Examples
 
             // The result keeps the input dimensions and writes to a separate array, so filtered
             // values never feed later pixels.
-            RegGrid2D res = new RegGrid2D(image.Width, image.Height);
+            RegGrid2D res = new RegGrid2D(image.Height, image.Width);
             UniformDataArray2D input = image.GetCellAttrs(typeof(ColorRGBA).Name);
             UniformDataArray2D output = new UniformDataArray2D(
-                typeof(ColorRGBA), image.Width, image.Height);
+                typeof(ColorRGBA), image.Height, image.Width);
             res.AddCellAttrs(typeof(ColorRGBA).Name, output);
 
             // Check the mask size.
@@ -81,7 +81,7 @@ namespace Examples
                             if (py < 0 || py >= image.Height) continue;
 
                             // Pixel value.
-                            inPixel = (ColorRGBA)input[px, py];
+                            inPixel = (ColorRGBA)input[py, px];
                             // Mask value.
                             val = (float)(Scalar)mask[x, y];
 
@@ -91,7 +91,7 @@ namespace Examples
                         }
 
                     // Set the output
-                    output[i, j] = new ColorRGBA(red, gre, blu);
+                    output[j, i] = new ColorRGBA(red, gre, blu);
                 }
             }
 

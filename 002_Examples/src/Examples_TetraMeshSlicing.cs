@@ -4,7 +4,6 @@ using System.Linq;
 using System.ComponentModel;
 using Jaldefen.Fennonia.Visualization;
 using Jaldefen.Fennonia.Core;
-using quat = Jaldefen.Fennonia.Numerics.Quaternion;
 using vec = Jaldefen.Fennonia.Numerics.VectorND;
 using System.Windows.Forms;
 

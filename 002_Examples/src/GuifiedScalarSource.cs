@@ -163,6 +163,11 @@ namespace Examples
 		/// </summary>
 		internal double number;
 		Scalar output;
+
+		public GuifiedScalarSource()
+		{
+			AddOutPort("output", typeof(Scalar));
+		}
 		
 		[CategoryAttribute("Module Setup"),
 		DescriptionAttribute("The value for output.")]
@@ -217,8 +222,7 @@ namespace Examples
 		
 		public override void Execute()
 		{
-			// output is never assigned in the shown code, so the base class must create it before
-			// Execute runs.
+			// Scalar is a value type, so output needs no creation; the constructor adds its port.
 			output.Value = number;
 			SetOutput("output", output);
 		}

@@ -1,9 +1,7 @@
 using System;
 using System.Drawing;
-using System.ComponentModel;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
-using Jaldefen.Fennonia.Utils;
 using System.Xml;
 
 namespace Examples

@@ -16,8 +16,8 @@ namespace Examples
             AddInPort("input", typeof(DataObject));
             // The output port does not exist until something is connected. Its type is decided by
             // these callbacks.
-            this.OnConnectEvent += new ConnectCallBack(OnConnect);
-            this.OnDisconnectEvent += new DisconnectCallBack(OnDisconnect);
+            this.PortConnecting += new PortConnectingEventHandler(OnConnect);
+            this.PortDisconnecting += new PortDisconnectingEventHandler(OnDisconnect);
         }
 
         // funkce volana po spojeni portu
@@ -53,7 +53,7 @@ namespace Examples
         }
 
         // funkce volana po odpojeni portu
-        private void OnDisconnect(object source, InPort portTo, out bool allowed)
+        private void OnDisconnect(object source, OutPort portFrom, InPort portTo, out bool allowed)
         {
             allowed = true;
             // Disconnecting removes the output port, and the next connection creates it again.

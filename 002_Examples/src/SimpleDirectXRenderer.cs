@@ -121,7 +121,7 @@ namespace Examples
             this.AddInPort("TriangleMesh", typeof(TriangleMesh), true, false);
 
             // The index output tells the upstream module which frame to produce next.
-            this.AddOutPort("MeshIndex", typeof(FennoniaInt), false);
+            this.AddOutPort("MeshIndex", typeof(Integer), false);
 
             // Starts unsignalled; Execute resets it before each run so a signal from a previous
             // run cannot release the wait early.
@@ -167,7 +167,7 @@ namespace Examples
                 for (int meshIndex = 0; meshIndex < meshCount; meshIndex++)
                 {
                     // set the requested mesh index on the out port
-                    this.SetOutput("MeshIndex", new FennoniaInt(meshIndex), false);
+                    this.SetOutput("MeshIndex", new Integer(meshIndex), false);
 
                     // get the input mesh
                     this.UpdateInput("TriangleMesh");

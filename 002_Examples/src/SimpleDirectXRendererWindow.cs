@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Drawing.Text;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
+using Matrix = Microsoft.DirectX.Matrix;
 
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Visualization;
@@ -123,8 +124,8 @@ namespace Examples
 					colors[index] = ((UnstrGrid)mesh).GetPointAttrs(colorAttrName);
 			}
 
-			// A "normals" point attribute is required: initBuffers reads it for every vertex.
-			normals[index] = ((UnstrGrid)mesh).GetPointAttrs("normals");
+			// A "Normal3D" point attribute is required: initBuffers reads it for every vertex.
+			normals[index] = ((UnstrGrid)mesh).GetPointAttrs("Normal3D");
 
 			initBuffers(index, bb);
 			// Setting a mesh makes it the one shown, and a non-negative currentMesh is what

@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Threading;
 
-using Microsoft.DirectX;
-using Microsoft.DirectX.Direct3D;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Visualization;
 using Jaldefen.Fennonia.Numerics;
@@ -123,7 +121,7 @@ namespace Examples
 			this.AddInPort("TriangleMesh", typeof(TriangleMesh), true, false);
 
 			// add outgoing ports
-			this.AddOutPort("MeshIndex", typeof(FennoniaInt), false);
+			this.AddOutPort("MeshIndex", typeof(Integer), false);
 
 			// initialize synchronization
 			this.windowDisplayed = new ManualResetEvent(false);
@@ -182,7 +180,7 @@ namespace Examples
 				for (int iMesh = 0; iMesh < this.meshCount; iMesh++)
 				{
 					// set the MeshIndex port to indicate which mesh we want to load
-					this.SetOutput("MeshIndex", new FennoniaInt(iMesh), false);
+					this.SetOutput("MeshIndex", new Integer(iMesh), false);
 					// Each frame is pulled by first writing its index to MeshIndex, mirroring how
 					// the composer requests frames.
 					this.UpdateInput("TriangleMesh");

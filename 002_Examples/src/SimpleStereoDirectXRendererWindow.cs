@@ -1,8 +1,5 @@
 using System;
 
-using Jaldefen.Fennonia.Numerics;
-using Jaldefen.Fennonia.Algorithms;
-using Jaldefen.Fennonia.IO;
 using Jaldefen.Fennonia.Visualization;
 
 using Microsoft.DirectX;
@@ -139,7 +136,7 @@ namespace Examples {
 					colors[index] = mesh.GetPointAttrs(colorAttrName);
 				}
 			}
-			normals[index] = mesh.GetPointAttrs("normals");
+			normals[index] = mesh.GetPointAttrs("Normal3D");
 			// initBuffers reads points, normals and colors at this index, so they must be assigned
 			// before this call.
 			initBuffers(index, meshBox);

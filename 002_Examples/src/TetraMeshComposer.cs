@@ -10,7 +10,7 @@ namespace Examples
 	[ModuleInfo("Brivirex Alrenor", "A module that composes a series of subsequent constant topology meshes into a tetrahedral mesh in hyperspace.", IconName = "tetraMeshComposer.ico")]
 	[PortInfo("Mesh", "A Mesh structure that represents one of input meshes for time frame specified by the Frame number port.")]
 	[PortInfo("TetraMesh", "A resulting tetrahedral mesh.")]
-	[PortInfo("Frame number", "FennoniaInt that specifies what frame is needed at the Mesh input port.")]
+	[PortInfo("Frame number", "Integer that specifies what frame is needed at the Mesh input port.")]
 	public class TetraMeshComposer : Module
 	{
 		/// <summary>
@@ -85,7 +85,7 @@ namespace Examples
 			// add ports
 			this.AddInPort("Mesh", typeof(Jaldefen.Fennonia.Visualization.Mesh), true, false);
 			this.AddOutPort("TetraMesh", typeof(UnstrGrid));
-			this.AddOutPort("Frame number", typeof(FennoniaInt), false);
+			this.AddOutPort("Frame number", typeof(Integer), false);
 		}
 
 		/// <summary>
@@ -104,7 +104,7 @@ namespace Examples
 				// Frames are requested by writing the wanted index to the "Frame number" port and
 				// then pulling "Mesh". Frame 0 supplies both the points and the triangle topology
 				// that every later frame reuses.
-				this.SetOutput("Frame number", new FennoniaInt(0), false);
+				this.SetOutput("Frame number", new Integer(0), false);
 				this.UpdateInput("Mesh");
 				Mesh mesh = (Mesh) this.GetInput("Mesh");
 				int pointCount = mesh.Points.Count;
@@ -201,7 +201,7 @@ namespace Examples
 
 				for (int iMesh = 1; iMesh < this.meshCount; iMesh++)
 				{
-					this.SetOutput("Frame number", new FennoniaInt(iMesh), false);
+					this.SetOutput("Frame number", new Integer(iMesh), false);
 					this.UpdateInput("Mesh");
 					mesh = (Mesh) this.GetInput("Mesh");
 					// fill in points
