@@ -119,8 +119,10 @@ namespace Examples
                         // lands in [0,1] while keeping the aspect ratio.
                         position[j] = (((IPoint)muh.Points[i])[j] - bbox.MinPoint[j]) / bbox.MaxDiag;
                     }
-                    // Each point is copied deeply so the input mesh's points stay unchanged.
-                    points[i] = muh.Points[i].DeepCopy();
+                    // Each point is copied deeply so the input mesh's points stay unchanged. The noise
+                    // goes into the copy, which is stored afterwards: a value-type point read back from
+                    // the array would be a new copy.
+                    IPoint newPoint = (IPoint)muh.Points[i].DeepCopy();
 
                     for (int j = 0; j < dimension; j++)
                     {
@@ -129,8 +131,9 @@ namespace Examples
                         {
                             sum += pN[k].getValueAt(position, j);
                         }
-                        ((IPoint)points[i])[j] += sum;
+                        newPoint[j] += sum;
                     }
+                    points[i] = (IDataObject)newPoint;
 
 
 
