@@ -201,7 +201,9 @@ namespace Examples
             double tz = plane[2] * plane[4] / m;
             double tw = plane[3] * plane[4] / m;
            
-            trans.SetTranslation(tx, ty, tz, tw);
+            // getPointIndex multiplies the point as a row vector (p * matrix), which reads the
+            // translation from row 4; SetTranslation would fill column 4, the divisor of that product.
+            trans[4, 0] = tx; trans[4, 1] = ty; trans[4, 2] = tz; trans[4, 3] = tw;
             // The translation is applied on the left of the combined rotation, so the order of the
             // factors matters.
             rot = trans * rot;
