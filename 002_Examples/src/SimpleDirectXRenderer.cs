@@ -143,7 +143,7 @@ namespace Examples
             windowDisplayed.Reset();
             windowThread.Start();
             // Blocks until the window thread has loaded every mesh and signalled, so Execute
-            // returns only once the scene is ready to show. If the loop throws anything but a
+            // returns only once the scene is shown. If the loop throws anything but a
             // thread abort, the event is never set and this wait does not return.
             windowDisplayed.WaitOne();
             this.RemoveRunningThread(windowThread);
@@ -188,11 +188,11 @@ namespace Examples
                 // use the module settings for help display
                 renderWindow.ShowHelp = showHelp;
 
-                // inform the main thread to continue execution
-                windowDisplayed.Set();
-
                 // show up the window
                 renderWindow.Show();
+
+                // inform the main thread to continue execution, once the window is open
+                windowDisplayed.Set();
             }
             catch (ThreadAbortException)
             {

@@ -195,8 +195,8 @@ namespace Examples
 				this.renderWindow.SetTransforms(mesh);
 				this.renderWindow.ShowHelp = this.showHelp;
 				//show the window
-				this.windowDisplayed.Set();
 				this.renderWindow.Show();
+				this.windowDisplayed.Set();
 			}
 			catch (ThreadAbortException) 
 			{
