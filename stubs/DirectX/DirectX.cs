@@ -96,7 +96,5 @@ namespace Microsoft.DirectX {
 	/// Base of the DirectX errors.
 	/// </summary>
 	public class DirectXException : Exception {
-		public DirectXException() {
-		}
 	}
 }
