@@ -121,7 +121,7 @@ namespace Examples
             this.AddInPort("TriangleMesh", typeof(TriangleMesh), true, false);
 
             // The index output tells the upstream module which frame to produce next.
-            this.AddOutPort("MeshIndex", typeof(FennoniaInt), false);
+            this.AddOutPort("MeshIndex", typeof(Integer), false);
 
             // Starts unsignalled; Execute resets it before each run so a signal from a previous
             // run cannot release the wait early.
@@ -143,7 +143,7 @@ namespace Examples
             windowDisplayed.Reset();
             windowThread.Start();
             // Blocks until the window thread has loaded every mesh and signalled, so Execute
-            // returns only once the scene is ready to show. If the loop throws anything but a
+            // returns only once the scene is shown. If the loop throws anything but a
             // thread abort, the event is never set and this wait does not return.
             windowDisplayed.WaitOne();
             this.RemoveRunningThread(windowThread);
@@ -167,7 +167,7 @@ namespace Examples
                 for (int meshIndex = 0; meshIndex < meshCount; meshIndex++)
                 {
                     // set the requested mesh index on the out port
-                    this.SetOutput("MeshIndex", new FennoniaInt(meshIndex), false);
+                    this.SetOutput("MeshIndex", new Integer(meshIndex), false);
 
                     // get the input mesh
                     this.UpdateInput("TriangleMesh");
@@ -188,11 +188,11 @@ namespace Examples
                 // use the module settings for help display
                 renderWindow.ShowHelp = showHelp;
 
-                // inform the main thread to continue execution
-                windowDisplayed.Set();
-
                 // show up the window
                 renderWindow.Show();
+
+                // inform the main thread to continue execution, once the window is open
+                windowDisplayed.Set();
             }
             catch (ThreadAbortException)
             {
