@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Jaldefen.Fennonia.Core;
@@ -144,6 +145,127 @@ namespace Jaldefen.Fennonia.Tests
 				Assert.Equal(3, gMap.Step);
 			}, output);
 			Assert.Equal(3, output.ToString().Split(new string[] { "Hello map" }, StringSplitOptions.None).Length - 1);
+		}
+		private static GModule Tile(GMap gMap, string name)
+		{
+			return gMap.FindModule(gMap.ModuleMap.GetModule(name));
+		}
+
+		[Fact]
+		public void CopiedModulesArePastedWithTheirLink()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Open(editor, HelloMap);
+				GModule src = Tile(gMap, "src"), re = Tile(gMap, "re");
+				gMap.SelectedGroup.SelectModule(src);
+				gMap.SelectedGroup.SelectModule(re);
+				gMap.SelectedGroup.SelectConnection(((GInPort)re.FindPort(re.Module.GetInPort("InString"))).Link);
+				MapCopy copy = gMap.SelectedGroup.Copy();
+
+				gMap.SelectedGroup.Paste(copy);
+				Assert.Equal(5, gMap.ModuleMap.Modules.Count);
+				Assert.Equal(2, gMap.SelectedGroup.GetModules.Count);
+				Core.Module pastedSrc = null, pastedRe = null;
+				foreach (GModule gm in gMap.SelectedGroup.GetModules)
+					if (gm.Module is StringSource) pastedSrc = gm.Module; else pastedRe = gm.Module;
+				Assert.NotEqual("src", pastedSrc.Name);
+				Assert.Same(pastedSrc.GetOutPort("String"), pastedRe.GetInPort("InString").Link);
+				Assert.Equal(3, gMap.GConnections.Count);
+			});
+		}
+
+		[Fact]
+		public void CutModulesLeaveTheMapAndPasteIntoAnother()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Open(editor, HelloMap);
+				gMap.SelectedGroup.SelectAll();
+				MapCopy copy = gMap.SelectedGroup.Cut();
+				Assert.Empty(gMap.ModuleMap.Modules);
+				Assert.Empty(gMap.GConnections);
+
+				GMap other = new GMap(editor);
+				other.SelectedGroup.Paste(copy);
+				Assert.Equal(3, other.ModuleMap.Modules.Count);
+				Assert.Same(other.ModuleMap.GetModule("re").GetOutPort("OutString"),
+					other.ModuleMap.GetModule("print").GetInPort("input").Link);
+			});
+		}
+
+		[Fact]
+		public void GroupIsSavedAndAddedFromItsFile()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Open(editor, HelloMap);
+				gMap.SelectedGroup.SelectModule(Tile(gMap, "src"));
+				gMap.SelectedGroup.SelectModule(Tile(gMap, "re"));
+				gMap.SelectedGroup.CreateGroup();
+				ModuleGroup group = gMap.ModuleMap.Modules.OfType<ModuleGroup>().Single();
+				Assert.Equal(2, group.Modules.Count);
+
+				string file = TempFile();
+				group.Category = "Tests";
+				Assert.True(group.SaveToXml(file, "Greeting"));
+				GMap other = new GMap(editor);
+				GModule added = other.AddModuleGroup("Greeting", file);
+				ModuleGroup loaded = (ModuleGroup)added.Module;
+				Assert.Equal(2, loaded.Modules.Count);
+				Assert.Equal("Tests", loaded.Category);
+				Assert.Contains(added.Controls.Cast<System.Windows.Forms.Control>(), c => c is GOutPort);
+			});
+		}
+
+		[Fact]
+		public void ExperimentLogIsRestoredFromItsXml()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Open(editor, HelloMap);
+				ExperimentLog log = new ExperimentLog();
+				log.NewExperiment();
+				log.WriteLog(gMap.ModuleMap.GetModule("re"), "pattern", "world");
+				log.NewExperiment();
+				log.WriteLog(gMap.ModuleMap.GetModule("re"), "pattern", "map");
+				string file = TempFile();
+				log.ExportXML(file);
+
+				ExperimentLog restored = new ExperimentLog();
+				restored.ImportXML(file);
+				Assert.Equal(2, restored.Experiments.Count);
+				Assert.Contains("map", File.ReadAllText(file));
+			});
+		}
+
+		[Fact]
+		public void SettingsAreKeptAcrossStarts()
+		{
+			lock (consoleLock)
+			{
+				MEConfig config = new MEConfig();
+				config.LastMapDir = "/tmp/maps";
+				foreach (string map in new string[] { "a", "b", "c", "d", "e", "b", "f" })
+					config.InsertMapIntoHistory(map);
+				config.OpenFiles = new string[] { "/tmp/maps/one.xml" };
+				config.SetWindowDisplay(MEConfig.OUTPUT, false);
+				config.SetWindowPosition(MEConfig.OUTPUT, new System.Drawing.Point(12, 34));
+				config.SetWindowSize(MEConfig.OUTPUT, new System.Drawing.Size(300, 200));
+				config.RemoveNodeFromExpandedNodes("");
+				config.InsertNodetoExpandedNodes("Groups");
+
+				MEConfig next = new MEConfig();
+				Assert.Equal("/tmp/maps", next.LastMapDir);
+				Assert.Equal(new string[] { "c", "d", "e", "b", "f" }, next.HistoryOpenedMaps);
+				Assert.Equal(new string[] { "/tmp/maps/one.xml" }, next.OpenFiles);
+				Assert.False(next.IsWindowDiplayed(MEConfig.OUTPUT, true));
+				Assert.Equal(new System.Drawing.Point(12, 34), next.GetWindowPosition(MEConfig.OUTPUT, System.Drawing.Point.Empty));
+				Assert.Equal(new System.Drawing.Size(300, 200), next.GetWindowSize(MEConfig.OUTPUT, System.Drawing.Size.Empty));
+
+				next.InsertNodetoExpandedNodes("Groups/Tests");
+				Assert.Equal(new string[] { "Groups", "Groups/Tests" }, new MEConfig().GetExpandedNodes(MEConfig.EXPANDED_NODES, null));
+			}
 		}
 	}
 }

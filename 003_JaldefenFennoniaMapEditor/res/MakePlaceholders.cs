@@ -63,8 +63,6 @@ class MakePlaceholders
 			Blank(11, 11, Color.Gray, PixelFormat.Format24bppRgb).Save(ed + p + ".bmp", ImageFormat.Bmp);
 		ImageListResource(ed + "GContent.resources", 3);
 		ImageListResource(ed + "TextConsole.resources", 4);
-		using (ResourceWriter w = new ResourceWriter(ed + "DialogAbout.resources"))
-			w.AddResource("picture.Image", Blank(32, 32, Color.White, PixelFormat.Format24bppRgb));
 		Icon32(core + "fennonia_module.ico");
 		Icon32(core + "fennonia_group.ico");
 	}

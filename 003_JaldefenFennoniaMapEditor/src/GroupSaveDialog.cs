@@ -52,7 +52,7 @@ namespace Jaldefen.Fennonia.MapEditor
 			AddRow("Category:", this.category, 2);
 			AddRow("Description:", this.description, 3);
 			this.description.Multiline = true;
-			this.description.Height = 60;
+			this.description.Height = 44;
 			AddRow("File:", this.file, 5);
 			this.file.Width = 220;
 			// 

@@ -69,8 +69,11 @@ namespace Jaldefen.Fennonia.MapEditor
 			else 
 				lastMapDir = arrLastMapDirs[0]; // only one last is enough
             
-			if (GetItems(EXPANDED_NODES) == null)
+			string[] nodes = GetItems(EXPANDED_NODES);
+			if (nodes == null)
 				expandedNodes = new List<string>();
+			else
+				expandedNodes = new List<string>(nodes);
 			
 		}
 

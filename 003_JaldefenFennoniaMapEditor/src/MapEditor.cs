@@ -12,7 +12,7 @@ namespace Jaldefen.Fennonia.MapEditor
 {
 	/// <summary>
 	/// Main window of the editor: an MDI container of the maps (GMap) with the menus, the toolbar, the
-	/// status strip and the tool windows (module view, output and debug consoles).
+	/// status strip and the tool windows (module view, output and debug consoles, experiment log, memory view).
 	/// </summary>
 	public class MapEditor : Form
 	{
@@ -27,7 +27,11 @@ namespace Jaldefen.Fennonia.MapEditor
 		private ModuleView moduleView;
 		private TextConsole output;
 		private TextConsole debug;
+		private ExperimentLogView experimentLogView;
+		private MemoryView memoryView;
 		private string[] args;
+		private MapCopy clipboard;
+		private bool clipboardFull = false;
 
 		private bool snapToGrid = true;
 		private bool alignToNeighbour = false;
@@ -46,16 +50,40 @@ namespace Jaldefen.Fennonia.MapEditor
 		private ToolStripMenuItem itemSave;
 		private ToolStripMenuItem itemSaveAs;
 		private ToolStripMenuItem itemClose;
+		private ToolStripMenuItem itemRecent;
 		private ToolStripMenuItem itemExit;
+		private ToolStripMenuItem menuEdit;
+		private ToolStripMenuItem itemCut;
+		private ToolStripMenuItem itemCopy;
+		private ToolStripMenuItem itemPaste;
+		private ToolStripMenuItem itemDelete;
+		private ToolStripMenuItem itemSelectAll;
+		private ToolStripMenuItem itemRotate;
+		private ToolStripMenuItem itemGroup;
+		private ToolStripMenuItem itemUngroup;
 		private ToolStripMenuItem menuRun;
 		private ToolStripMenuItem itemStart;
 		private ToolStripMenuItem itemStop;
 		private ToolStripMenuItem itemCatchExceptions;
+		private ToolStripMenuItem itemAutoExperimentIncrement;
 		private ToolStripMenuItem menuView;
 		private ToolStripMenuItem itemModuleView;
 		private ToolStripMenuItem itemOutput;
 		private ToolStripMenuItem itemDebug;
+		private ToolStripMenuItem itemExperimentLog;
+		private ToolStripMenuItem itemMemory;
+		private ToolStripMenuItem itemMapLevels;
+		private ToolStripMenuItem itemShowStatusChange;
+		private ToolStripMenuItem itemLineAntialiasing;
+		private ToolStripMenuItem menuOptions;
+		private ToolStripMenuItem itemSnapToGrid;
+		private ToolStripMenuItem itemAlignToNeighbour;
+		private ToolStripMenuItem itemAlignToNearPoint;
+		private ToolStripMenuItem itemMoveAdjacentControlPoints;
+		private ToolStripMenuItem itemLibraryPaths;
 		private ToolStripMenuItem menuWindow;
+		private ToolStripMenuItem menuHelp;
+		private ToolStripMenuItem itemAbout;
 
 		private ToolStrip toolStrip;
 		private ToolStripButton buttonNew;
@@ -116,16 +144,40 @@ namespace Jaldefen.Fennonia.MapEditor
 			this.itemSave = new ToolStripMenuItem("&Save", null, new EventHandler(this.itemSave_Click), Keys.Control | Keys.S);
 			this.itemSaveAs = new ToolStripMenuItem("Save &As...", null, new EventHandler(this.itemSaveAs_Click));
 			this.itemClose = new ToolStripMenuItem("&Close", null, new EventHandler(this.itemClose_Click), Keys.Control | Keys.F4);
+			this.itemRecent = new ToolStripMenuItem("&Recent Maps");
 			this.itemExit = new ToolStripMenuItem("E&xit", null, new EventHandler(this.itemExit_Click));
+			this.menuEdit = new ToolStripMenuItem("&Edit");
+			this.itemCut = new ToolStripMenuItem("Cu&t", null, new EventHandler(this.itemCut_Click), Keys.Control | Keys.X);
+			this.itemCopy = new ToolStripMenuItem("&Copy", null, new EventHandler(this.itemCopy_Click), Keys.Control | Keys.C);
+			this.itemPaste = new ToolStripMenuItem("&Paste", null, new EventHandler(this.itemPaste_Click), Keys.Control | Keys.V);
+			this.itemDelete = new ToolStripMenuItem("&Delete", null, new EventHandler(this.itemDelete_Click));
+			this.itemSelectAll = new ToolStripMenuItem("Select &All", null, new EventHandler(this.itemSelectAll_Click), Keys.Control | Keys.A);
+			this.itemRotate = new ToolStripMenuItem("&Rotate", null, new EventHandler(this.itemRotate_Click), Keys.Control | Keys.R);
+			this.itemGroup = new ToolStripMenuItem("&Group", null, new EventHandler(this.itemGroup_Click), Keys.Control | Keys.G);
+			this.itemUngroup = new ToolStripMenuItem("&Ungroup", null, new EventHandler(this.itemUngroup_Click));
 			this.menuRun = new ToolStripMenuItem("&Run");
 			this.itemStart = new ToolStripMenuItem("&Start", null, new EventHandler(this.itemStart_Click), Keys.F5);
 			this.itemStop = new ToolStripMenuItem("S&top", null, new EventHandler(this.itemStop_Click), Keys.Shift | Keys.F5);
 			this.itemCatchExceptions = new ToolStripMenuItem("&Catch Exceptions");
+			this.itemAutoExperimentIncrement = new ToolStripMenuItem("&Auto Experiment Increment", null, new EventHandler(this.itemOption_Click));
 			this.menuView = new ToolStripMenuItem("&View");
 			this.itemModuleView = new ToolStripMenuItem("&Modules", null, new EventHandler(this.itemToolWindow_Click));
 			this.itemOutput = new ToolStripMenuItem("&Output", null, new EventHandler(this.itemToolWindow_Click));
 			this.itemDebug = new ToolStripMenuItem("&Debug", null, new EventHandler(this.itemToolWindow_Click));
+			this.itemExperimentLog = new ToolStripMenuItem("&Experiment Log", null, new EventHandler(this.itemExperimentLog_Click));
+			this.itemMemory = new ToolStripMenuItem("M&emory", null, new EventHandler(this.itemMemory_Click));
+			this.itemMapLevels = new ToolStripMenuItem("Map &Levels", null, new EventHandler(this.itemMapLevels_Click));
+			this.itemShowStatusChange = new ToolStripMenuItem("Show &State Changes", null, new EventHandler(this.itemOption_Click));
+			this.itemLineAntialiasing = new ToolStripMenuItem("Line &Antialiasing", null, new EventHandler(this.itemOption_Click));
+			this.menuOptions = new ToolStripMenuItem("&Options");
+			this.itemSnapToGrid = new ToolStripMenuItem("&Snap to Grid", null, new EventHandler(this.itemOption_Click));
+			this.itemAlignToNeighbour = new ToolStripMenuItem("Align to &Neighbour", null, new EventHandler(this.itemOption_Click));
+			this.itemAlignToNearPoint = new ToolStripMenuItem("Align to Near &Point", null, new EventHandler(this.itemOption_Click));
+			this.itemMoveAdjacentControlPoints = new ToolStripMenuItem("&Move Adjacent Control Points", null, new EventHandler(this.itemOption_Click));
+			this.itemLibraryPaths = new ToolStripMenuItem("&Library Paths...", null, new EventHandler(this.itemLibraryPaths_Click));
 			this.menuWindow = new ToolStripMenuItem("&Window");
+			this.menuHelp = new ToolStripMenuItem("&Help");
+			this.itemAbout = new ToolStripMenuItem("&About", null, new EventHandler(this.itemAbout_Click));
 			this.toolStrip = new ToolStrip();
 			this.buttonNew = new ToolStripButton("New", null, new EventHandler(this.itemNew_Click));
 			this.buttonOpen = new ToolStripButton("Open", null, new EventHandler(this.itemOpen_Click));
@@ -146,17 +198,35 @@ namespace Jaldefen.Fennonia.MapEditor
 			// 
 			// menuStrip
 			// 
+			this.itemRecent.DropDownItems.Add(new ToolStripSeparator());
+			this.itemRecent.DropDownOpening += new EventHandler(this.itemRecent_DropDownOpening);
 			this.menuFile.DropDownItems.AddRange(new ToolStripItem[] {
 				this.itemNew, this.itemOpen, this.itemSave, this.itemSaveAs, this.itemClose,
-				new ToolStripSeparator(), this.itemExit });
+				new ToolStripSeparator(), this.itemRecent, new ToolStripSeparator(), this.itemExit });
+			this.menuEdit.DropDownItems.AddRange(new ToolStripItem[] {
+				this.itemCut, this.itemCopy, this.itemPaste, this.itemDelete, new ToolStripSeparator(),
+				this.itemSelectAll, this.itemRotate, new ToolStripSeparator(), this.itemGroup, this.itemUngroup });
 			this.itemCatchExceptions.Checked = true;
 			this.itemCatchExceptions.CheckOnClick = true;
+			this.itemAutoExperimentIncrement.Checked = autoExperimentIncrement;
 			this.menuRun.DropDownItems.AddRange(new ToolStripItem[] {
-				this.itemStart, this.itemStop, new ToolStripSeparator(), this.itemCatchExceptions });
+				this.itemStart, this.itemStop, new ToolStripSeparator(), this.itemCatchExceptions,
+				this.itemAutoExperimentIncrement });
+			this.itemShowStatusChange.Checked = showStatusChange;
+			this.itemLineAntialiasing.Checked = lineAntialiasing;
 			this.menuView.DropDownItems.AddRange(new ToolStripItem[] {
-				this.itemModuleView, this.itemOutput, this.itemDebug });
+				this.itemModuleView, this.itemOutput, this.itemDebug, this.itemExperimentLog, this.itemMemory,
+				new ToolStripSeparator(), this.itemMapLevels, this.itemShowStatusChange, this.itemLineAntialiasing });
+			this.itemSnapToGrid.Checked = snapToGrid;
+			this.itemAlignToNeighbour.Checked = alignToNeighbour;
+			this.itemAlignToNearPoint.Checked = alignToNearPoint;
+			this.itemMoveAdjacentControlPoints.Checked = moveAdjancetControlPoints;
+			this.menuOptions.DropDownItems.AddRange(new ToolStripItem[] {
+				this.itemSnapToGrid, this.itemAlignToNeighbour, this.itemAlignToNearPoint,
+				this.itemMoveAdjacentControlPoints, new ToolStripSeparator(), this.itemLibraryPaths });
+			this.menuHelp.DropDownItems.Add(this.itemAbout);
 			this.menuStrip.Items.AddRange(new ToolStripItem[] {
-				this.menuFile, this.menuRun, this.menuView, this.menuWindow });
+				this.menuFile, this.menuEdit, this.menuRun, this.menuView, this.menuOptions, this.menuWindow, this.menuHelp });
 			this.menuStrip.MdiWindowListItem = this.menuWindow;
 			this.menuStrip.Name = "menuStrip";
 			// 
@@ -224,6 +294,9 @@ namespace Jaldefen.Fennonia.MapEditor
 			ShowToolWindow(moduleView, itemModuleView, MEConfig.MODULE_VIEW, new Point(Right - 214, Top + 80), new Size(200, 420), true);
 			ShowToolWindow(output, itemOutput, MEConfig.OUTPUT, new Point(Left + 4, Bottom - 210), new Size(600, 200), true);
 			ShowToolWindow(debug, itemDebug, MEConfig.DEBUG, new Point(Left + 608, Bottom - 210), new Size(380, 200), false);
+			// the maps open at the last end, then the ones given
+			foreach (string file in meConfig.OpenFiles)
+				if (File.Exists(file)) OpenMap(file);
 			foreach (string file in args)
 				OpenMap(Path.GetFullPath(file));
 		}
@@ -249,6 +322,9 @@ namespace Jaldefen.Fennonia.MapEditor
 		protected override void OnClosing(CancelEventArgs e)
 		{
 			cancelClose = false;
+			System.Collections.Generic.List<string> openFiles = new System.Collections.Generic.List<string>();
+			foreach (Form child in MdiChildren)
+				if (((GMap)child).FileName != null) openFiles.Add(((GMap)child).FileName);
 			foreach (Form child in MdiChildren)
 			{
 				child.Close();
@@ -258,6 +334,7 @@ namespace Jaldefen.Fennonia.MapEditor
 					return;
 				}
 			}
+			meConfig.OpenFiles = openFiles.ToArray();
 			base.OnClosing(e);
 		}
 
@@ -370,6 +447,24 @@ namespace Jaldefen.Fennonia.MapEditor
 			cancelClose = true;
 		}
 
+		/// <summary>
+		/// Lists the maps last opened or saved, newest first.
+		/// </summary>
+		private void itemRecent_DropDownOpening(object sender, EventArgs e)
+		{
+			itemRecent.DropDownItems.Clear();
+			string[] history = meConfig.HistoryOpenedMaps;
+			for (int i = history.Length - 1; i >= 0; i--)
+				itemRecent.DropDownItems.Add(history[i], null, new EventHandler(this.itemRecentMap_Click));
+			if (history.Length == 0)
+				itemRecent.DropDownItems.Add("(none)").Enabled = false;
+		}
+
+		private void itemRecentMap_Click(object sender, EventArgs e)
+		{
+			OpenMap(((ToolStripItem)sender).Text);
+		}
+
 		private void itemClose_Click(object sender, EventArgs e)
 		{
 			if (ActiveMdiChild != null) ActiveMdiChild.Close();
@@ -382,6 +477,84 @@ namespace Jaldefen.Fennonia.MapEditor
 
 		#endregion
 
+		#region Edit
+
+		/// <summary>
+		/// The active map, unless none is open or it runs.
+		/// </summary>
+		private GMap EditedMap
+		{
+			get
+			{
+				GMap gMap = ActiveMdiChild as GMap;
+				return gMap == null || gMap.Blocked ? null : gMap;
+			}
+		}
+
+		private void itemCut_Click(object sender, EventArgs e)
+		{
+			GMap gMap = EditedMap;
+			if (gMap == null) return;
+			clipboard = gMap.SelectedGroup.Cut();
+			clipboardFull = true;
+			gMap.Refresh();
+		}
+
+		private void itemCopy_Click(object sender, EventArgs e)
+		{
+			GMap gMap = EditedMap;
+			if (gMap == null) return;
+			clipboard = gMap.SelectedGroup.Copy();
+			clipboardFull = true;
+			ActivateMapItems(true, gMap.MapSave);
+		}
+
+		private void itemPaste_Click(object sender, EventArgs e)
+		{
+			GMap gMap = EditedMap;
+			if (gMap == null || !clipboardFull) return;
+			gMap.SelectedGroup.Paste(clipboard);
+		}
+
+		private void itemDelete_Click(object sender, EventArgs e)
+		{
+			GMap gMap = EditedMap;
+			if (gMap == null) return;
+			gMap.SelectedGroup.Remove();
+		}
+
+		private void itemSelectAll_Click(object sender, EventArgs e)
+		{
+			GMap gMap = EditedMap;
+			if (gMap == null) return;
+			gMap.SelectedGroup.UnselectAll();
+			gMap.SelectedGroup.SelectAll();
+			gMap.Refresh();
+		}
+
+		private void itemRotate_Click(object sender, EventArgs e)
+		{
+			GMap gMap = EditedMap;
+			if (gMap == null) return;
+			gMap.SelectedGroup.Rotate();
+		}
+
+		private void itemGroup_Click(object sender, EventArgs e)
+		{
+			GMap gMap = EditedMap;
+			if (gMap == null) return;
+			gMap.SelectedGroup.CreateGroup();
+		}
+
+		private void itemUngroup_Click(object sender, EventArgs e)
+		{
+			GMap gMap = EditedMap;
+			if (gMap == null) return;
+			gMap.SelectedGroup.DisposeGroup();
+		}
+
+		#endregion
+
 		#region Run
 
 		private void itemStart_Click(object sender, EventArgs e)
@@ -389,6 +562,7 @@ namespace Jaldefen.Fennonia.MapEditor
 			GMap gMap = ActiveMdiChild as GMap;
 			if (gMap == null || gMap.State != MapState.Idle) return;
 			gMap.CatchExceptions = itemCatchExceptions.Checked;
+			gMap.ShowMapLevel = false;
 			stepLabel.Text = "";
 			progressBar.Value = 0;
 			gMap.Start(false, false);
@@ -490,6 +664,108 @@ namespace Jaldefen.Fennonia.MapEditor
 			meConfig.SetWindowDisplay(name, item.Checked);
 		}
 
+		private void itemExperimentLog_Click(object sender, EventArgs e)
+		{
+			if (experimentLogView == null)
+			{
+				experimentLogView = new ExperimentLogView();
+				experimentLogView.Owner = this;
+			}
+			experimentLogView.Show();
+			experimentLogView.Activate();
+		}
+
+		/// <summary>
+		/// The memory view is made anew once it was closed.
+		/// </summary>
+		private void itemMemory_Click(object sender, EventArgs e)
+		{
+			if (memoryView == null || memoryView.IsDisposed)
+			{
+				memoryView = new MemoryView();
+				memoryView.Owner = this;
+			}
+			memoryView.Show();
+			memoryView.Activate();
+		}
+
+		/// <summary>
+		/// Shows or hides the levels of the active map's modules, marked anew when shown.
+		/// </summary>
+		private void itemMapLevels_Click(object sender, EventArgs e)
+		{
+			GMap gMap = ActiveMdiChild as GMap;
+			if (gMap == null) return;
+			if (!gMap.ShowMapLevel) gMap.MarkModulesLvl();
+			gMap.ShowMapLevel = !gMap.ShowMapLevel;
+		}
+
+		/// <summary>
+		/// Switches the option of the clicked menu item.
+		/// </summary>
+		private void itemOption_Click(object sender, EventArgs e)
+		{
+			ToolStripMenuItem item = (ToolStripMenuItem)sender;
+			item.Checked = !item.Checked;
+			if (item == itemSnapToGrid) snapToGrid = item.Checked;
+			else if (item == itemAlignToNeighbour) alignToNeighbour = item.Checked;
+			else if (item == itemAlignToNearPoint) alignToNearPoint = item.Checked;
+			else if (item == itemMoveAdjacentControlPoints) moveAdjancetControlPoints = item.Checked;
+			else if (item == itemShowStatusChange) showStatusChange = item.Checked;
+			else if (item == itemAutoExperimentIncrement) autoExperimentIncrement = item.Checked;
+			else if (item == itemLineAntialiasing)
+			{
+				lineAntialiasing = item.Checked;
+				foreach (Form child in MdiChildren) child.Refresh();
+			}
+		}
+
+		/// <summary>
+		/// Edits the library paths, one a line, and reads the module libraries again.
+		/// </summary>
+		private void itemLibraryPaths_Click(object sender, EventArgs e)
+		{
+			Form dialog = new Form();
+			TextBox paths = new TextBox();
+			Button ok = new Button();
+			Button cancel = new Button();
+			paths.Multiline = true;
+			paths.ScrollBars = ScrollBars.Both;
+			paths.WordWrap = false;
+			paths.Bounds = new Rectangle(8, 8, 384, 120);
+			paths.Lines = meConfig.LibPaths;
+			ok.Text = "OK";
+			ok.DialogResult = DialogResult.OK;
+			ok.Bounds = new Rectangle(236, 136, 75, 23);
+			cancel.Text = "Cancel";
+			cancel.DialogResult = DialogResult.Cancel;
+			cancel.Bounds = new Rectangle(317, 136, 75, 23);
+			dialog.Text = "Library Paths";
+			dialog.ClientSize = new Size(400, 167);
+			dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
+			dialog.StartPosition = FormStartPosition.CenterParent;
+			dialog.MaximizeBox = dialog.MinimizeBox = false;
+			dialog.ShowInTaskbar = false;
+			dialog.CancelButton = cancel;
+			dialog.Controls.AddRange(new Control[] { paths, ok, cancel });
+			if (dialog.ShowDialog(this) == DialogResult.OK)
+			{
+				System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>();
+				foreach (string line in paths.Lines)
+					if (line.Trim() != "") lines.Add(line.Trim());
+				meConfig.LibPaths = lines.ToArray();
+				moduleView.LoadLibraries();
+			}
+			dialog.Dispose();
+		}
+
+		private void itemAbout_Click(object sender, EventArgs e)
+		{
+			AboutBox about = new AboutBox();
+			about.ShowDialog(this);
+			about.Dispose();
+		}
+
 		#endregion
 
 		#region Called by the maps
@@ -502,6 +778,9 @@ namespace Jaldefen.Fennonia.MapEditor
 			itemSave.Enabled = buttonSave.Enabled = map && saved;
 			itemSaveAs.Enabled = map;
 			itemClose.Enabled = map;
+			itemPaste.Enabled = map && clipboardFull;
+			itemSelectAll.Enabled = map;
+			itemMapLevels.Enabled = map;
 			GMap gMap = ActiveMdiChild as GMap;
 			if (!map)
 				ActivateRunItems(GUIState.NoMap);
@@ -518,6 +797,9 @@ namespace Jaldefen.Fennonia.MapEditor
 		/// </summary>
 		internal void ActivateEditItems(bool enabled, ModuleItems items)
 		{
+			itemCut.Enabled = itemCopy.Enabled = itemDelete.Enabled = enabled;
+			itemRotate.Enabled = itemGroup.Enabled = enabled && items != ModuleItems.None;
+			itemUngroup.Enabled = enabled && items == ModuleItems.ModuleGroup;
 		}
 
 		protected override void OnMdiChildActivate(EventArgs e)
