@@ -244,27 +244,37 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			lock (consoleLock)
 			{
-				MEConfig config = new MEConfig();
-				config.LastMapDir = "/tmp/maps";
-				foreach (string map in new string[] { "a", "b", "c", "d", "e", "b", "f" })
-					config.InsertMapIntoHistory(map);
-				config.OpenFiles = new string[] { "/tmp/maps/one.xml" };
-				config.SetWindowDisplay(MEConfig.OUTPUT, false);
-				config.SetWindowPosition(MEConfig.OUTPUT, new System.Drawing.Point(12, 34));
-				config.SetWindowSize(MEConfig.OUTPUT, new System.Drawing.Size(300, 200));
-				config.RemoveNodeFromExpandedNodes("");
-				config.InsertNodetoExpandedNodes("Groups");
+				// the editor's own settings file, put back afterwards
+				string file = typeof(MEConfig).Assembly.Location + ".config";
+				string kept = File.Exists(file) ? File.ReadAllText(file) : null;
+				try
+				{
+					MEConfig config = new MEConfig();
+					config.LastMapDir = "/tmp/maps";
+					foreach (string map in new string[] { "a", "b", "c", "d", "e", "b", "f" })
+						config.InsertMapIntoHistory(map);
+					config.OpenFiles = new string[] { "/tmp/maps/one.xml" };
+					config.SetWindowDisplay(MEConfig.OUTPUT, false);
+					config.SetWindowPosition(MEConfig.OUTPUT, new System.Drawing.Point(12, 34));
+					config.SetWindowSize(MEConfig.OUTPUT, new System.Drawing.Size(300, 200));
+					config.RemoveNodeFromExpandedNodes("");
+					config.InsertNodetoExpandedNodes("Groups");
 
-				MEConfig next = new MEConfig();
-				Assert.Equal("/tmp/maps", next.LastMapDir);
-				Assert.Equal(new string[] { "c", "d", "e", "b", "f" }, next.HistoryOpenedMaps);
-				Assert.Equal(new string[] { "/tmp/maps/one.xml" }, next.OpenFiles);
-				Assert.False(next.IsWindowDiplayed(MEConfig.OUTPUT, true));
-				Assert.Equal(new System.Drawing.Point(12, 34), next.GetWindowPosition(MEConfig.OUTPUT, System.Drawing.Point.Empty));
-				Assert.Equal(new System.Drawing.Size(300, 200), next.GetWindowSize(MEConfig.OUTPUT, System.Drawing.Size.Empty));
+					MEConfig next = new MEConfig();
+					Assert.Equal("/tmp/maps", next.LastMapDir);
+					Assert.Equal(new string[] { "c", "d", "e", "b", "f" }, next.HistoryOpenedMaps);
+					Assert.Equal(new string[] { "/tmp/maps/one.xml" }, next.OpenFiles);
+					Assert.False(next.IsWindowDiplayed(MEConfig.OUTPUT, true));
+					Assert.Equal(new System.Drawing.Point(12, 34), next.GetWindowPosition(MEConfig.OUTPUT, System.Drawing.Point.Empty));
+					Assert.Equal(new System.Drawing.Size(300, 200), next.GetWindowSize(MEConfig.OUTPUT, System.Drawing.Size.Empty));
 
-				next.InsertNodetoExpandedNodes("Groups/Tests");
-				Assert.Equal(new string[] { "Groups", "Groups/Tests" }, new MEConfig().GetExpandedNodes(MEConfig.EXPANDED_NODES, null));
+					next.InsertNodetoExpandedNodes("Groups/Tests");
+					Assert.Equal(new string[] { "Groups", "Groups/Tests" }, new MEConfig().GetExpandedNodes(MEConfig.EXPANDED_NODES, null));
+				}
+				finally
+				{
+					if (kept != null) File.WriteAllText(file, kept); else File.Delete(file);
+				}
 			}
 		}
 	}

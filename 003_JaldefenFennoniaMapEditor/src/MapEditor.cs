@@ -338,6 +338,16 @@ namespace Jaldefen.Fennonia.MapEditor
 			base.OnClosing(e);
 		}
 
+		/// <summary>
+		/// The consoles dispose through their window's thread, so they go while it still runs.
+		/// </summary>
+		protected override void OnClosed(EventArgs e)
+		{
+			output.Dispose();
+			debug.Dispose();
+			base.OnClosed(e);
+		}
+
 		#endregion
 
 		#region File
