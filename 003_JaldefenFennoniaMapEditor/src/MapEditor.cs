@@ -295,10 +295,13 @@ namespace Jaldefen.Fennonia.MapEditor
 			ShowToolWindow(output, itemOutput, MEConfig.OUTPUT, new Point(Left + 4, Bottom - 210), new Size(600, 200), true);
 			ShowToolWindow(debug, itemDebug, MEConfig.DEBUG, new Point(Left + 608, Bottom - 210), new Size(380, 200), false);
 			// the maps open at the last end, then the ones given
+			System.Collections.Generic.List<string> files = new System.Collections.Generic.List<string>();
 			foreach (string file in meConfig.OpenFiles)
-				if (File.Exists(file)) OpenMap(file);
+				if (File.Exists(file)) files.Add(file);
 			foreach (string file in args)
-				OpenMap(Path.GetFullPath(file));
+				if (!files.Contains(Path.GetFullPath(file))) files.Add(Path.GetFullPath(file));
+			foreach (string file in files)
+				OpenMap(file);
 		}
 
 		/// <summary>
@@ -506,7 +509,7 @@ namespace Jaldefen.Fennonia.MapEditor
 			GMap gMap = EditedMap;
 			if (gMap == null) return;
 			clipboard = gMap.SelectedGroup.Cut();
-			clipboardFull = true;
+			clipboardFull = itemPaste.Enabled = true;
 			gMap.Refresh();
 		}
 
@@ -515,8 +518,7 @@ namespace Jaldefen.Fennonia.MapEditor
 			GMap gMap = EditedMap;
 			if (gMap == null) return;
 			clipboard = gMap.SelectedGroup.Copy();
-			clipboardFull = true;
-			ActivateMapItems(true, gMap.MapSave);
+			clipboardFull = itemPaste.Enabled = true;
 		}
 
 		private void itemPaste_Click(object sender, EventArgs e)
