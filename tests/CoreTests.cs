@@ -76,5 +76,18 @@ namespace Jaldefen.Fennonia.Tests
 			map.GetModule("copy").ReadConfig(config);
 			Assert.Equal("a b", map.GetModule("copy").GetType().GetProperty("MatchPattern").GetValue(map.GetModule("copy"), null));
 		}
+
+		[Fact]
+		public void UnknownModuleTypeIsReplacedOrSkippedByTheHandlers()
+		{
+			string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "fennonia-unknown-" + Guid.NewGuid().ToString("N") + ".xml");
+			System.IO.File.WriteAllText(file, "<modulemap>" + Libs + "<modules><mod name='a' type='NoSuchSource'/><mod name='b' type='NoSuchPrinter'/></modules></modulemap>");
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "</modulemap>");
+			map.FindModuleEvent += delegate(string typeName) { return typeName == "NoSuchSource" ? "Jaldefen.Fennonia.Strings.StringSource" : null; };
+			map.ModuleNotFoundEvent += delegate(string moduleName, string typeName) { return true; };
+			map.LoadFromXML(file);
+			Assert.Equal("StringSource", map.GetModule("a").GetType().Name);
+			Assert.False(map.ContainsModule("b"));
+		}
 	}
 }

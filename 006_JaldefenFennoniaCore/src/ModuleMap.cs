@@ -656,6 +656,19 @@ namespace Jaldefen.Fennonia.Core
 				if (generateUniqueName)
 					moduleName = FindNonDupliciteName(moduleName, true);
 
+			try
+			{
+				FindType(moduleType);
+			}
+			catch (FennoniaException)
+			{
+				// A type that is not found is offered to the handlers: another type to use, or the module skipped.
+				string foundType = FindModuleEvent != null ? FindModuleEvent(moduleType) : null;
+				if (foundType != null)
+					moduleType = foundType;
+				else if (ModuleNotFoundEvent != null && ModuleNotFoundEvent(moduleName, moduleType))
+					return null;
+			}
 			Module newModule = GetModule(moduleName, moduleType);
 			newModule.Position = new Point( String2Int( x), String2Int( y));
 			// Orientation is kept modulo 4; a negative value stays negative, e.g. -1 % 4 is -1.
@@ -725,7 +738,8 @@ namespace Jaldefen.Fennonia.Core
 				{
 					case XML_MODULE:
 						Module module = LoadModule( node);
-						modules.Add( module.Name, module);
+						if (module != null)
+							modules.Add( module.Name, module);
 						break;
 				}
         }
