@@ -80,7 +80,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void UnknownModuleTypeIsReplacedOrSkippedByTheHandlers()
 		{
-			string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "fennonia-unknown-" + Guid.NewGuid().ToString("N") + ".xml");
+			string file = TempFile(".xml");
 			System.IO.File.WriteAllText(file, "<modulemap>" + Libs + "<modules><mod name='a' type='NoSuchSource'/><mod name='b' type='NoSuchPrinter'/></modules></modulemap>");
 			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "</modulemap>");
 			map.FindModuleEvent += delegate(string typeName) { return typeName == "NoSuchSource" ? "Jaldefen.Fennonia.Strings.StringSource" : null; };

@@ -13,7 +13,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void XmlSaverFileIsReadBackByXmlLoader()
 		{
-			string file = Path.Combine(Path.GetTempPath(), "fennonia-saved-" + Guid.NewGuid().ToString("N") + ".xml");
+			string file = TempFile(".xml");
 			MapRunner.Run("<modulemap>" + Libs + "<modules>" + Str("s", "kept text") +
 				"<mod name='save' type='XmlSaver'><config>" + file + "</config></mod><mod name='check' type='DataChecker'/></modules>" +
 				"<connections><conn modfrom='s' modto='save'/><conn modfrom='save' modto='check'/></connections></modulemap>");

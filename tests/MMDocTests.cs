@@ -5,6 +5,7 @@ using System.Xml;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.MMDocCore;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.MapRunner;
 
 namespace Jaldefen.Fennonia.Tests
 {
@@ -27,7 +28,7 @@ namespace Jaldefen.Fennonia.Tests
 		/// </summary>
 		private static string Build(OutTypes type, string outputName, params string[] libraries)
 		{
-			string dest = Path.Combine(Path.GetTempPath(), "mmdoc-test-" + Guid.NewGuid().ToString("N"));
+			string dest = TempFile("");
 			Directory.CreateDirectory(dest);
 			Options o = new Options();
 			o.DestinationFolder = dest;
@@ -92,7 +93,7 @@ namespace Jaldefen.Fennonia.Tests
 		public void SummaryMatchesItsOwnTypeAndItsImagesAreCopied()
 		{
 			// A copy of Strings whose comments hold a type named like StringSource, before it, and an image.
-			string dir = Path.Combine(Path.GetTempPath(), "mmdoc-lib-" + Guid.NewGuid().ToString("N"));
+			string dir = TempFile("");
 			string res = Path.Combine(dir, "res");
 			Directory.CreateDirectory(res);
 			File.Copy(Path.Combine(BinDir, "Strings.dll"), Path.Combine(dir, "Strings.dll"));
@@ -119,7 +120,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void OptionsRoundTripThroughProjectFile()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "mmdoc-opt-" + Guid.NewGuid().ToString("N"));
+			string dir = TempFile("");
 			Directory.CreateDirectory(dir);
 			Options o = new Options();
 			o.AddLibrary("/libs/A.dll");
@@ -157,7 +158,7 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Throws<Exception>(() => o.AddLibrary("X.dll"));
 
 			// A library without its XML documentation file beside it is refused.
-			string dir = Path.Combine(Path.GetTempPath(), "mmdoc-noxml-" + Guid.NewGuid().ToString("N"));
+			string dir = TempFile("");
 			Directory.CreateDirectory(dir);
 			File.Copy(Path.Combine(BinDir, "Strings.dll"), Path.Combine(dir, "Strings.dll"));
 			Options p = new Options();

@@ -8,6 +8,7 @@ using Jaldefen.Fennonia.Elementals;
 using Jaldefen.Fennonia.MapEditor;
 using Jaldefen.Fennonia.Strings;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.MapRunner;
 using Editor = Jaldefen.Fennonia.MapEditor.MapEditor;
 
 namespace Jaldefen.Fennonia.Tests
@@ -58,14 +59,9 @@ namespace Jaldefen.Fennonia.Tests
 			}
 		}
 
-		private static string TempFile()
-		{
-			return Path.Combine(Path.GetTempPath(), "fennonia-editor-" + Guid.NewGuid().ToString("N") + ".xml");
-		}
-
 		private static GMap Open(Editor editor, string xml)
 		{
-			string file = TempFile();
+			string file = TempFile(".xml");
 			File.WriteAllText(file, xml);
 			GMap gMap = new GMap(editor, file);
 			gMap.MdiParent = editor;
@@ -83,7 +79,7 @@ namespace Jaldefen.Fennonia.Tests
 				Assert.False(gMap.Modified);
 
 				gMap.ModuleMap.GetModule("print").Position = new System.Drawing.Point(500, 80);
-				string saved = TempFile();
+				string saved = TempFile(".xml");
 				gMap.SaveToFile(saved);
 				Assert.Equal(saved, gMap.FileName);
 				Assert.True(gMap.MapSave);
@@ -206,7 +202,7 @@ namespace Jaldefen.Fennonia.Tests
 				ModuleGroup group = gMap.ModuleMap.Modules.OfType<ModuleGroup>().Single();
 				Assert.Equal(2, group.Modules.Count);
 
-				string file = TempFile();
+				string file = TempFile(".xml");
 				group.Category = "Tests";
 				Assert.True(group.SaveToXml(file, "Greeting"));
 				GMap other = new GMap(editor);
@@ -229,7 +225,7 @@ namespace Jaldefen.Fennonia.Tests
 				log.WriteLog(gMap.ModuleMap.GetModule("re"), "pattern", "world");
 				log.NewExperiment();
 				log.WriteLog(gMap.ModuleMap.GetModule("re"), "pattern", "map");
-				string file = TempFile();
+				string file = TempFile(".xml");
 				log.ExportXML(file);
 
 				ExperimentLog restored = new ExperimentLog();

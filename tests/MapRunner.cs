@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using Jaldefen.Fennonia.Core;
 
 // Maps change the working directory and the core's globals, so the tests run one at a time.
@@ -28,9 +29,53 @@ namespace Jaldefen.Fennonia.Tests
 
 		public static string Scalar(string name, double value) { return Source(name, "ScalarSource", "System.Double", value); }
 
+		/// <summary>
+		/// A map's module element whose config holds the given property elements.
+		/// </summary>
+		public static string Mod(string name, string type, params string[] props)
+		{
+			return "<mod name='" + name + "' type='" + type + "'><config><Properties>" + string.Concat(props) + "</Properties></config></mod>";
+		}
+
+		public static string Conn(string from, string portFrom, string to, string portTo)
+		{
+			return "<conn modfrom='" + from + "' portfrom='" + portFrom + "' modto='" + to + "' portto='" + portTo + "'/>";
+		}
+
+		/// <summary>
+		/// Data on a module's out-port after a run.
+		/// </summary>
+		public static T Output<T>(ModuleMap map, string module, string port)
+		{
+			return (T)map.GetModule(module).GetOutPort(port).Data;
+		}
+
+		/// <summary>
+		/// A new path in the temporary folder, ending with the suffix (a file extension, or nothing for a folder).
+		/// </summary>
+		public static string TempFile(string suffix)
+		{
+			return Path.Combine(Path.GetTempPath(), "fennonia-" + Guid.NewGuid().ToString("N") + suffix);
+		}
+
+		/// <summary>
+		/// Writes the data object to a temporary file as XmlSaver does (indented, which XmlLoader needs).
+		/// </summary>
+		public static string SaveXml(IDataObject data)
+		{
+			string file = TempFile(".xml");
+			XmlTextWriter writer = new XmlTextWriter(file, System.Text.Encoding.UTF8);
+			writer.Formatting = Formatting.Indented;
+			writer.WriteStartDocument();
+			Jaldefen.Fennonia.Elementals.XmlSaver.WriteDataObjectXML(writer, data);
+			writer.WriteEndDocument();
+			writer.Close();
+			return file;
+		}
+
 		public static ModuleMap Load(string xml)
 		{
-			string file = Path.Combine(Path.GetTempPath(), "fennonia-test-" + Guid.NewGuid().ToString("N") + ".xml");
+			string file = TempFile(".xml");
 			File.WriteAllText(file, xml);
 			// The core's lib paths are taken against the working directory, which loading a map changes.
 			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);

@@ -33,7 +33,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void DirectoryListerPicksFilesInNaturalOrder()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "fennonia-dir-" + Guid.NewGuid().ToString("N"));
+			string dir = TempFile("");
 			Directory.CreateDirectory(dir);
 			foreach (string name in new string[] { "img10.png", "IMG2.png", "img1.png" })
 				File.WriteAllText(Path.Combine(dir, name), "");

@@ -7,17 +7,13 @@ using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Visualization;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.MapRunner;
 
 namespace Jaldefen.Fennonia.Tests
 {
 	public class TestingTests
 	{
 		private const string Libs = "<libraries><lib>FennoniaCore.dll</lib><lib>Numerics.dll</lib><lib>Elementals.dll</lib><lib>Visualization.dll</lib><lib>Testing.dll</lib></libraries>";
-
-		private static string Mod(string name, string type, string props)
-		{
-			return "<mod name='" + name + "' type='" + type + "'><config><Properties>" + props + "</Properties></config></mod>";
-		}
 
 		private static string Scalar(string name, double value)
 		{
@@ -84,7 +80,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void ImageStackLoadedSlicedDownsampledAndGridded()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "fennonia-volume-" + Guid.NewGuid().ToString("N"));
+			string dir = TempFile("");
 			string files = WriteStack(dir);
 			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" +
 				Mod("volume", "VolumeImageLoader", files + "<DataType type='System.String'>V</DataType>") +
@@ -113,7 +109,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void VolumeModulesRefuseWhatTheyCannotHandle()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "fennonia-volume-" + Guid.NewGuid().ToString("N"));
+			string dir = TempFile("");
 			string files = WriteStack(dir);
 			string rgb = Mod("volume", "VolumeImageLoader", files + "<DataType type='System.String'>RGB</DataType>");
 			// Slicing and downsampling take Scalar volumes only; the slice needs one coordinate per dimension.

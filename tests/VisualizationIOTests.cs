@@ -13,6 +13,7 @@ using Jaldefen.Fennonia.Visualization;
 using Jaldefen.Fennonia.Visualization.Loaders;
 using Jaldefen.Fennonia.Visualization.Renderers;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.MapRunner;
 
 namespace Jaldefen.Fennonia.Tests
 {
@@ -23,7 +24,7 @@ namespace Jaldefen.Fennonia.Tests
 	{
 		private const string Libs = "<libraries><lib>Visualization.dll</lib><lib>Numerics.dll</lib><lib>Elementals.dll</lib></libraries>";
 		private const string Consts = "Jaldefen.Fennonia.Visualization.Loaders.BinaryLoaderGlobalConstants";
-		private readonly string dir = Path.Combine(Path.GetTempPath(), "fennonia-io-" + Guid.NewGuid().ToString("N"));
+		private readonly string dir = TempFile("");
 
 		public VisualizationIOTests()
 		{

@@ -9,6 +9,7 @@ using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Visualization;
 using Jaldefen.Fennonia.Visualization.Processing;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.MapRunner;
 
 namespace Jaldefen.Fennonia.Tests
 {
@@ -38,7 +39,7 @@ namespace Jaldefen.Fennonia.Tests
 		/// </summary>
 		private static string Loader(string name, string type, string data)
 		{
-			string file = Path.Combine(Path.GetTempPath(), "fennonia-test-" + Guid.NewGuid().ToString("N") + ".xml");
+			string file = TempFile(".xml");
 			// (XmlLoader expects white space after the last lib.)
 			File.WriteAllText(file, "<dataobject><libraries count='2'><lib>Visualization.dll</lib><lib>Numerics.dll</lib>\n</libraries>" +
 				"<data type='Jaldefen.Fennonia.Visualization." + type + "'>" + data + "</data></dataobject>");
@@ -55,11 +56,6 @@ namespace Jaldefen.Fennonia.Tests
 			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + modules + "<mod name='print' type='ConsolePrinter'/></modules><connections>" + connections + "</connections></modulemap>");
 			MapRunner.Run(map);
 			return map;
-		}
-
-		private static T Output<T>(ModuleMap map, string module, string port)
-		{
-			return (T)map.GetModule(module).GetOutPort(port).Data;
 		}
 
 		private static void Near(double expected, double actual)
@@ -256,7 +252,7 @@ namespace Jaldefen.Fennonia.Tests
 
 		private static string Picture(Color[,] pixels)
 		{
-			string file = Path.Combine(Path.GetTempPath(), "fennonia-test-" + Guid.NewGuid().ToString("N") + ".png");
+			string file = TempFile(".png");
 			using (Bitmap bmp = new Bitmap(pixels.GetLength(1), pixels.GetLength(0), PixelFormat.Format32bppArgb))
 			{
 				for (int row = 0; row < pixels.GetLength(0); row++)

@@ -9,6 +9,7 @@ using Jaldefen.Fennonia.Elementals;
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Visualization;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.MapRunner;
 
 namespace Jaldefen.Fennonia.Tests
 {
@@ -36,11 +37,6 @@ namespace Jaldefen.Fennonia.Tests
 			return s + "</Properties>";
 		}
 
-		private static string Conn(string from, string portFrom, string to, string portTo)
-		{
-			return "<conn modfrom='" + from + "' portfrom='" + portFrom + "' modto='" + to + "' portto='" + portTo + "'/>";
-		}
-
 		private static string Printer(string name)
 		{
 			return Mod(name, "Jaldefen.Fennonia.Elementals.ConsolePrinter");
@@ -51,24 +47,6 @@ namespace Jaldefen.Fennonia.Tests
 			return Mod(name, V + "PointNDSource", Props("Coords", "System.String", coords));
 		}
 
-		private static IDataObject Output(ModuleMap map, string module, string port)
-		{
-			return map.GetModule(module).GetOutPort(port).Data;
-		}
-
-		/// <summary>Writes a data object as XmlSaver does and returns the file name.</summary>
-		private static string SaveXml(IDataObject data)
-		{
-			string file = Path.Combine(Path.GetTempPath(), "fennonia-vis-" + Guid.NewGuid().ToString("N") + ".xml");
-			XmlTextWriter writer = new XmlTextWriter(file, System.Text.Encoding.UTF8);
-			writer.Formatting = Formatting.Indented;
-			writer.WriteStartDocument();
-			XmlSaver.WriteDataObjectXML(writer, data);
-			writer.WriteEndDocument();
-			writer.Close();
-			return file;
-		}
-
 		/// <summary>Saves with XmlSaver and loads back with XmlLoader, as a map does.</summary>
 		private static IDataObject RoundTrip(IDataObject data)
 		{
@@ -76,7 +54,7 @@ namespace Jaldefen.Fennonia.Tests
 			ModuleMap map = MapRunner.Load(Map(Mod("load", "Jaldefen.Fennonia.Elementals.XmlLoader",
 				Props("FileName", "System.String", file)) + Printer("print"), Conn("load", "Output", "print", "input")));
 			MapRunner.Run(map);
-			return Output(map, "load", "Output");
+			return Output<IDataObject>(map, "load", "Output");
 		}
 
 		/// <summary>A unit square of two triangles plus an unused fifth point, with a Scalar point attribute.</summary>
@@ -121,16 +99,16 @@ namespace Jaldefen.Fennonia.Tests
 				+ Conn("grid", "RegGridND", "pGrid", "input") + Conn("field", "vectorGrid", "pField", "input") + Conn("p4", "Point", "pPoint", "input")));
 			string output = MapRunner.Run(map);
 
-			TriangleMesh plane = (TriangleMesh)Output(map, "plane", "Plane");
+			TriangleMesh plane = Output<TriangleMesh>(map, "plane", "Plane");
 			Assert.Equal(6, plane.Points.Count);
 			Assert.Equal(4, plane.GetCells("triangles").Count);
 			// The far corner is A+V1+V2.
 			Assert.Equal(new Point3D(1, 2, 0), (Point3D)plane.Points[5]);
-			TriangleMesh sphere = (TriangleMesh)Output(map, "sphere", "Sphere mesh");
+			TriangleMesh sphere = Output<TriangleMesh>(map, "sphere", "Sphere mesh");
 			Assert.Equal(8 * 3 + 2, sphere.Points.Count);
 			Assert.Equal(48, sphere.GetCells("Triangles").Count);
-			Assert.Equal(new double[] { 1, 2, 3 }, ((RegGridND)Output(map, "grid", "RegGridND")).GetPoint(4, 4, 4).Values);
-			Assert.Equal(typeof(Vector3D), ((RegGridND)Output(map, "field", "vectorGrid")).GetPointAttrs("vectors").ElemType);
+			Assert.Equal(new double[] { 1, 2, 3 }, Output<RegGridND>(map, "grid", "RegGridND").GetPoint(4, 4, 4).Values);
+			Assert.Equal(typeof(Vector3D), Output<RegGridND>(map, "field", "vectorGrid").GetPointAttrs("vectors").ElemType);
 			Assert.Contains("PointND (4 dimensions): [1.5; 2; 3; 4]", output);
 		}
 
@@ -155,13 +133,13 @@ namespace Jaldefen.Fennonia.Tests
 				+ Conn("rotate", "Output", "modify", "inData") + Conn("translation", "Transform", "modify", "inTransform") + Conn("modify", "outData", "pModified", "input")));
 			MapRunner.Run(map);
 
-			Assert.Equal(2f, ((Transform3D)Output(map, "matrix", "outTransform3D"))[1, 1]);
-			Assert.Equal(3f, ((Transform3D)Output(map, "scale", "Transform matrix"))[2, 2]);
+			Assert.Equal(2f, Output<Transform3D>(map, "matrix", "outTransform3D")[1, 1]);
+			Assert.Equal(3f, Output<Transform3D>(map, "scale", "Transform matrix")[2, 2]);
 			// (1, 0, 0) turned by 90 degrees around Z.
-			Point3D turned = (Point3D)((UnstrGrid)Output(map, "rotate", "Output")).Points[2];
+			Point3D turned = (Point3D)Output<UnstrGrid>(map, "rotate", "Output").Points[2];
 			Assert.Equal(0, turned.X, 5);
 			Assert.Equal(1, turned.Y, 5);
-			UnstrGrid modified = (UnstrGrid)Output(map, "modify", "outData");
+			UnstrGrid modified = Output<UnstrGrid>(map, "modify", "outData");
 			Assert.IsType<TriangleMesh>(modified);
 			Assert.Equal(new Point3D(11, 20, 30), ((Transform3D)modified.Transform).Transform(new Point3D(1, 0, 0)));
 		}
@@ -186,7 +164,7 @@ namespace Jaldefen.Fennonia.Tests
 
 			Assert.Contains("ColorRGBA: [191; 0; 64; 255]", output);
 			Assert.Contains("pRainbow: \r\nColorRGBA:", output);
-			UnstrGrid coloured = (UnstrGrid)Output(map, "colour", "Output");
+			UnstrGrid coloured = Output<UnstrGrid>(map, "colour", "Output");
 			Assert.IsType<TriangleMesh>(coloured);
 			UniformDataArray colours = coloured.GetPointAttrs("Colours");
 			// Samples at 0, 0.25, 0.5, 0.75; the maximum falls into the last sample.
@@ -217,19 +195,19 @@ namespace Jaldefen.Fennonia.Tests
 				+ Conn("loadGrid", "Output", "tags", "Input dataset")));
 			string output = MapRunner.Run(map);
 
-			UniformDataArray histogram = (UniformDataArray)Output(map, "histogram", "Histogram");
+			UniformDataArray histogram = Output<UniformDataArray>(map, "histogram", "Histogram");
 			Assert.Equal(new double[] { 2, 1, 1, 1 }, Array.ConvertAll((Point2D[])histogram.Array, p => p.Y));
 			Assert.Contains("PointND (3 dimensions): [1; 2; 5]", output);
-			UniformDataArray composed = (UniformDataArray)Output(map, "composer", "Result");
+			UniformDataArray composed = Output<UniformDataArray>(map, "composer", "Result");
 			Assert.Equal(new double[] { 5, 7 }, Array.ConvertAll((Scalar[])composed.Array, s => s.Value));
-			Assert.Equal(4, ((TriangleMesh)Output(map, "fixer", "Output mesh")).Points.Count);
+			Assert.Equal(4, Output<TriangleMesh>(map, "fixer", "Output mesh").Points.Count);
 			Assert.Contains("Position: Point3D: [1; 2; 3]", output);
 		}
 
 		[Fact]
 		public void PictureLoaderReadsPixelsIntoAGrid()
 		{
-			string file = Path.Combine(Path.GetTempPath(), "fennonia-vis-" + Guid.NewGuid().ToString("N") + ".png");
+			string file = TempFile(".png");
 			using (Bitmap bmp = new Bitmap(3, 2))
 			{
 				bmp.SetPixel(2, 1, Color.FromArgb(255, 10, 20, 30));
@@ -239,7 +217,7 @@ namespace Jaldefen.Fennonia.Tests
 				Conn("picture", "Output", "print", "input")));
 			MapRunner.Run(map);
 
-			RegGrid2D grid = (RegGrid2D)Output(map, "picture", "Output");
+			RegGrid2D grid = Output<RegGrid2D>(map, "picture", "Output");
 			UniformDataArray2D pixels = grid.GetCellAttrs("ColorRGBA");
 			Assert.Equal(2, pixels.Height);
 			Assert.Equal(3, pixels.Width);
@@ -275,7 +253,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void SaversWriteMeshAndVolumeFiles()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "fennonia-vis-" + Guid.NewGuid().ToString("N"));
+			string dir = TempFile("");
 			Directory.CreateDirectory(dir);
 			TriangleMesh square = Square();
 			square.Points = (UniformDataArray)UniformDataArray.FromList(new List<Point3D>
