@@ -63,6 +63,16 @@ namespace Jaldefen.Fennonia.Visualization
                 outMesh.RemoveCells(id);
                 outMesh.AddCells(id, newTriangles);
                 outMesh.Points = newPoints;
+                // Each point attribute drops the entries of the unused points too.
+                foreach (string attrId in mesh.GetPointAttrsIds()) {
+                    UniformDataArray attrs = mesh.GetPointAttrs(attrId);
+                    UniformDataArray newAttrs = new UniformDataArray(attrs.ElemType, points.Count-removed);
+                    for (int i = 0; i < points.Count; i++)
+                        if (used[i])
+                            newAttrs[i-map[i]] = attrs[i];
+                    outMesh.RemovePointAttrs(attrId);
+                    outMesh.AddPointAttrs(attrId, newAttrs);
+                }
             }
             SetOutput("Output mesh", outMesh);
         }
