@@ -15,7 +15,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
     class Vif
     {
         #region fields
-        private FennoniaString caption;
+        private FennoniaString caption = "";
         private FennoniaString source;
         private int headerSize;
         private short bytesPerVoxel;
