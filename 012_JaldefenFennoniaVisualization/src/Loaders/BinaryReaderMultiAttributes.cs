@@ -42,10 +42,6 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             set { this.dataFilePath = value; }
         }
 
-        /// <summary>
-        /// Stored and shown in the property grid, but ReadDataDescFromProperties never copies it
-        /// into the module settings.
-        /// </summary>
         private int headerSize;
         [Description("Size in bytes if a header in the data file - number of bytes to skip.")]
         [Category("Data settings")]
@@ -262,6 +258,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
         {
             moduleSetings.DataFilePath = this.dataFilePath;
             moduleSetings.DataDim = this.dataDim;
+            moduleSetings.HeaderSize = this.headerSize;
             moduleSetings.DataDesc = this.dataDesc;
             // Always null here; endian order comes only from the "inv" marks in DataDesc.
             moduleSetings.InvertEndian = null;

@@ -345,6 +345,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
         {
             moduleSetings.DataFilePath = this.dataFilePath;
             moduleSetings.DataDim = this.dataDim;
+            moduleSetings.HeaderSize = headerSize;
             if (attrName != null)
             {
                 moduleSetings.DataDesc = attrName + ",";
