@@ -69,11 +69,27 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             this.readerBufferSize   = readerBufferSize;
             this.ownerModule        = ownerModule;
 
+            // A sub-block spans from its first to its last point, or from the start of its first
+            // cell to the end of its last, not the whole grid.
+            double[] mins = dataDescription.Mins, maxs = dataDescription.Maxs;
+            if (dataDescription.MinIndeces != null)
+            {
+                int cell = dataDescription.PointOrCells == BinaryLoaderGlobalConstants.PointsOrCells.cell ? 1 : 0;
+                mins = new double[dataDescription.DataDim];
+                maxs = new double[dataDescription.DataDim];
+                for (int i = 0; i < mins.Length; i++)
+                {
+                    double step = (dataDescription.Maxs[i] - dataDescription.Mins[i]) / (dataDescription.DataSizes[i] - 1 + cell);
+                    mins[i] = dataDescription.Mins[i] + dataDescription.MinIndeces[i] * step;
+                    maxs[i] = dataDescription.Mins[i] + (dataDescription.MaxIndeces[i] + cell) * step;
+                }
+            }
+
             // Cell data gets one cell per extracted sample. Point data gets one point per sample,
             // so the grid has one cell fewer per axis.
             if(dataDescription.PointOrCells == BinaryLoaderGlobalConstants.PointsOrCells.cell)
             {
-                this.outputGrid = new RegGridND(dataDescription.Mins, dataDescription.Maxs, dataDescription.ExtractionSizes);
+                this.outputGrid = new RegGridND(mins, maxs, dataDescription.ExtractionSizes);
                 this.AddCellAttributes(dataDescription);
             }
             else
@@ -83,7 +99,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
                 for (int i = 0; i < nbOfCells.Length; i++)
                     nbOfCells[i] = dataDescription.ExtractionSizes[i] - 1;     // Number of cells = number of points - 1
 
-                this.outputGrid = new RegGridND(dataDescription.Mins, dataDescription.Maxs, nbOfCells);
+                this.outputGrid = new RegGridND(mins, maxs, nbOfCells);
                 this.AddPointAttributes(dataDescription);
             }
             // This must run after the attributes are added, because each type reader takes the
