@@ -64,11 +64,10 @@ namespace Jaldefen.Fennonia.Visualization
             {
                 v1 -= 255;
             }
-            // Saturation and brightness come from C1 unchanged, so only the hue moves around the
-            // wheel.
-            int v2 = (int)(c.GetSaturation() * 255);
-            int v3 = (int)(c.GetBrightness() * 255);
-            Color c2 = ColorHandler.HSVtoColor(v1, v2, v3);
+            // The HSV saturation and value come from C1 unchanged, so only the hue moves around
+            // the wheel.
+            ColorHandler.HSV hsv = ColorHandler.RGBtoHSV(new ColorHandler.RGB(c.R, c.G, c.B));
+            Color c2 = ColorHandler.HSVtoColor(v1, hsv.Saturation, hsv.value);
             
             ColorRGBA r = new ColorRGBA((float)(c2.R / 255.0), (float)(c2.G / 255.0), (float)(c2.B / 255.0));
 
@@ -121,7 +120,7 @@ namespace Jaldefen.Fennonia.Visualization
                 }
             }
 
-            private struct HSV
+            public struct HSV
             {
                 public int Hue;
                 public int Saturation;
@@ -223,7 +222,7 @@ namespace Jaldefen.Fennonia.Visualization
             }
             
             // Convert RGB to HSV
-            private static HSV RGBtoHSV(RGB RGB) 
+            public static HSV RGBtoHSV(RGB RGB) 
             {
                 double min, max, delta; 
                 
