@@ -96,7 +96,11 @@ namespace Jaldefen.Fennonia.Visualization
 			renderer.hMarksSize = style.HMarksSize;
 			renderer.hMarksLineWidth = style.HMarksLineWidth;
 			if (renderer.panel != null)
+			{
+				// The panel takes max_x and max_y from its client size on Refresh.
+				renderer.panel.ClientSize = new Size(renderer.max_x, renderer.max_y);
 				renderer.panel.Refresh();
+			}
 		}
 
 		private class Style
