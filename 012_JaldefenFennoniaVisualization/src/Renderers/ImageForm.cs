@@ -28,6 +28,7 @@ namespace Jaldefen.Fennonia.Visualization.Renderers {
       this.Text = text;
       this.FormBorderStyle = FormBorderStyle.FixedSingle;
       this.ClientSize = bmp.Size;
+      this.KeyDown += new KeyEventHandler(ImageForm_KeyDown);
     }
 
     public ImageForm(VolumeSliceViewer viewer) {
@@ -328,6 +329,23 @@ namespace Jaldefen.Fennonia.Visualization.Renderers {
       } else if (e.Delta < 0) {
         TraverseBackward();
       }
+    }
+
+    // Triggered by a key in DICOM_Viewer's window: I inverts, Left/Down and Right/Up step through
+    // its slices.
+    private void ImageForm_KeyDown(object sender, KeyEventArgs e) {
+      if (e.KeyCode == Keys.I) {
+        DICOM_Viewer.invert = !DICOM_Viewer.invert;
+      } else if ((e.KeyCode == Keys.Left || e.KeyCode == Keys.Down) && DICOM_Viewer.imageIndex > 0) {
+        DICOM_Viewer.imageIndex--;
+      } else if ((e.KeyCode == Keys.Right || e.KeyCode == Keys.Up) && DICOM_Viewer.imageIndex < DICOM_Viewer.slices - 1) {
+        DICOM_Viewer.imageIndex++;
+      } else {
+        return;
+      }
+      this.Text = DICOM_Viewer.imageIndex + 1 + " / " + DICOM_Viewer.slices;
+      image = DICOM_Viewer.RegGridNDtoBitmap();
+      this.Invalidate();
     }
 
     private void InitializeComponent() {
