@@ -146,6 +146,9 @@ namespace Jaldefen.Fennonia.Tests
 				"OutputDataGrid", "<conn modfrom='sub' modto='load' portto='DataSubsetDefinition'/>");
 			FennoniaArray a = grid.GetCellAttrs("a");
 			Assert.Equal(new[] { 2, 2, 2 }, a.Lengths);
+			// Cells 1..2, 1..2, 0..1 of 0.75 x 2/3 x 0.5 each.
+			Assert.Equal(new double[] { 0.75, 2.0 / 3, 0 }, grid.Mins);
+			Assert.Equal(new double[] { 2.25, 2, 1 }, grid.Maxs);
 			Assert.Equal(5.5, S(a, 0, 0, 0));
 			Assert.Equal(61, S(a, 1, 1, 1));
 			Vector2D b = (Vector2D)grid.GetCellAttrs("b")[1, 0, 1];
@@ -177,6 +180,17 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal(new double[] { 1, 1, 1 }, grid.Maxs);
 			Assert.Equal(1.75, S(grid.GetPointAttrs("Values"), 1, 1, 1));
 			Assert.Equal(0.25, S(grid.GetPointAttrs("Values"), 1, 0, 0));
+		}
+
+		[Fact]
+		public void RawReadersSkipTheHeaderSizeOfTheirProperties()
+		{
+			File.WriteAllBytes(F("h.raw"), new byte[32].Concat(Bytes(Samples(true), 2, false)).ToArray());
+			string grid = P("DataFilePath", F("h.raw")) + P("HeaderSize", "32", "System.Int32") + P("NumberOfSamples", "4;3;2");
+			RegGridND multi = Run<RegGridND>(Mod("BinaryReaderMultiAttributes", grid + P("DataDesc", "v,uint16[1]")), "OutputDataGrid");
+			Assert.Equal(123, I(multi.GetPointAttrs("v"), 3, 2, 1));
+			RegGridND single = Run<RegGridND>(Mod("BinaryReaderSingleAttribute", grid + P("AttrTypeName", "uint16", Consts + "+DataTypeNames") + P("AttrDim", "1")), "OutputDataGrid");
+			Assert.Equal(123, I(single.GetPointAttrs("Values"), 3, 2, 1));
 		}
 
 		[Fact]
@@ -227,6 +241,22 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Contains("Unsupported volume data type", Error(() => RunMap(Mod("VolLoader", P("FileName", F("t.vol"))), "Out")));
 			File.WriteAllBytes(F("n.vol"), new byte[48]);
 			Assert.Contains("Vif file is contain description", Error(() => RunMap(Mod("VolLoader", P("FileName", F("n.vol"))), "Out")));
+		}
+
+		[Fact]
+		public void BinarySaversVolumeIsReadBackByVolLoader()
+		{
+			File.WriteAllBytes(F("v.vol"), Bytes(Samples(false), 2, false));
+			File.WriteAllText(F("v.vif"), Vif(2, "no", 0));
+			RunMap(Mod("VolLoader", P("FileName", F("v.vol"))) + Mod("Jaldefen.Fennonia.Visualization.Savers.BinarySaver", P("FileName", F("b")), "save"), "Out",
+				"<conn modfrom='load' modto='save' portto='Data'/>");
+			// BinarySaver leaves the caption empty; XmlSaver writes the grid with its user tags.
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Mod("VolLoader", P("FileName", F("b.vol"))) + "<mod name='save' type='XmlSaver'><config>" + F("b.xml") +
+				"</config></mod><mod name='print' type='ConsolePrinter'/></modules><connections><conn modfrom='load' modto='save'/><conn modfrom='save' modto='print'/></connections></modulemap>");
+			MapRunner.Run(map);
+			RegGridND grid = Output<RegGridND>(map, "load", "Out");
+			Assert.Equal(123, I(grid.GetPointAttrs("Values"), 3, 2, 1));
+			Assert.Equal("", ((FennoniaString)grid.UserTags["Caption"]).Value);
 		}
 
 		#endregion
@@ -457,6 +487,21 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void TriangleMeshFixerDropsTheUnusedPointsNormals()
+		{
+			File.WriteAllText(F("u.tri"), "[Vertices]\n0 0 0\n1 0 0\n9 9 9\n0 1 0\n[Triangles]\n0 1 3\n[Vertices' Normals]\n0 0 1\n0 1 0\n1 0 0\n0 0 1\n");
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Mod("TriangleLoader", P("FileName", F("u.tri"))) + "<mod name='fix' type='TriangleMeshFixer'/>" +
+				"<mod name='save' type='MeshSaver'><config><Output_file path='" + F("fixed.tri") + "' type='0'/><TRI_attributes Triangles='True' Triangles_normals='False' Triangles_neighbors='False' Vertices_normals='True'/></config></mod>" +
+				"<mod name='print' type='ConsolePrinter'/></modules><connections><conn modfrom='load' modto='fix'/><conn modfrom='fix' modto='save' portto='Input'/><conn modfrom='save' modto='print'/></connections></modulemap>");
+			MapRunner.Run(map);
+			// Point 2 and its normal (1, 0, 0) are gone.
+			UniformDataArray normals = Output<TriangleMesh>(map, "fix", "Output mesh").GetPointAttrs("Normal3D");
+			Assert.Equal(3, normals.Count);
+			Assert.Equal(1, ((Normal3D)normals[2]).Nz);
+			Assert.Contains("[Vertices' Normals]", File.ReadAllText(F("fixed.tri")));
+		}
+
+		[Fact]
 		public void MeshReadersRefuseMalformedFiles()
 		{
 			WriteTri("bad.tri", 9);
@@ -495,21 +540,39 @@ namespace Jaldefen.Fennonia.Tests
 		#region Viewers and the volume renderer
 
 		/// <summary>
+		/// The first window of the type that shows within ten seconds.
+		/// </summary>
+		private static T Window<T>() where T : Form
+		{
+			for (int i = 0; i < 100; i++)
+			{
+				Thread.Sleep(100);
+				T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.IsHandleCreated && f.Visible);
+				if (form != null)
+					return form;
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// Closes the first window that shows within ten seconds and gives its title.
 		/// </summary>
 		private static Task<string> CloseWindow()
 		{
 			return Task.Run(() =>
 			{
-				for (int i = 0; i < 100; i++)
-				{
-					Thread.Sleep(100);
-					Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated && f.Visible);
-					if (form != null)
-						return (string)form.Invoke((Func<string>)(() => { string title = form.Text; form.Close(); return title; }));
-				}
-				return null;
+				Form form = Window<Form>();
+				return form == null ? null : (string)form.Invoke((Func<string>)(() => { string title = form.Text; form.Close(); return title; }));
 			});
+		}
+
+		/// <summary>
+		/// Hands a key to the window as a key press does.
+		/// </summary>
+		private static void Press(Form form, Keys key)
+		{
+			form.Invoke((Action)(() => typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(form, new object[] { new KeyEventArgs(key) })));
 		}
 
 		[Fact]
@@ -544,6 +607,49 @@ namespace Jaldefen.Fennonia.Tests
 			System.Drawing.Bitmap bmp = DICOM_Viewer.RegGridNDtoBitmap();
 			Assert.Equal(4, bmp.Width);
 			Assert.Equal((int)(23 * 255.0 / 223), bmp.GetPixel(3, 2).R);
+		}
+
+		[Fact]
+		public void DicomViewerInvertsOnIAndStepsOnTheArrows()
+		{
+			Directory.CreateDirectory(F("dicom"));
+			for (int i = 0; i < 3; i++)
+				WriteDicom(F("dicom/" + i + ".dcm"), "1.2.840.10008.1.2.1", i);
+			MapRunner.Run("<modulemap>" + Libs + "<modules>" + Mod("DICOM_Loader", P("Path", F("dicom"))) + "<mod name='view' type='DICOM_Viewer'/>" +
+				"</modules><connections><conn modfrom='load' modto='view'/></connections></modulemap>");
+			Form form = Window<Form>();
+			Press(form, Keys.I);
+			Press(form, Keys.Right);
+			string title = form.Text;
+			int grey = DICOM_Viewer.RegGridNDtoBitmap().GetPixel(3, 2).R;
+			// Back to the first slice, not inverted, as the other viewer test expects.
+			Press(form, Keys.Left);
+			Press(form, Keys.I);
+			string back = form.Text;
+			form.Invoke((Action)form.Close);
+			Assert.Equal("2 / 3", title);
+			Assert.Equal(255 - (int)(123 * 255.0 / 223), grey);
+			Assert.Equal("1 / 3", back);
+		}
+
+		[Fact]
+		public void CurveSettingsResizeThePanelToMaxXAndMaxY()
+		{
+			string data = SaveXml(UniformDataArray.FromList(new List<Point2D> { new Point2D(0, 0), new Point2D(1, 2) }));
+			RunMap(Mod("XmlLoader", P("FileName", data)) + "<mod name='curve' type='CurveRenderer'/>", "Output", "<conn modfrom='load' modto='curve' portto='Input'/>");
+			CurveRendererPanel panel = Window<CurveRendererPanel>();
+			panel.BeginInvoke((Action)(() => panel.Menu.MenuItems[1].PerformClick()));
+			CurveRendererSettings settings = Window<CurveRendererSettings>();
+			settings.Invoke((Action)(() =>
+			{
+				object style = settings.Controls.OfType<PropertyGrid>().Single().SelectedObject;
+				System.ComponentModel.TypeDescriptor.GetProperties(style)["MaxX"].SetValue(style, 500);
+				System.ComponentModel.TypeDescriptor.GetProperties(style)["MaxY"].SetValue(style, 300);
+				settings.Controls.OfType<Button>().Single().PerformClick();
+			}));
+			System.Drawing.Size size = (System.Drawing.Size)panel.Invoke((Func<System.Drawing.Size>)(() => panel.ClientSize));
+			panel.Invoke((Action)panel.Close);
+			Assert.Equal(new System.Drawing.Size(500, 300), size);
 		}
 
 		private static string RendererMap(string file, string wrapperProperties, string more = "", string links = "")

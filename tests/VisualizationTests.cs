@@ -164,6 +164,8 @@ namespace Jaldefen.Fennonia.Tests
 
 			Assert.Contains("ColorRGBA: [191; 0; 64; 255]", output);
 			Assert.Contains("pRainbow: \r\nColorRGBA:", output);
+			// A quarter turn from red at C1's full HSV value.
+			Assert.Equal(255, Output<ColorRGBA>(map, "rainbow", "Color").Green);
 			UnstrGrid coloured = Output<UnstrGrid>(map, "colour", "Output");
 			Assert.IsType<TriangleMesh>(coloured);
 			UniformDataArray colours = coloured.GetPointAttrs("Colours");
