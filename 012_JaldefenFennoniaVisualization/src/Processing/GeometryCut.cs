@@ -667,7 +667,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             {
                 if (CutPoint(fan.GetPoint(0)))
                 {
-                    // Rim scanning starts at 2 because vertices 1 and 2 are handled just below.
+                    // Rim scanning starts at 2; vertex 1 is handled just below only when vertex 2 is cut away.
                     i = 2;
                     if (CutPoint(fan.GetPoint(2)))
                     {
@@ -692,22 +692,6 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                             if (pArray.Count > 2)
                                 okFans.Add(new TriangleFan(pArray.ToArray()));
                             pArray.Clear();
-                        }
-                    }
-                    else
-                    {
-                        CutLine(fan.GetPoint(1), fan.GetPoint(2));
-                        if (!cuts.TryGetValue(new Line(fan.GetPoint(1), fan.GetPoint(2),false), out l))
-                        {
-                            CutLine(fan.GetPoint(0), fan.GetPoint(1));
-                            if (cuts.TryGetValue(new Line(fan.GetPoint(0), fan.GetPoint(1),false), out l))
-                            {
-                                pArray.Add(l.V1);
-                                pArray.Add(l.V2);
-                                pArray.Add(MapPoint(fan.GetPoint(2)));
-                                okFans.Add(new TriangleFan(pArray.ToArray()));
-                                pArray.Clear();
-                            }
                         }
                     }
                     // Each kept rim vertex is surrounded by boundary points on the edge to the

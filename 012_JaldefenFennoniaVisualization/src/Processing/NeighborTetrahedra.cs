@@ -108,8 +108,10 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 				if (tetrahedra.ElemType != typeof(Tetrahedron))
 					throw new FennoniaException(this, "Input cells must be tetrahedra.");
 				// Neighbours are stored as Tetrahedron elements only to hold four indices per
-				// cell; slots without a neighbour keep whatever the new array starts with.
+				// cell; slots without a neighbour (boundary faces) hold -1.
 				neighbors = new UniformDataArray(typeof(Tetrahedron), tetrahedra.Count);
+				for (int i = 0; i < tetrahedra.Count; ++i)
+					neighbors[i] = new Tetrahedron(-1, -1, -1, -1);
 
 				// initialize hashtable
 				// there are about 2-3 more hashtable items then tetrahedra items

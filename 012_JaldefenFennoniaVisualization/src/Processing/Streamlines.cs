@@ -361,7 +361,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
                 for (int i = 0; i < dimension[0]; i++)
                     for (int j = 0; j < dimension[1]; j++)
-                        attrND[new int[] {i, j}] = attr[new int[] {i, j } ];
+                        attrND[new int[] {i, j}] = attr[new int[] {j, i } ];
 
                 newGrid.AddPointAttrs(key, attrND);
             }
