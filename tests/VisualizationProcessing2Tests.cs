@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
@@ -75,10 +76,10 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void GlyphsAtRegularGridPointsAreScaledByTheAttribute()
 		{
-			// 2x2x2 points; v = point + kvec has magnitude 1 at the origin and sqrt(6) at (1, 1, 1).
+			// 2x2x2 points; v = kvec * 2 - point has magnitude 2 at the origin, the least, 1, at (0, 0, 1) and the largest, sqrt(6), at (1, 1, 0).
 			ModuleMap map = Run("<mod name='grid' type='Jaldefen.Fennonia.Visualization.Sources.RegGridNDSource'>" +
 				Props("<Sizes type='System.String'>1, 1, 1</Sizes>") + "</mod>" +
-				"<mod name='calc' type='RegGridNDCalculator'><config cellData='False' outputName='v'>point + kvec</config></mod>" +
+				"<mod name='calc' type='RegGridNDCalculator'><config cellData='False' outputName='v'>kvec * 2 - point</config></mod>" +
 				"<mod name='glyphs' type='GlyphsFromRegGridNd'>" + Props("<AttributeName type='System.String'>v</AttributeName>" +
 				"<UseScale type='System.Boolean'>true</UseScale><Orient type='System.Boolean'>false</Orient>" +
 				"<GlyphType type='Jaldefen.Fennonia.Visualization.Processing.GlyphType'>Box</GlyphType>") + "</mod>",
@@ -87,9 +88,19 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal(8 * 8, glyphs.Points.Count);
 			Assert.Equal(8 * 12, glyphs.GetCells("Triangle").Count);
 			// The box's first corner is (0.005, -0.005, 0.005): scaled by 0.1 at the smallest
-			// magnitude, by 1.1 at the largest (the last glyph).
-			Near(0.0005, -0.0005, 0.0005, (Point3D)glyphs.Points[0]);
-			Near(1.0055, 0.9945, 1.0055, (Point3D)glyphs.Points[7 * 8]);
+			// magnitude, by 1.1 at the largest (glyphs go along x, then z, then y).
+			Near(0.0005, -0.0005, 1.0005, (Point3D)glyphs.Points[2 * 8]);
+			Near(1.0055, 0.9945, 0.0055, (Point3D)glyphs.Points[5 * 8]);
+			// The box is closed: each edge of its 12 triangles is shared by two of them.
+			int[,] edges = new int[8, 8];
+			for (int i = 0; i < 12; i++)
+			{
+				Triangle t = (Triangle)glyphs.GetCells("Triangle")[i];
+				edges[Math.Min(t.V1, t.V2), Math.Max(t.V1, t.V2)]++;
+				edges[Math.Min(t.V2, t.V3), Math.Max(t.V2, t.V3)]++;
+				edges[Math.Min(t.V1, t.V3), Math.Max(t.V1, t.V3)]++;
+			}
+			Assert.All(edges.Cast<int>(), n => Assert.True(n == 0 || n == 2));
 		}
 
 		[Fact]
@@ -100,13 +111,13 @@ namespace Jaldefen.Fennonia.Tests
 				"<KeepAtributes type='System.Boolean'>true</KeepAtributes><AddIndexes type='System.Boolean'>true</AddIndexes>") + "</mod>",
 				"<conn modfrom='load' modto='glyphs' portto='UnstrGridIn'/><conn modfrom='glyphs' portfrom='UnstrGridOut' modto='print'/>");
 			UnstrGrid arrows = Output<UnstrGrid>(map, "glyphs", "UnstrGridOut");
-			// A default arrow has 19 points and 30 triangles; its tip (point 0) lies 0.085 along z:
-			// the 0.07 shaft, then half the 0.03 cone.
+			// A default arrow has 19 points and 30 triangles; its tip (point 0) lies 0.1 along z:
+			// the 0.07 shaft, then the 0.03 cone.
 			Assert.Equal(3 * 19, arrows.Points.Count);
 			Assert.Equal(3 * 30, arrows.GetCells("Triangle").Count);
-			Near(0.085, 0, 0, (Point3D)arrows.Points[0]);
-			Near(1, 0.085, 0, (Point3D)arrows.Points[19]);
-			Near(0, 2, 0.085, (Point3D)arrows.Points[38]);
+			Near(0.1, 0, 0, (Point3D)arrows.Points[0]);
+			Near(1, 0.1, 0, (Point3D)arrows.Points[19]);
+			Near(0, 2, 0.1, (Point3D)arrows.Points[38]);
 			Assert.Equal(2, ((Integer)arrows.GetPointAttrs("Index")[40]).Value);
 			Assert.Equal(3, ((Vector3D)arrows.GetPointAttrs("Original")[40]).Z);
 		}
@@ -145,6 +156,19 @@ namespace Jaldefen.Fennonia.Tests
 			// 8 sides: two rings of 8 points and two centres, 32 triangles with the caps.
 			Assert.Equal(3 * 18, Output<UnstrGrid>(map, "glyphs", "UnstrGridOut").Points.Count);
 			Assert.Equal(3 * 32, Output<UnstrGrid>(map, "glyphs", "UnstrGridOut").GetCells("Triangle").Count);
+		}
+
+		[Fact]
+		public void AChosenShapesPanelStandsBelowTheShapeList()
+		{
+			ModuleSetup setup = new GlyphsFromUnstrGrid().InvokeSetup();
+			// The editor's setup dialog scales the setup to its font before another shape is chosen.
+			setup.Scale(new SizeF(1.5f, 1.5f));
+			ComboBox shapes = setup.Controls.OfType<ComboBox>().Single();
+			shapes.SelectedItem = "Sphere";
+			SphereGui panel = setup.Controls.OfType<SphereGui>().Single();
+			Assert.Equal(shapes.Left, panel.Left);
+			Assert.InRange(panel.Top, shapes.Bottom, shapes.Bottom + 10);
 		}
 
 		[Fact]

@@ -60,8 +60,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			glyphCells.Add(new Triangle(0, 7, 4));
 			glyphCells.Add(new Triangle(4, 7, 5));
 			glyphCells.Add(new Triangle(5, 7, 6));
-			glyphCells.Add(new Triangle(1, 5, 0));
-			glyphCells.Add(new Triangle(1, 2, 5));
+			glyphCells.Add(new Triangle(0, 1, 3));
+			glyphCells.Add(new Triangle(1, 2, 3));
 		}
 
 		#region Parameters

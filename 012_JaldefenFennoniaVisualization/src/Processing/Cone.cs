@@ -34,7 +34,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         {
             /* Glyph points */
             // Central point
-            glyphPoints.Add(new Point3D(center.x, center.y, center.z + height / 2));
+            glyphPoints.Add(new Point3D(center.x, center.y, center.z + height));
             double alpha = 0.0;
             // Angle step between ring points; with resolution 6 it is 2π/6, i.e. 60 degrees.
             double difAlpha = Math.PI * 2 / resolution;

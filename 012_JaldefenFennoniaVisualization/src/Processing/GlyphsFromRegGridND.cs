@@ -262,11 +262,10 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             {
                 n = (Normal3D)inputAttributes[0, 0, 0];
                 min = max = (float)n.Abs();
-                // These loops start at 1 on every axis. The value at (0, 0, 0) seeds min and max
-                // above.
-                for (int i = 1; i < inputAttributes.Lengths[0]; i++)
-                for (int j = 1; j < inputAttributes.Lengths[1]; j++)
-                for (int k = 1; k < inputAttributes.Lengths[2]; k++)
+                // The value at (0, 0, 0) seeds min and max above; the loops then run over all points.
+                for (int i = 0; i < inputAttributes.Lengths[0]; i++)
+                for (int j = 0; j < inputAttributes.Lengths[1]; j++)
+                for (int k = 0; k < inputAttributes.Lengths[2]; k++)
                 {
                     pomin = (float)((Normal3D)inputAttributes[i, j, k]).Abs();
 
@@ -387,9 +386,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             {
                 n = (Vector3D)inputAttributes[0, 0, 0];
                 min = max = (float)n.Abs();
-                for (int i = 1; i < inputAttributes.Lengths[0]; i++)
-                for (int j = 1; j < inputAttributes.Lengths[1]; j++)
-                for (int k = 1; k < inputAttributes.Lengths[2]; k++)
+                for (int i = 0; i < inputAttributes.Lengths[0]; i++)
+                for (int j = 0; j < inputAttributes.Lengths[1]; j++)
+                for (int k = 0; k < inputAttributes.Lengths[2]; k++)
                 {
                     pomin = (float)((Vector3D)inputAttributes[i, j, k]).Abs();
 
@@ -500,9 +499,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             {
                 n = (Scalar)inputAttributes[0, 0, 0];
                 min = max = (float)n;
-                for (int i = 1; i < inputAttributes.Lengths[0]; i++)
-                for (int j = 1; j < inputAttributes.Lengths[1]; j++)
-                for (int k = 1; k < inputAttributes.Lengths[2]; k++)
+                for (int i = 0; i < inputAttributes.Lengths[0]; i++)
+                for (int j = 0; j < inputAttributes.Lengths[1]; j++)
+                for (int k = 0; k < inputAttributes.Lengths[2]; k++)
                 {
                     pomin = (float)(Scalar)inputAttributes[i, j, k];
 
@@ -610,9 +609,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 // max.
                 n = (Integer)inputAttributes[new int[3]];
                 min = max = (int)n;
-                for (int i = 1; i < inputAttributes.Lengths[0]; i++)
-                for (int j = 1; j < inputAttributes.Lengths[1]; j++)
-                for (int k = 1; k < inputAttributes.Lengths[2]; k++)
+                for (int i = 0; i < inputAttributes.Lengths[0]; i++)
+                for (int j = 0; j < inputAttributes.Lengths[1]; j++)
+                for (int k = 0; k < inputAttributes.Lengths[2]; k++)
                 {
                     pomin = (int)(Integer)inputAttributes[new int[3] { i, j, k }];
 

@@ -61,7 +61,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			}
 			if (parameters.Count > 0)
 				shapeGui.SetParametrs(parameters);
-			shapeGui.Location = new Point(308, 28);
+			shapeGui.Location = new Point(shapeBox.Left, shapeBox.Bottom + 7);
 			Controls.Add(shapeGui);
 			Size = new Size(Math.Max(Width, shapeGui.Right), Math.Max(Height, shapeGui.Bottom));
 		}
