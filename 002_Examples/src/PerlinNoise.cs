@@ -102,7 +102,7 @@ namespace Examples
         }
 
 
-        public PerlinNoise(int[] resolutions,double[] limits)
+        public PerlinNoise(int[] resolutions,double[] limits,Random r)
         {
             this.resolutions = (int[])resolutions.Clone();
             this.limits = (double[])limits.Clone();
@@ -127,8 +127,6 @@ namespace Examples
             {
                 array[i] = new double[total];
             }
-
-            Random r = new Random();
 
             for (int j = 0; j < resolutions.Length; j++)
             {

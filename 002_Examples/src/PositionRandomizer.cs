@@ -101,7 +101,7 @@ namespace Examples
                 // and 0.00025.
                 for (int i = 0; i < freqCount; i++)
                 {
-                    pN[i] = new PerlinNoise(currRes, currLim);
+                    pN[i] = new PerlinNoise(currRes, currLim, r);
                     for (int j = 0; j < resolutions.Length; j++)
                     {
                         currLim[j] *=decayConst;
