@@ -111,13 +111,14 @@ namespace Jaldefen.Fennonia.Tests
 				"<KeepAtributes type='System.Boolean'>true</KeepAtributes><AddIndexes type='System.Boolean'>true</AddIndexes>") + "</mod>",
 				"<conn modfrom='load' modto='glyphs' portto='UnstrGridIn'/><conn modfrom='glyphs' portfrom='UnstrGridOut' modto='print'/>");
 			UnstrGrid arrows = Output<UnstrGrid>(map, "glyphs", "UnstrGridOut");
-			// A default arrow has 19 points and 30 triangles; its tip (point 0) lies 0.1 along z:
-			// the 0.07 shaft, then the 0.03 cone.
+			// A default arrow has 19 points and 30 triangles; its tip (point 0) lies 0.085 along z and
+			// its cone's base ring (point 1 on) 0.03 below it.
 			Assert.Equal(3 * 19, arrows.Points.Count);
 			Assert.Equal(3 * 30, arrows.GetCells("Triangle").Count);
-			Near(0.1, 0, 0, (Point3D)arrows.Points[0]);
-			Near(1, 0.1, 0, (Point3D)arrows.Points[19]);
-			Near(0, 2, 0.1, (Point3D)arrows.Points[38]);
+			Near(0.085, 0, 0, (Point3D)arrows.Points[0]);
+			Assert.Equal(0.055, ((Point3D)arrows.Points[1]).X, 6);
+			Near(1, 0.085, 0, (Point3D)arrows.Points[19]);
+			Near(0, 2, 0.085, (Point3D)arrows.Points[38]);
 			Assert.Equal(2, ((Integer)arrows.GetPointAttrs("Index")[40]).Value);
 			Assert.Equal(3, ((Vector3D)arrows.GetPointAttrs("Original")[40]).Z);
 		}

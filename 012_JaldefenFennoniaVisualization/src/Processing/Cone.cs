@@ -29,17 +29,18 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         /// <param name="height">Height of the cone</param>
         /// <param name="radius">Radius of the cone's base disc</param>
         /// <param name="capping">Should the cone's base be capped (closed)?</param>
-        /// <param name="center">Center of the cone's base disc</param>
+        /// <param name="center">Center of the cone, half way between its base disc and its tip</param>
         public Cone(int resolution, double height, double radius, bool capping, Center center)
         {
             /* Glyph points */
             // Central point
-            glyphPoints.Add(new Point3D(center.x, center.y, center.z + height));
+            glyphPoints.Add(new Point3D(center.x, center.y, center.z + height / 2));
             double alpha = 0.0;
             // Angle step between ring points; with resolution 6 it is 2π/6, i.e. 60 degrees.
             double difAlpha = Math.PI * 2 / resolution;
-            // The ring lies in the plane z = center.z.
-            double z = 0.0;
+            // The ring lies in the plane z = center.z - height / 2: the cone spans height/2 above and
+            // below center.z, as Cylinder does.
+            double z = -height / 2;
 
             // Ring of points - creating base
             for (int i = 0; i < resolution; i++)
@@ -64,7 +65,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             // Closing up the polygon's base
             if (capping)
             {
-                glyphPoints.Add(new Point3D(center.x, center.y, center.z));
+                glyphPoints.Add(new Point3D(center.x, center.y, z + center.z));
                 // The tip is index 0 and the ring is 1..resolution, so the base center lands at
                 // index resolution + 1.
                 int center_base = glyphPoints.Count - 1;
