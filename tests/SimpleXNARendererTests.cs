@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Jaldefen.Fennonia.Tests
@@ -28,10 +32,11 @@ namespace Jaldefen.Fennonia.Tests
 			return false;
 		}
 
-		[Fact]
-		public void MeshSequenceLoadsIntoWindowThroughMeshIndex()
+		/// <summary>
+		/// Runs the map whose renderer shows frame i as the unit sphere scaled by 1 + i, pulled through its MeshIndex.
+		/// </summary>
+		private static ControlsWindow RunSpheres()
 		{
-			// Frame i is the unit sphere scaled by 1 + i, pulled through the renderer's MeshIndex.
 			MapRunner.Run("<modulemap><libraries><lib>Numerics.dll</lib><lib>Visualization.dll</lib><lib>SimpleXNARenderer.dll</lib></libraries><modules>" +
 				"<mod name='sphere' type='Jaldefen.Fennonia.Visualization.Sources.SphereSource'/>" +
 				"<mod name='size' type='LinearTransform'><config><Properties><A type='System.Double'>1</A><B type='System.Double'>1</B></Properties></config></mod>" +
@@ -40,7 +45,46 @@ namespace Jaldefen.Fennonia.Tests
 				"</modules><connections><conn modfrom='xna' portfrom='MeshIndex' modto='size'/><conn modfrom='size' modto='scale'/>" +
 				"<conn modfrom='sphere' modto='transform' portto='Data'/><conn modfrom='scale' modto='transform' portto='Transform'/>" +
 				"<conn modfrom='transform' portfrom='Output' modto='xna' portto='UnstrGrid'/></connections></modulemap>");
-			ControlsWindow controls = FindControls();
+			return FindControls();
+		}
+
+		/// <summary>
+		/// The first frames the stand-in device presents from now on whose calls pass the condition.
+		/// </summary>
+		private static List<DeviceCall[]> Frames(int count, Func<DeviceCall[], bool> condition)
+		{
+			List<DeviceCall[]> frames = new List<DeviceCall[]>();
+			ManualResetEvent done = new ManualResetEvent(false);
+			Action<DeviceCall[]> presented = calls =>
+			{
+				if (frames.Count < count && condition(calls))
+					frames.Add(calls);
+				if (frames.Count == count)
+					done.Set();
+			};
+			GraphicsDevice.Presented += presented;
+			done.WaitOne(10000);
+			GraphicsDevice.Presented -= presented;
+			return frames;
+		}
+
+		private static DeviceCall Triangles(DeviceCall[] frame)
+		{
+			return frame.First(c => c.PrimitiveType == PrimitiveType.TriangleList);
+		}
+
+		/// <summary>
+		/// The height of the highest vertex a draw call was handed.
+		/// </summary>
+		private static float Top(DeviceCall call)
+		{
+			return ((VertexPositionNormalColor[])call.VertexData).Max(v => v.Position.Y);
+		}
+
+		[Fact]
+		public void MeshSequenceLoadsIntoWindowThroughMeshIndex()
+		{
+			ControlsWindow controls = RunSpheres();
 			Assert.NotNull(controls);
 			// The panel is set to the loaded sequence: 3 frames of 482 vertices and 960 triangles.
 			Assert.Equal(3, controls.ctrlProperty.meshCount);
@@ -59,6 +103,39 @@ namespace Jaldefen.Fennonia.Tests
 			for (int i = 0; i < 100 && XnaWindowOpen(); i++)
 				Thread.Sleep(50);
 			Assert.False(XnaWindowOpen());
+		}
+
+		[Fact]
+		public void DrawHandsTheCurrentFrameAndTheTrianglesInThePanelsRange()
+		{
+			ControlsWindow controls = RunSpheres();
+			controls.ctrlProperty.MinTriangleIndex = 100;
+			controls.ctrlProperty.MaxTriangleIndex = 300;
+			DeviceCall first = Triangles(Frames(1, f => Triangles(f).PrimitiveCount == 200)[0]);
+			controls.ctrlProperty.CurrentMesh = 1;
+			DeviceCall second = Triangles(Frames(1, f => Triangles(f).VertexData != first.VertexData)[0]);
+			controls.Invoke(new MethodInvoker(controls.Close));
+			// Triangles 100..299 of the frame's 960 over its 482 vertices; frame 1 is the sphere twice as large.
+			Assert.Equal(300, first.IndexOffset);
+			Assert.Equal(960 * 3, second.IndexData.Length);
+			Assert.Equal(482, second.NumVertices);
+			Assert.Equal(200, second.PrimitiveCount);
+			Assert.Equal(2 * Top(first), Top(second), 4);
+		}
+
+		[Fact]
+		public void AllFramesDrawsEachFrameBeforeSavingIt()
+		{
+			ControlsWindow controls = RunSpheres();
+			controls.saveAllFrames = true;
+			List<DeviceCall[]> saved = Frames(3, f => f.Any(c => c.Method == "ResolveBackBuffer"));
+			controls.Invoke(new MethodInvoker(controls.Close));
+			Assert.Equal(3, saved.Count);
+			for (int i = 0; i < 3; i++)
+			{
+				File.Delete("frame000" + i + ".png");
+				Assert.Equal((i + 1) * Top(Triangles(saved[0])), Top(Triangles(saved[i])), 4);
+			}
 		}
 	}
 }

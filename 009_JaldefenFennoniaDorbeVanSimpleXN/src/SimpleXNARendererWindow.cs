@@ -47,9 +47,9 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
             triangles = new UniformDataArray[sameCon ? 1 : meshCount];
             colors = new UniformDataArray[meshCount];
             vectors = new UniformDataArray[meshCount];
-            vertices = new Vector3[meshCount][];
-            vertexColors = new Color[meshCount][];
-            vectorEnds = new Vector3[meshCount][];
+            vertices = new VertexPositionNormalColor[meshCount][];
+            vectorEnds = new VertexPositionNormalColor[meshCount][];
+            normalEnds = new VertexPositionNormalColor[meshCount][];
             indices = new int[triangles.Length][];
 
             graphics = new GraphicsDeviceManager(this);
@@ -131,31 +131,50 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
         }
 
         /// <summary>
-        /// Makes the vertex, color, vector and index buffers of all meshes; progress goes from 0 to 1.
+        /// Converts window coordinates to pixels of the back buffer, as the projection set in LoadContent shows them.
+        /// </summary>
+        private Vector2 ToScreen(Vector3 v)
+        {
+            int width = graphics.PreferredBackBufferWidth;
+            int height = graphics.PreferredBackBufferHeight;
+            return new Vector2(width / 2 + v.X * height, height / 2 - v.Y * height);
+        }
+
+        /// <summary>
+        /// Makes the effect, and the vertex (with colors and normals), vector, normal and index buffers of all meshes;
+        /// progress goes from 0 to 1.
         /// </summary>
         protected override void LoadContent()
         {
+            effect = new BasicEffect(GraphicsDevice, null);
+            effect.EnableDefaultLighting();
+            // Seen from the front: SetTransforms fits the scene into 1 by the window's ratio.
+            effect.Projection = Matrix.CreateOrthographic((float)graphics.PreferredBackBufferWidth / (float)graphics.PreferredBackBufferHeight, 1, -10, 10);
+            vertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionNormalColor.VertexElements);
+            spriteBatch = new SpriteBatch(GraphicsDevice);
+            font = Content.Load<SpriteFont>("IndexFont");
             for (int i = 0; i < meshCount; i++)
             {
                 int count = points[i].Count;
-                vertices[i] = new Vector3[count];
-                if (showColor)
-                    vertexColors[i] = new Color[count];
+                vertices[i] = new VertexPositionNormalColor[count];
+                // Lines are pairs of vertices: the point and the end of its vector or normal.
                 if (showVector)
-                    vectorEnds[i] = new Vector3[count];
+                    vectorEnds[i] = new VertexPositionNormalColor[2 * count];
+                normalEnds[i] = new VertexPositionNormalColor[2 * count];
                 for (int j = 0; j < count; j++)
                 {
                     IPoint p = (IPoint)points[i][j];
-                    vertices[i][j] = ToWindow(p[0], p[1], p[2]);
+                    vertices[i][j].Position = ToWindow(p[0], p[1], p[2]);
                     if (showColor)
                     {
                         ColorRGBA c = (ColorRGBA)colors[i][j];
-                        vertexColors[i][j] = new Color(c.Red, c.Green, c.Blue, c.Alpha);
+                        vertices[i][j].Color = new Color(c.Red, c.Green, c.Blue, c.Alpha);
                     }
                     if (showVector)
                     {
                         PointND v = (PointND)vectors[i][j];
-                        vectorEnds[i][j] = ToWindow(p[0] + v[0], p[1] + v[1], p[2] + v[2]);
+                        vectorEnds[i][2 * j] = new VertexPositionNormalColor(vertices[i][j].Position, vectorColor);
+                        vectorEnds[i][2 * j + 1] = new VertexPositionNormalColor(ToWindow(p[0] + v[0], p[1] + v[1], p[2] + v[2]), vectorColor);
                     }
                 }
                 if (i < triangles.Length)
@@ -168,6 +187,21 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
                         indices[i][3 * j + 1] = t.V2;
                         indices[i][3 * j + 2] = t.V3;
                     }
+                }
+                // A vertex's normal is the mean of the normals of its triangles.
+                int[] meshIndices = indices[sameCon ? 0 : i];
+                for (int j = 0; j < meshIndices.Length; j += 3)
+                {
+                    Vector3 a = vertices[i][meshIndices[j]].Position;
+                    Vector3 n = Vector3.Cross(vertices[i][meshIndices[j + 1]].Position - a, vertices[i][meshIndices[j + 2]].Position - a);
+                    for (int k = j; k < j + 3; k++)
+                        vertices[i][meshIndices[k]].Normal += n;
+                }
+                for (int j = 0; j < count; j++)
+                {
+                    vertices[i][j].Normal = Vector3.Normalize(vertices[i][j].Normal);
+                    normalEnds[i][2 * j] = new VertexPositionNormalColor(vertices[i][j].Position, normalColor);
+                    normalEnds[i][2 * j + 1] = new VertexPositionNormalColor(vertices[i][j].Position + vertices[i][j].Normal * normalLength, normalColor);
                 }
                 progress = (float)(i + 1) / (float)meshCount;
             }
@@ -224,15 +258,77 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
         }
 
         /// <summary>
-        /// Renders the current frame with the panel's settings and saves the screenshots asked for.
+        /// Renders the current frame (while all frames are saved, the one saved next) with the panel's settings and saves
+        /// the screenshots asked for.
         /// </summary>
         protected override void Draw(GameTime gameTime)
         {
             CtrlProperty ctrl = controls.ctrlProperty;
+            int frame = savedFrame >= 0 ? savedFrame : ctrl.currentMesh;
             GraphicsDevice.RenderState.FillMode = ctrl.fillmode;
             GraphicsDevice.RenderState.CullMode = ctrl.culling;
             GraphicsDevice.RenderState.MultiSampleAntiAlias = ctrl.antialiasing;
+            // The sprite batch of the indices turns the depth buffer off.
+            GraphicsDevice.RenderState.DepthBufferEnable = true;
+            GraphicsDevice.VertexDeclaration = vertexDeclaration;
             GraphicsDevice.Clear(backgroundColor);
+
+            // The panel's index ranges end past their last index; a frame may have fewer vertices or triangles.
+            VertexPositionNormalColor[] frameVertices = vertices[frame];
+            int[] frameIndices = indices[sameCon ? 0 : frame];
+            int minV = ctrl.minVertexIndex;
+            int maxV = Math.Min(ctrl.maxVertexIndex, frameVertices.Length);
+            int minT = ctrl.minTriangleIndex;
+            int maxT = Math.Min(ctrl.maxTriangleIndex, frameIndices.Length / 3);
+
+            // The triangles, lit by the default light with the panel's colors.
+            effect.LightingEnabled = ctrl.lighting;
+            effect.VertexColorEnabled = showColor;
+            effect.DirectionalLight0.DiffuseColor = ctrl.diffuse;
+            effect.DirectionalLight0.SpecularColor = ctrl.specular;
+            effect.Begin();
+            foreach (EffectPass pass in effect.CurrentTechnique.Passes)
+            {
+                pass.Begin();
+                if (maxT > minT)
+                    GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, frameVertices, 0, frameVertices.Length, frameIndices, 3 * minT, maxT - minT);
+                pass.End();
+            }
+            effect.End();
+
+            // Vectors and normals of the vertices in range, as unlit lines in their colors.
+            if (maxV > minV && (ctrl.displayVectors && showVector || ctrl.showNormals))
+            {
+                effect.LightingEnabled = false;
+                effect.VertexColorEnabled = true;
+                effect.Begin();
+                foreach (EffectPass pass in effect.CurrentTechnique.Passes)
+                {
+                    pass.Begin();
+                    if (ctrl.displayVectors && showVector)
+                        GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineList, vectorEnds[frame], 2 * minV, maxV - minV);
+                    if (ctrl.showNormals)
+                        GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineList, normalEnds[frame], 2 * minV, maxV - minV);
+                    pass.End();
+                }
+                effect.End();
+            }
+
+            // Vertex indices at their vertices, triangle indices at the triangles' centres.
+            if (ctrl.displayIndices || ctrl.displayTriangleIndices)
+            {
+                spriteBatch.Begin();
+                if (ctrl.displayIndices)
+                    for (int j = minV; j < maxV; j++)
+                        spriteBatch.DrawString(font, j.ToString(), ToScreen(frameVertices[j].Position), Color.White);
+                if (ctrl.displayTriangleIndices)
+                    for (int j = minT; j < maxT; j++)
+                    {
+                        Vector3 centre = frameVertices[frameIndices[3 * j]].Position + frameVertices[frameIndices[3 * j + 1]].Position + frameVertices[frameIndices[3 * j + 2]].Position;
+                        spriteBatch.DrawString(font, j.ToString(), ToScreen(centre * (1f / 3)), triangleIndexColor);
+                    }
+                spriteBatch.End();
+            }
 
             // All frames are saved one per Draw, then the label tells how many.
             if (savedFrame >= 0)
@@ -282,6 +378,10 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
         public float progress = 0;
 
         GraphicsDeviceManager graphics;
+        BasicEffect effect;
+        VertexDeclaration vertexDeclaration;
+        SpriteBatch spriteBatch;
+        SpriteFont font;
         // control panel
         ControlsWindow controls;
 
@@ -302,10 +402,16 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
         UniformDataArray[] vectors;
 
         // their buffers, in window coordinates
-        Vector3[][] vertices;
-        Color[][] vertexColors;
-        Vector3[][] vectorEnds;
+        VertexPositionNormalColor[][] vertices;
+        VertexPositionNormalColor[][] vectorEnds;
+        VertexPositionNormalColor[][] normalEnds;
         int[][] indices;
+
+        // lines and indices: colors, and the length of the normals in window coordinates (the scene is 1 high)
+        static readonly Color vectorColor = new Color(0, 255, 0, 255);
+        static readonly Color normalColor = new Color(255, 0, 0, 255);
+        static readonly Color triangleIndexColor = new Color(255, 255, 0, 255);
+        const float normalLength = 0.05f;
 
         // scene transformation set by SetTransforms
         Vector3 toCenter;
@@ -315,5 +421,27 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
         int lastFrameTick = 0;
         int savedFrame = -1;
         #endregion
+    }
+
+    /// <summary>
+    /// Vertex of the window's buffers: position, normal and color.
+    /// </summary>
+    public struct VertexPositionNormalColor
+    {
+        public Vector3 Position;
+        public Vector3 Normal;
+        public Color Color;
+
+        public static readonly VertexElement[] VertexElements = new VertexElement[] {
+            new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
+            new VertexElement(0, 12, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0),
+            new VertexElement(0, 24, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0) };
+
+        public VertexPositionNormalColor(Vector3 position, Color color)
+        {
+            Position = position;
+            Normal = new Vector3();
+            Color = color;
+        }
     }
 }
