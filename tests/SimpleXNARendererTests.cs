@@ -111,9 +111,9 @@ namespace Jaldefen.Fennonia.Tests
 			ControlsWindow controls = RunSpheres();
 			controls.ctrlProperty.MinTriangleIndex = 100;
 			controls.ctrlProperty.MaxTriangleIndex = 300;
-			DeviceCall first = Triangles(Frames(1, f => Triangles(f).PrimitiveCount == 200)[0]);
+			DeviceCall first = Triangles(Frames(1, f => f.Any(c => c.PrimitiveCount == 200))[0]);
 			controls.ctrlProperty.CurrentMesh = 1;
-			DeviceCall second = Triangles(Frames(1, f => Triangles(f).VertexData != first.VertexData)[0]);
+			DeviceCall second = Triangles(Frames(1, f => f.Any(c => c.PrimitiveType == PrimitiveType.TriangleList && c.VertexData != first.VertexData))[0]);
 			controls.Invoke(new MethodInvoker(controls.Close));
 			// Triangles 100..299 of the frame's 960 over its 482 vertices; frame 1 is the sphere twice as large.
 			Assert.Equal(300, first.IndexOffset);
