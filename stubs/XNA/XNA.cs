@@ -1,4 +1,4 @@
-// Stand-in for XNA 3 (Microsoft.Xna.Framework and Microsoft.Xna.Framework.Graphics), which is Windows-only.
+// Stand-in for XNA 3 (Microsoft.Xna.Framework, its Graphics and Content namespaces), which is Windows-only.
 // It holds only the types and members 009 SimpleXNARenderer calls. It renders nothing: the game window is a
 // WinForms form, the back buffer a bitmap that Clear fills with one colour and that is shown after each Draw.
 // Primitives and sprite text are not drawn: the device keeps what each Draw hands it (DeviceCall), with the
