@@ -89,5 +89,56 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal("StringSource", map.GetModule("a").GetType().Name);
 			Assert.False(map.ContainsModule("b"));
 		}
+
+		[Fact]
+		public void MapLoadedAfterAnotherRunsItsOwnNumberOfRuns()
+		{
+			string body = Libs + "<modules>" + Str("s", "x") + "<mod name='print' type='ConsolePrinter'/></modules><connections><conn modfrom='s' modto='print'/></connections></modulemap>";
+			ModuleMap map = MapRunner.Load("<modulemap runs='2'>" + body);
+			string file = TempFile(".xml");
+			System.IO.File.WriteAllText(file, "<modulemap>" + body);
+			map.LoadFromXML(file);
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(MapRunner.Run(map), "FennoniaString: x"));
+		}
+
+		[Fact]
+		public void CoupledDelayLoopsRun()
+		{
+			// d1 takes s1 = d1 + d2, d2 takes s2 = d2 + s1; s2 is reached first through d2's Input.
+			string output = MapRunner.Run("<modulemap runs='3'>" + Libs + "<modules>" + Scalar("i1", 1) + Scalar("i2", 10) +
+				"<mod name='d1' type='Jaldefen.Fennonia.Core.DelayModule'/><mod name='d2' type='Jaldefen.Fennonia.Core.DelayModule'/>" +
+				"<mod name='s1' type='Summation'/><mod name='s2' type='Summation'/><mod name='print' type='ConsolePrinter'/></modules><connections>" +
+				Conn("i1", "Scalar", "d1", "Initial") + Conn("i2", "Scalar", "d2", "Initial") + Conn("d1", "Output", "s1", "a") + Conn("d2", "Output", "s1", "b") +
+				Conn("d2", "Output", "s2", "a") + Conn("s1", "c", "s2", "b") + Conn("s1", "c", "d1", "Input") + Conn("s2", "c", "d2", "Input") +
+				Conn("s1", "c", "print", "input") + "</connections></modulemap>");
+			Assert.Matches("(?s)Scalar: 11\\b.*Scalar: 32\\b.*Scalar: 85\\b", output);
+		}
+
+		[Fact]
+		public void RunWithoutAutoExperimentIncrementLogsIntoAnEmptyLog()
+		{
+			string dir = TempFile("");
+			System.IO.Directory.CreateDirectory(dir);
+			System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "a.txt"), "");
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Int("n", 0) +
+				"<mod name='dir' type='DirectoryLister'><config><Properties><DirName type='System.String'>" + dir + "</DirName></Properties></config></mod>" +
+				"<mod name='print' type='ConsolePrinter'/></modules><connections><conn modfrom='n' modto='dir'/><conn modfrom='dir' portfrom='FileName' modto='print'/></connections></modulemap>");
+			Globals.experimentLog.Clear();
+			Runtime runtime = new Runtime();
+			runtime.Map = map;
+			runtime.AutoExperimentIncrement = false;
+			runtime.Execute(2);
+			Assert.Equal("a.txt", Assert.Single(Globals.experimentLog.Experiments).Items["dir"]["File Name"].Item);
+		}
+
+		[Fact]
+		public void GroupIsAddedToAMapAfterItWasSaved()
+		{
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Str("s", "x") + Int("i", 1) + "<mod name='print' type='ConsolePrinter'/></modules></modulemap>");
+			map.SaveIntoXML(TempFile(".xml"));
+			string group = TempFile(".xml");
+			System.IO.File.WriteAllText(group, "<modulegroup groupname='g'><libraries><lib>Strings.dll</lib><lib>Elementals.dll</lib></libraries><modules>" + Str("s", "y") + "<mod name='print' type='ConsolePrinter'/></modules><connections><conn modfrom='s' modto='print'/></connections></modulegroup>");
+			Assert.Equal(2, ModuleGroup.LoadFromXML(group, map).Modules.Count);
+		}
 	}
 }

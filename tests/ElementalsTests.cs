@@ -56,5 +56,14 @@ namespace Jaldefen.Fennonia.Tests
 			map.AddConnection(map.GetModule("a").GetOutPort("String"), j.GetInPort("Input 0"));
 			Assert.True(j.ContainsOutPort("Output"));
 		}
+
+		[Fact]
+		public void GenericJunctionIsSwitchedByItsControlPort()
+		{
+			string output = MapRunner.Run("<modulemap runs='2'>" + Libs + "<modules><mod name='ctl' type='Counter'/>" + Str("a", "zero") + Str("b", "one") +
+				"<mod name='j' type='GenericJunction'/><mod name='print' type='ConsolePrinter'/></modules><connections>" + Conn("ctl", "Value", "j", "Control") +
+				Conn("a", "String", "j", "Input 0") + Conn("b", "String", "j", "Input 1") + Conn("j", "Output", "print", "input") + "</connections></modulemap>");
+			Assert.Matches("(?s)FennoniaString: zero.*FennoniaString: one", output);
+		}
 	}
 }

@@ -455,6 +455,9 @@ namespace Jaldefen.Fennonia.Elementals
 
 		private void GenericJunction_PortConnecting(object source, OutPort portFrom, InPort portTo)
 		{
+			// Only the data inputs set the types; the Control port is an Integer of its own.
+			if (portTo != p0 && portTo != p1)
+				return;
 			if (o == null)
 			{
 				AddOutPort("Output", portFrom.PortType);

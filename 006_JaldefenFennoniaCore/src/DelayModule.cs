@@ -16,7 +16,8 @@ namespace Jaldefen.Fennonia.Core
 		public DelayModule() : base()
 		{
 			AddInPort("Initial", typeof(IDataObject), true, true);
-			AddInPort("Input", typeof(IDataObject), true, false);
+			// The runtime pulls Input in its delay pass, not the first pass, so its source keeps the delay's level.
+			AddInPort("Input", typeof(IDataObject), true, true);
 			AddOutPort("Output", typeof(IDataObject));
 			PortConnected += new PortConnectedEventHandler(DelayModule_PortConnected);
 		}

@@ -743,9 +743,8 @@ namespace Jaldefen.Fennonia.Core
 		/// <returns>Active experiment</returns>
 		public Experiment CurrentExperiment
 		{
-			// This throws when the log is empty, so NewExperiment must have been called before
-			// CurrentExperiment or WriteLog is used.
-			get { return experiments[experiments.Count-1]; }
+			// Null while the log is empty.
+			get { return experiments.Count>0 ? experiments[experiments.Count-1] : null; }
 		}
 
 
@@ -874,6 +873,9 @@ namespace Jaldefen.Fennonia.Core
 		{
 			if (enabled)
 			{
+				// Without auto increment a run starts no experiment, so an empty log gets one here.
+				if (CurrentExperiment==null)
+					NewExperiment();
 				// Items are grouped by module name. Two modules with the same name share one
 				// group.
 				if (!CurrentExperiment.Items.ContainsKey(source.Name))

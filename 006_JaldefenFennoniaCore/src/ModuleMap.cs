@@ -1160,6 +1160,7 @@ namespace Jaldefen.Fennonia.Core
 			modules.Clear();
 			libraries.Clear();
 			program.Clear();
+			numRuns = 1;
 		}
 
         #region POMOCNE SLUZBICKY
@@ -1291,8 +1292,8 @@ namespace Jaldefen.Fennonia.Core
 		private void SetUsedLibraries()
 		{
 			string lib = null;
-			// Clears the assembly table loaded from the file and refills it with file names of the
-			// assemblies of the current modules, values null; SaveLibraries writes only keys.
+			// Clears the assembly table loaded from the file and refills it with the assemblies of the
+			// current modules, keyed by file name; SaveLibraries writes only keys.
 			libraries.Clear();
 
 			foreach( DictionaryEntry dict in modules)
@@ -1300,7 +1301,7 @@ namespace Jaldefen.Fennonia.Core
 				Module mod = (Module) dict.Value;
 				lib = Path.GetFileName( mod.GetType().Assembly.Location);
 				if( !libraries.ContainsKey( lib))
-					libraries.Add( lib, null);
+					libraries.Add( lib, mod.GetType().Assembly);
 			}
 		}
 
