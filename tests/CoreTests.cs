@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
 using Xunit;
@@ -139,6 +141,19 @@ namespace Jaldefen.Fennonia.Tests
 			string group = TempFile(".xml");
 			System.IO.File.WriteAllText(group, "<modulegroup groupname='g'><libraries><lib>Strings.dll</lib><lib>Elementals.dll</lib></libraries><modules>" + Str("s", "y") + "<mod name='print' type='ConsolePrinter'/></modules><connections><conn modfrom='s' modto='print'/></connections></modulegroup>");
 			Assert.Equal(2, ModuleGroup.LoadFromXML(group, map).Modules.Count);
+		}
+
+		[Fact]
+		public void FormsHostClosesWhenTheFormOfAnotherThreadCloses()
+		{
+			// As in RunMap: the host runs on a thread of its own, a renderer's window on another, handling its messages until closed.
+			Thread hostThread = new Thread(delegate() { FormsHost host = new FormsHost(); host.CloseWithLastForm = true; Application.Run(host); });
+			hostThread.SetApartmentState(ApartmentState.STA);
+			hostThread.Start();
+			Thread window = new Thread(delegate() { Form form = new Form(); form.Show(); for (int i = 0; i < 50; i++) { Thread.Sleep(10); Application.DoEvents(); } form.Close(); });
+			window.Start();
+			Assert.True(window.Join(10000));
+			Assert.True(hostThread.Join(5000));
 		}
 	}
 }

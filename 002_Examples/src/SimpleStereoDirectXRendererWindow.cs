@@ -208,6 +208,7 @@ namespace Examples {
 				MouseUp += new MouseEventHandler(SimpleDirectXRendererWindow_MouseUp);
 				MouseMove += new MouseEventHandler(SimpleDirectXRendererWindow_MouseMove);
 				MouseWheel += new MouseEventHandler(SimpleDirectXRendererWindow_MouseWheel);
+				Closed += new System.EventHandler(SimpleDirectXRendererWindow_Closed);
 				success = true;
 				error = "";
 			} else {
@@ -629,6 +630,12 @@ namespace Examples {
 		private void SimpleDirectXRendererWindow_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e) {
 			if(e.KeyCode == Keys.L) 
 				lightMoving = false;
+		}
+
+		private void SimpleDirectXRendererWindow_Closed(object sender, System.EventArgs e) {
+			// The eye windows go with the main window; nothing handles their messages once the render loop ends.
+			frm1.Close();
+			frm2.Close();
 		}
 
 		private void device_DeviceLost(object sender, System.EventArgs e) {

@@ -12,15 +12,15 @@ namespace Jaldefen.Fennonia.Core
 
 		private bool formsSeen = false;
 
-		private Timer watch = new Timer();
+		// A thread timer: under Mono the WinForms timer of this never shown form ticks only while another
+		// thread handles messages, so it stopped once the modules' window threads had ended.
+		private System.Threading.Timer watch;
 
 		public FormsHost()
 		{
 			ShowInTaskbar = false;
 			CreateHandle();
-			watch.Interval = 200;
-			watch.Tick += new EventHandler(watch_Tick);
-			watch.Start();
+			watch = new System.Threading.Timer(new System.Threading.TimerCallback(watch_Tick), null, 200, 200);
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace Jaldefen.Fennonia.Core
 		/// <summary>
 		/// Watches the open forms; once one has been open and all are closed, the host closes if it should.
 		/// </summary>
-		private void watch_Tick(object sender, EventArgs e)
+		private void watch_Tick(object state)
 		{
 			int count = ActiveFormsCount;
 			if (count > 0)

@@ -100,9 +100,11 @@ namespace Jaldefen.Fennonia.RunMap
 					conf.SetAppSettingsEntry("ShowRunningTime", runtime.DisplayModuleRunningTime);
 
 					Console.WriteLine("Waiting for forms...");
-					// Blocks until the forms thread exits, so the process stays alive while forms
-					// are open.
-					wfThread.Join();
+					// Waits until the forms thread exits, so the process stays alive while forms
+					// are open, and meanwhile handles the messages of windows that modules made on
+					// this thread (under Mono, Join does not pump them).
+					while (!wfThread.Join(10))
+						Application.DoEvents();
 				}
 			}
 		}
