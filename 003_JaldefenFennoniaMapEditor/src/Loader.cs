@@ -441,6 +441,9 @@ namespace Jaldefen.Fennonia.MapEditor
 			MapEditor mapEditor = new MapEditor(args);
 
 			CloseSplashWindow();
+			// The splash's loop ends before the editor's starts: under Mono both threads share one X
+			// connection, and the dialogs of the editor's OnLoad would wait for events the splash takes.
+			splashThread.Join();
 			Application.Run(mapEditor);
 		}
 	}
