@@ -751,7 +751,6 @@ namespace Jaldefen.Fennonia.MapEditor
           // The drop point sits at the horizontal centre and a quarter of the way down the new
           // module.
           newGModule.Location = PointToClient(new Point(evn.X, evn.Y))
-            - (Size)AutoScrollPosition
             - new Size(newGModule.Size.Width / 2, newGModule.Size.Height / 4);
           newGModule.Module.Position = newGModule.Location
             - (Size)AutoScrollPosition;
