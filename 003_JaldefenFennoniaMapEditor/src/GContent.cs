@@ -435,7 +435,7 @@ namespace Jaldefen.Fennonia.MapEditor
             {
                 // Converts the click into map coordinates: child offset, then tile offset within
                 // the module, then module offset on the map.
-                Point locate = new Point(evn.X + 1, evn.Y + 1);
+                Point locate = new Point(evn.X, evn.Y);
 
                 if (sender != this)
                     locate.Offset(((Control)sender).Location);
