@@ -501,7 +501,12 @@ namespace Jaldefen.Fennonia.MapEditor
       lock(this) t = threadExecute;
       // Prerusit thread, pokud je otevrena mapa uzavirana, prerusena aplikace apod.
       if (t != null) {
-        if (!t.Join(timeout)) {
+        // The run thread's Invokes (module states, progress, console) wait for this thread, so
+        // they are served while it is joined.
+        DateTime end = DateTime.Now.AddMilliseconds(timeout);
+        while (!t.Join(10) && DateTime.Now < end)
+          Application.DoEvents();
+        if (t.IsAlive) {
           // Thread po uplinuti doby z Join je stale zivy. Abort metodou
           // CancelExecute vyhodi vyjimku nez se dostane na dalsi step
           runtime.CancelExecute(true);

@@ -212,10 +212,10 @@ namespace Jaldefen.Fennonia.Core {
                     }
 
                     ExecuteModuleRecursively(initialInPort.Link.Owner);
-                    // A source that is still not updated after its call was skipped because it was
-                    // already in the Updating state, which means the chain is a cycle with no
-                    // delay module in it.
-                    if (!initialInPort.Link.Owner.Updated) {
+                    // A source that is still not updated after its call, unless the run is
+                    // cancelled, was skipped because it was already in the Updating state, which
+                    // means the chain is a cycle with no delay module in it.
+                    if (!aborting && !initialInPort.Link.Owner.Updated) {
                         throw new FennoniaException(this, "Unsuccessful update of initial branch of " + module.Name + ". Possible unsuported cycle. Consider different use of DelayModules.");
                     }
                 }
@@ -298,7 +298,7 @@ namespace Jaldefen.Fennonia.Core {
                             else {
                                 if (inPort.Link.EvokeUpdate && module.MapLvl == inPort.Link.Owner.MapLvl) {
                                     ExecuteModuleRecursively(inPort.Link.Owner);
-                                    if (!inPort.Link.Owner.Updated) {
+                                    if (!aborting && !inPort.Link.Owner.Updated) {
                                         throw new FennoniaException(this, "Unsuccessful update of module " + inPort.Link.Owner.Name + " from module " + module.Name + ". Possible unsuported cycle. Consider use of DelayModule.");
                                     }
                                 }
@@ -345,16 +345,17 @@ namespace Jaldefen.Fennonia.Core {
         }
 	
         /// <summary>
-        /// State changes and entries in runningModules are made under one lock, so CancelExecute
-        /// sees a consistent set of running modules. A module that runs while aborting is left not
+        /// Entries in runningModules are made under its lock, so CancelExecute sees a consistent
+        /// set of running modules; state changes are made outside it, since their handlers may wait
+        /// for a thread that waits for the lock. A module that runs while aborting is left not
         /// updated, so the next run executes it again.
         /// </summary>
         private void DoModuleExecution(Module module) {
             DateTime startTime = DateTime.Now;
             lock (runningModules) {
                 runningModules.Add(module, null);
-                module.State = ModuleState.Running;
             }
+            module.State = ModuleState.Running;
             module.CheckAllUserSettings();
             // CheckExecutionNeed can skip the work, but the module is still marked updated so the
             // step goes on.
@@ -368,10 +369,10 @@ namespace Jaldefen.Fennonia.Core {
                     module.Updated = false;
                 else
                     module.Updated = true;
-                module.State = ModuleState.Waiting;
                 if (runningModules.ContainsKey(module))
                     runningModules.Remove(module);
             }
+            module.State = ModuleState.Waiting;
             DateTime endTime = DateTime.Now;
             if (DisplayModuleRunningTime == true) {
                 Console.WriteLine("Running time of mofule " + module.Name + " : " + (endTime - startTime));
