@@ -177,7 +177,7 @@ namespace Jaldefen.Fennonia.MapEditor
         /// <summary>
         /// Index of the list entry being dragged, or -1 when no drag is in progress.
         /// </summary>
-        private int dragItem;
+        private int dragItem = -1;
         private Button delLastButton;
         /// <summary>
         /// While the log is invalid, this timer rebuilds the view every 2 s, so bursts of log
@@ -191,7 +191,7 @@ namespace Jaldefen.Fennonia.MapEditor
             listBox.DataSource = columnList;
 
             Globals.experimentLog.Changed += experimentLog_Changed;
-            dataGridView.CellMouseClick += dataGridView_CellMouseClick;
+            dataGridView.ColumnHeaderMouseClick += dataGridView_ColumnHeaderMouseClick;
             listBox.MouseDown += listBox_MouseDown;
             listBox.MouseMove += listBox_MouseMove;
             listBox.MouseUp += listBox_MouseUp;
@@ -222,7 +222,7 @@ namespace Jaldefen.Fennonia.MapEditor
         {
             // Moves the pressed entry to the item under the cursor and keeps dragItem pointing at
             // it, so it follows the mouse across several rows.
-            if (dragItem >= 0 && dragItem < columnList.Count)
+            if (e.Button == MouseButtons.Left && dragItem >= 0 && dragItem < columnList.Count)
             {
                 int next = listBox.IndexFromPoint(e.Location);
                 // IndexFromPoint returns -1 when the cursor is below the last item, and that case
@@ -318,7 +318,7 @@ namespace Jaldefen.Fennonia.MapEditor
             SortDataGridView();
         }
 
-        private void dataGridView_CellMouseClick(object sender,
+        private void dataGridView_ColumnHeaderMouseClick(object sender,
             DataGridViewCellMouseEventArgs e)
         {
             if (e.Button == MouseButtons.Right)
