@@ -236,6 +236,25 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void SetupDialogOpensAtItsLastSize()
+		{
+			WithEditor(editor =>
+			{
+				// the module's property grid, opened and closed twice
+				GModule re = Tile(Open(editor, HelloMap), "re");
+				System.Drawing.Size[] sizes = new System.Drawing.Size[2];
+				for (int i = 0; i < 2; i++)
+				{
+					DialogSetup dialog = new DialogSetup(re);
+					dialog.Show();
+					sizes[i] = dialog.Size;
+					dialog.Close();
+				}
+				Assert.Equal(sizes[0], sizes[1]);
+			});
+		}
+
+		[Fact]
 		public void SettingsAreKeptAcrossStarts()
 		{
 			lock (consoleLock)

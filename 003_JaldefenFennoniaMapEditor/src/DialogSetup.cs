@@ -131,7 +131,6 @@ namespace Jaldefen.Fennonia.MapEditor
       // DialogSetup
       //
       this.AcceptButton=this.ok;
-      this.AutoScaleBaseSize=new System.Drawing.Size(5, 13);
       this.CancelButton=this.storno;
       this.ClientSize=new System.Drawing.Size(258, 208);
       this.Controls.Add(this.setupGroup);
