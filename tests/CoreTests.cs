@@ -25,6 +25,28 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void CancelFromAStateChangeEndsTheRunQuietlyOutsideTheLock()
+		{
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Str("s", "x") +
+				"<mod name='re' type='RegExReplacer'/><mod name='print' type='ConsolePrinter'/></modules>" +
+				"<connections><conn modfrom='s' modto='re'/><conn modfrom='re' modto='print'/></connections></modulemap>");
+			Runtime runtime = new Runtime();
+			runtime.Map = map;
+			object runningModules = typeof(Runtime).GetField("runningModules", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(runtime);
+			bool locked = false;
+			foreach (Module m in map.Modules)
+				m.StateChanged += delegate(object source, ModuleState state)
+				{
+					// the editor's tiles wait here for the window thread, which Stop holds in CancelExecute
+					locked |= System.Threading.Monitor.IsEntered(runningModules);
+					if (source == map.GetModule("re") && state == ModuleState.Running)
+						runtime.CancelExecute(false);
+				};
+			runtime.Execute(3);
+			Assert.False(locked);
+		}
+
+		[Fact]
 		public void ConnectChecksPortTypes()
 		{
 			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Str("s", "x") +

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Drawing;
+using System.Windows.Forms;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Elementals;
 using Jaldefen.Fennonia.MapEditor;
@@ -54,6 +56,9 @@ namespace Jaldefen.Fennonia.Tests
 				finally
 				{
 					Console.SetOut(oldOut);
+					// the tool windows, whose consoles once shown dispose through this thread (as the editor's OnClosed does)
+					foreach (Form owned in editor.OwnedForms)
+						owned.Dispose();
 					editor.Dispose();
 				}
 			}
@@ -66,6 +71,31 @@ namespace Jaldefen.Fennonia.Tests
 			GMap gMap = new GMap(editor, file);
 			gMap.MdiParent = editor;
 			return gMap;
+		}
+
+		/// <summary>
+		/// The map opened in the shown editor, shown as the editor shows the maps it opens.
+		/// </summary>
+		private static GMap Shown(Editor editor, string xml)
+		{
+			GMap gMap = Open(editor, xml);
+			editor.Show();
+			Raise(editor, "ShowMap", gMap);
+			return gMap;
+		}
+
+		/// <summary>
+		/// Calls the handler or On... method by which the window system hands an event to the control.
+		/// </summary>
+		private static void Raise(object control, string method, params object[] args)
+		{
+			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null,
+				Array.ConvertAll(args, arg => arg.GetType()), null).Invoke(control, args);
+		}
+
+		private static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
 		[Fact]
@@ -142,6 +172,41 @@ namespace Jaldefen.Fennonia.Tests
 			}, output);
 			Assert.Equal(3, output.ToString().Split(new string[] { "Hello map" }, StringSplitOptions.None).Length - 1);
 		}
+
+		[Fact]
+		public void ShortcutKeyRunsItsMenuItem()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Shown(editor, HelloMap);
+				Message key = Message.Create(gMap.Handle, 0x100, (IntPtr)Keys.F5, IntPtr.Zero);
+				editor.PreProcessMessage(ref key);
+				// the run's state changes wait for this thread
+				for (int i = 0; i < 200 && gMap.State != MapState.Idle; i++)
+				{
+					Application.DoEvents();
+					Thread.Sleep(50);
+				}
+				Assert.Equal(3, gMap.Step);
+			}, new StringWriter());
+		}
+
+		[Fact]
+		public void StopEndsTheRunWithoutWaitingItsTimeout()
+		{
+			WithEditor(editor =>
+			{
+				// shown, so the tiles' state changes and progress go through Invoke to this thread
+				GMap gMap = Shown(editor, HelloMap.Replace("runs='3'", "runs='1000000'"));
+				gMap.Start(false, false);
+				Thread.Sleep(500);
+				System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+				gMap.Stop(5000);
+				Assert.True(watch.ElapsedMilliseconds < 5000, "Stop waited its timeout");
+				Assert.Equal(MapState.Idle, gMap.State);
+			}, new StringWriter());
+		}
+
 		private static GModule Tile(GMap gMap, string name)
 		{
 			return gMap.FindModule(gMap.ModuleMap.GetModule(name));
@@ -236,6 +301,45 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void ModuleDroppedOnAScrolledMapLandsAtTheDropPoint()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Shown(editor, HelloMap);
+				gMap.ClientSize = new Size(300, 300);
+				gMap.AutoScrollPosition = new Point(150, 0);
+				// the module tree's leaf that is dragged
+				Raise(editor.ModuleView, "Select", new TreeNode("print2") { Tag = typeof(ConsolePrinter) });
+				Point drop = gMap.PointToScreen(new Point(200, 100));
+				Raise(gMap, "OnDragDrop", new DragEventArgs(new System.Windows.Forms.DataObject("print2"), 0,
+					drop.X, drop.Y, DragDropEffects.Move, DragDropEffects.Move));
+
+				GModule added = Tile(gMap, "print2");
+				Point expected = new Point(200 - added.Width / 2, 100 - added.Height / 4);
+				Assert.Equal(expected, added.Location);
+				Assert.Equal(expected + new Size(150, 0), added.Module.Position);
+			});
+		}
+
+		[Fact]
+		public void ModuleDraggedWithSnapLandsOnTheGridStepsMoved()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Shown(editor, HelloMap);
+				GModule src = Tile(gMap, "src");
+				Raise(src.GContent, "OnMouseDown", src.GContent, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+				// the mouse moved by (+46, 0) from the pressed point: with snap 10, 40 + 46 goes to the nearest grid line
+				Point to = src.GContent.PointToScreen(new Point(56, 10));
+				DragEventArgs drag = new DragEventArgs(new System.Windows.Forms.DataObject(gMap.SelectedGroup), 0,
+					to.X, to.Y, DragDropEffects.Move, DragDropEffects.Move);
+				Raise(gMap, "OnDragOver", drag);
+				Raise(gMap, "OnDragDrop", drag);
+				Assert.Equal(new Point(90, 60), src.Module.Position);
+			});
+		}
+
+		[Fact]
 		public void SetupDialogOpensAtItsLastSize()
 		{
 			WithEditor(editor =>
@@ -251,6 +355,53 @@ namespace Jaldefen.Fennonia.Tests
 					dialog.Close();
 				}
 				Assert.Equal(sizes[0], sizes[1]);
+			});
+		}
+
+		/// <summary>
+		/// The experiment log's window over three experiments of re, each with a pattern and a count, all columns added.
+		/// </summary>
+		private static ExperimentLogView LogView(GMap gMap)
+		{
+			Globals.experimentLog.Clear();
+			foreach (string pattern in new string[] { "b", "c", "a" })
+			{
+				Globals.experimentLog.NewExperiment();
+				Globals.experimentLog.WriteLog(gMap.ModuleMap.GetModule("re"), "pattern", pattern);
+				Globals.experimentLog.WriteLog(gMap.ModuleMap.GetModule("re"), "count", 1);
+			}
+			ExperimentLogView view = new ExperimentLogView();
+			view.Show();
+			((Button)Field(view, "addAllButton")).PerformClick();
+			return view;
+		}
+
+		[Fact]
+		public void RightClickOnAColumnHeaderSortsTheLog()
+		{
+			WithEditor(editor =>
+			{
+				ExperimentLogView view = LogView(Open(editor, HelloMap));
+				DataGridView grid = (DataGridView)Field(view, "dataGridView");
+				Raise(grid, "OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(0, -1, 5, 5,
+					new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0)));
+				Assert.Equal(new object[] { "a", "b", "c" }, grid.Rows.Cast<DataGridViewRow>().Select(row => row.Cells[0].Value));
+				view.Dispose();
+			});
+		}
+
+		[Fact]
+		public void PointerOverTheColumnListWithoutAButtonLeavesItsOrder()
+		{
+			WithEditor(editor =>
+			{
+				ExperimentLogView view = LogView(Open(editor, HelloMap));
+				ListBox list = (ListBox)Field(view, "listBox");
+				string[] before = list.Items.Cast<object>().Select(item => item.ToString()).ToArray();
+				Rectangle second = list.GetItemRectangle(1);
+				Raise(list, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, second.X + 2, second.Y + 2, 0));
+				Assert.Equal(before, list.Items.Cast<object>().Select(item => item.ToString()).ToArray());
+				view.Dispose();
 			});
 		}
 
