@@ -501,7 +501,12 @@ namespace Jaldefen.Fennonia.MapEditor
       lock(this) t = threadExecute;
       // Prerusit thread, pokud je otevrena mapa uzavirana, prerusena aplikace apod.
       if (t != null) {
-        if (!t.Join(timeout)) {
+        // The run thread's Invokes (module states, progress, console) wait for this thread, so
+        // they are served while it is joined.
+        DateTime end = DateTime.Now.AddMilliseconds(timeout);
+        while (!t.Join(10) && DateTime.Now < end)
+          Application.DoEvents();
+        if (t.IsAlive) {
           // Thread po uplinuti doby z Join je stale zivy. Abort metodou
           // CancelExecute vyhodi vyjimku nez se dostane na dalsi step
           runtime.CancelExecute(true);
@@ -751,7 +756,6 @@ namespace Jaldefen.Fennonia.MapEditor
           // The drop point sits at the horizontal centre and a quarter of the way down the new
           // module.
           newGModule.Location = PointToClient(new Point(evn.X, evn.Y))
-            - (Size)AutoScrollPosition
             - new Size(newGModule.Size.Width / 2, newGModule.Size.Height / 4);
           newGModule.Module.Position = newGModule.Location
             - (Size)AutoScrollPosition;
@@ -775,13 +779,13 @@ namespace Jaldefen.Fennonia.MapEditor
           Point originPoint = selectedGroup.GetOrigin();
           Point movingPoint = originPoint + sizeMoving;
           
-          // Integer division truncates toward zero. With GridSize 10, an X of 57 snaps to 50 and
-          // an X of -7 snaps to 0.
+          // Snaps to the nearest grid line. With GridSize 10, an X of 57 snaps to 60 and an X of
+          // 52 to 50.
           if (mapEditor.SnapToGrid) {
             movingPoint.X = mapEditor.GridSize
-              * (movingPoint.X / mapEditor.GridSize);
+              * (int)Math.Round((double)movingPoint.X / mapEditor.GridSize);
             movingPoint.Y = mapEditor.GridSize
-              * (movingPoint.Y / mapEditor.GridSize);
+              * (int)Math.Round((double)movingPoint.Y / mapEditor.GridSize);
           }
           // Recomputed after snapping, so the group moves only by whole grid steps.
           sizeMoving = (Size)movingPoint - (Size)originPoint;
