@@ -58,6 +58,12 @@ namespace Jaldefen.Fennonia.Core
 				Close();
 		}
 
+		protected override void OnClosed(EventArgs e)
+		{
+			watch.Dispose();
+			base.OnClosed(e);
+		}
+
 		protected override void SetVisibleCore(bool value)
 		{
 			base.SetVisibleCore(false);
