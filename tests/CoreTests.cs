@@ -34,7 +34,7 @@ namespace Jaldefen.Fennonia.Tests
 				"<connections><conn modfrom='s' modto='re'/><conn modfrom='re' modto='print'/></connections></modulemap>");
 			Runtime runtime = new Runtime();
 			runtime.Map = map;
-			object runningModules = typeof(Runtime).GetField("runningModules", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(runtime);
+			object runningModules = Field(runtime, "runningModules");
 			bool locked = false;
 			foreach (Module m in map.Modules)
 				m.StateChanged += delegate(object source, ModuleState state)

@@ -84,20 +84,6 @@ namespace Jaldefen.Fennonia.Tests
 			return gMap;
 		}
 
-		/// <summary>
-		/// Calls the handler or On... method by which the window system hands an event to the control.
-		/// </summary>
-		private static void Raise(object control, string method, params object[] args)
-		{
-			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null,
-				Array.ConvertAll(args, arg => arg.GetType()), null).Invoke(control, args);
-		}
-
-		private static object Field(object owner, string name)
-		{
-			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-		}
-
 		[Fact]
 		public void MapLoadsAndSavesBack()
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
 
@@ -48,6 +49,23 @@ namespace Jaldefen.Fennonia.Tests
 		public static T Output<T>(ModuleMap map, string module, string port)
 		{
 			return (T)map.GetModule(module).GetOutPort(port).Data;
+		}
+
+		/// <summary>
+		/// Calls the handler or On... method by which the window system hands an event to the control.
+		/// </summary>
+		public static void Raise(object control, string method, params object[] args)
+		{
+			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null,
+				Array.ConvertAll(args, arg => arg.GetType()), null).Invoke(control, args);
+		}
+
+		/// <summary>
+		/// A non-public field of the object.
+		/// </summary>
+		public static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
 		/// <summary>

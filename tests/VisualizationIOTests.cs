@@ -571,8 +571,7 @@ namespace Jaldefen.Fennonia.Tests
 		/// </summary>
 		private static void Press(Form form, Keys key)
 		{
-			form.Invoke((Action)(() => typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-				.Invoke(form, new object[] { new KeyEventArgs(key) })));
+			form.Invoke((Action)(() => Raise(form, "OnKeyDown", new KeyEventArgs(key))));
 		}
 
 		[Fact]
