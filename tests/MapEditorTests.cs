@@ -315,13 +315,13 @@ namespace Jaldefen.Fennonia.Tests
 				GMap gMap = Shown(editor, HelloMap);
 				GModule src = Tile(gMap, "src");
 				Raise(src.GContent, "OnMouseDown", src.GContent, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
-				// the mouse moved by (+46, 0) from the pressed point: with snap 10, 40 + 46 goes to the nearest grid line
-				Point to = src.GContent.PointToScreen(new Point(56, 10));
+				// the mouse moved by (+49, 0) from the pressed point: with snap 10, 40 + 49 truncates to 80
+				Point to = src.GContent.PointToScreen(new Point(59, 10));
 				DragEventArgs drag = new DragEventArgs(new System.Windows.Forms.DataObject(gMap.SelectedGroup), 0,
 					to.X, to.Y, DragDropEffects.Move, DragDropEffects.Move);
 				Raise(gMap, "OnDragOver", drag);
 				Raise(gMap, "OnDragDrop", drag);
-				Assert.Equal(new Point(90, 60), src.Module.Position);
+				Assert.Equal(new Point(80, 60), src.Module.Position);
 			});
 		}
 

@@ -779,13 +779,13 @@ namespace Jaldefen.Fennonia.MapEditor
           Point originPoint = selectedGroup.GetOrigin();
           Point movingPoint = originPoint + sizeMoving;
           
-          // Snaps to the nearest grid line. With GridSize 10, an X of 57 snaps to 60 and an X of
-          // 52 to 50.
+          // Integer division truncates toward zero. With GridSize 10, an X of 57 snaps to 50 and
+          // an X of -7 snaps to 0.
           if (mapEditor.SnapToGrid) {
             movingPoint.X = mapEditor.GridSize
-              * (int)Math.Round((double)movingPoint.X / mapEditor.GridSize);
+              * (movingPoint.X / mapEditor.GridSize);
             movingPoint.Y = mapEditor.GridSize
-              * (int)Math.Round((double)movingPoint.Y / mapEditor.GridSize);
+              * (movingPoint.Y / mapEditor.GridSize);
           }
           // Recomputed after snapping, so the group moves only by whole grid steps.
           sizeMoving = (Size)movingPoint - (Size)originPoint;
