@@ -169,9 +169,12 @@ namespace Jaldefen.Fennonia.Tests
 		public void FormsHostClosesWhenTheFormOfAnotherThreadCloses()
 		{
 			// As in RunMap: the host runs on a thread of its own, a renderer's window on another, handling its messages until closed.
-			Thread hostThread = new Thread(delegate() { FormsHost host = new FormsHost(); host.CloseWithLastForm = true; Application.Run(host); });
+			FormsHost host = null;
+			Thread hostThread = new Thread(delegate() { host = new FormsHost(); host.CloseWithLastForm = true; Application.Run(host); });
 			hostThread.SetApartmentState(ApartmentState.STA);
 			hostThread.Start();
+			// RunMap waits for the host before the modules make their windows.
+			while (host == null) Thread.Sleep(10);
 			Thread window = new Thread(delegate() { Form form = new Form(); form.Show(); for (int i = 0; i < 50; i++) { Thread.Sleep(10); Application.DoEvents(); } form.Close(); });
 			window.Start();
 			Assert.True(window.Join(10000));
