@@ -32,31 +32,31 @@ namespace Examples {
         [Description("Subdivision grid resolution in the X direction")]
         public int XDiv {
             get { return xDiv; }
-            set { xDiv = value; }
+            set { xDiv = value; paramsChanged = true; }
         }
         private int yDiv = 10;
         [Description("Subdivision grid resolution in the Y direction")]
         public int YDiv {
             get { return yDiv; }
-            set { yDiv = value; }
+            set { yDiv = value; paramsChanged = true; }
         }
         private int zDiv = 10;
         [Description("Subdivision grid resolution in the Z direction")]
         public int ZDiv {
             get { return zDiv; }
-            set { zDiv = value; }
+            set { zDiv = value; paramsChanged = true; }
         }
         private int tDiv = 10;
         [Description("Subdivision grid resolution in the T direction")]
         public int TDiv {
             get { return tDiv; }
-            set { tDiv = value; }
+            set { tDiv = value; paramsChanged = true; }
         }
         private double t = 0.0;
         [Description("A T value taht will be used if the evaluated mesh is only 3D")]
         public double T {
             get { return t; }
-            set { t = value; }
+            set { t = value; paramsChanged = true; }
         }
 
         private TetrahedronPrecomputedData[] precomputedData;
