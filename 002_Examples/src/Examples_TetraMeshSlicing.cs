@@ -162,16 +162,16 @@ namespace Examples
 
         private Transform4D createProjectionMatrix(vec plane)
         {
-            // Picks the largest signed coefficient among the first four, and the first one wins
+            // Picks the coefficient of largest magnitude among the first four, and the first one wins
             // ties. The result also tells getPointIndex which axis to discard.
             maxIndex = 0;
             double maxValue = double.MinValue;
 
             for (int i = 0; i < 4; i++)
             {
-                if (plane[i] > maxValue)
+                if (Math.Abs(plane[i]) > maxValue)
                 {
-                    maxValue = plane[i];
+                    maxValue = Math.Abs(plane[i]);
                     maxIndex = i;
                 }
             }
@@ -185,7 +185,7 @@ namespace Examples
                     Transform4D trr = new Transform4D();
                     // Math.Asin returns NaN for arguments outside [-1,1], so this rotation expects
                     // coefficients within that range.
-                    trr.SetRotation(maxIndex, i, Math.Asin(plane[i]));  
+                    trr.SetRotation(maxIndex, i, Math.Asin(plane[maxIndex] < 0 ? -plane[i] : plane[i]));  
                     rot *= trr;
                 }
             }
