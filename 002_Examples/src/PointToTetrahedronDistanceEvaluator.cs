@@ -219,6 +219,11 @@ namespace Examples
             PointND n = PointND.crossProduct(v1, v2, v3);
             PointND pPrim = point - tetrahedron[0];
             double[] result = sarus4(v1.Values, v2.Values, v3.Values, n.Values, pPrim.Values);
+            if (result == null)
+            {
+                distance = Double.PositiveInfinity;
+                return false;
+            }
             // Barycentric test in the tetrahedron's own space. The fourth coordinate only measures
             // the offset along n.
             if (result[0] >= 0 && result[1] >= 0 && result[2] >= 0 && result[0] + result[1] + result[2] <= 1)
@@ -246,6 +251,11 @@ namespace Examples
         {
             PointND pPrim = point - tetrahedron[0];
             double[] result = sarus4(tpd.v1.Values, tpd.v2.Values, tpd.v3.Values, tpd.n.Values, pPrim.Values, tpd);
+            if (result == null)
+            {
+                distance = Double.PositiveInfinity;
+                return false;
+            }
             if (result[0] >= 0 && result[1] >= 0 && result[2] >= 0 && result[0] + result[1] + result[2] <= 1)
             {
                 if (Math.Abs(result[3]) < Scalar.Epsilon)
@@ -631,6 +641,7 @@ namespace Examples
             PointND n = PointND.crossProduct(e0, e1, e2);
             PointND p1 = point - tetrahedron[0];
             double[] phi = sarus4(e0.Values, e1.Values, e2.Values, n.Values, p1.Values);
+            if (phi == null) return EvaluateDistance(point, tetrahedron);
             if (phi[0] >= 0 && phi[1] >= 0 && phi[2] >= 0 && phi[0] + phi[1] + phi[2] <= 1)
             {
                 if (Math.Abs(phi[3]) < Scalar.Epsilon) return 0;
