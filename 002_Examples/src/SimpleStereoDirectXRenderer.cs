@@ -129,6 +129,8 @@ namespace Examples
 
 		Thread windowThread;
 
+		Exception windowThreadError;
+
 		/// <summary>
 		/// Executes the module.
 		/// </summary>
@@ -146,6 +148,7 @@ namespace Examples
 			// Reset before each start, so a signal left from an earlier run cannot release the
 			// wait at once.
 			this.windowDisplayed.Reset();
+			this.windowThreadError = null;
 
 			// start the rendering thread
 			this.windowThread.Start();
@@ -155,6 +158,11 @@ namespace Examples
 			this.windowDisplayed.WaitOne();
 
 			this.RemoveRunningThread(this.windowThread);
+
+			if (this.windowThreadError != null)
+			{
+				throw this.windowThreadError;
+			}
 		}
 
 		void ShowRenderWindow()
@@ -168,7 +176,9 @@ namespace Examples
 
 			if (!deviceOK)
 			{
-				throw new FennoniaException(this, "Unable to initialize stereo rendering D3D device.");
+				this.windowThreadError = new FennoniaException(this, "Unable to initialize stereo rendering D3D device.");
+				this.windowDisplayed.Set();
+				return;
 			}
 
 			// cycle throu the temporal domain and load all meshes
@@ -201,6 +211,16 @@ namespace Examples
 			catch (ThreadAbortException) 
 			{
 				// An abort during loading ends the thread without showing the window.
+				return;
+			}
+			catch (Exception ex)
+			{
+				this.windowThreadError = ex;
+				// The eye windows, open since the window's construction, close with this thread's other forms.
+				foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+					if (!form.InvokeRequired)
+						form.Close();
+				this.windowDisplayed.Set();
 				return;
 			}
 
