@@ -291,11 +291,15 @@ namespace Examples {
 		protected void frm1_Resize(object sender, System.EventArgs e) {
 			// The swap chain and depth surface are rebuilt on resize so the back buffer and depth
 			// surface track the new form size.
+			sc1.Dispose();
+			ss1.Dispose();
 			sc1 = new SwapChain(device, presentParameters[0]);
 			ss1 = device.CreateDepthStencilSurface(frm1.Width,frm1.Height,DepthFormat.D16,MultiSampleType.None,1,false);
 		}
 
 		protected void frm2_Resize(object sender, System.EventArgs e) {
+			sc2.Dispose();
+			ss2.Dispose();
 			sc2 = new SwapChain(device, presentParameters[1]);
 			ss2 = device.CreateDepthStencilSurface(frm2.Width,frm2.Height,DepthFormat.D16,MultiSampleType.None,1,false);
 		}

@@ -133,6 +133,12 @@ namespace Microsoft.DirectX.Direct3D {
 
 		public void ReleaseGraphics() {
 		}
+
+		public void Dispose() {
+			if (bitmap != null)
+				bitmap.Dispose();
+			bitmap = null;
+		}
 	}
 
 	/// <summary>
@@ -145,8 +151,14 @@ namespace Microsoft.DirectX.Direct3D {
 			backBuffer = new Surface(presentationParameters.DeviceWindow);
 		}
 
+		private bool disposed;
+
 		public bool Disposed {
-			get { return false; }
+			get { return disposed; }
+		}
+
+		public void Dispose() {
+			disposed = true;
 		}
 
 		public Surface GetBackBuffer(int backBuffer, BackBufferType type) {
@@ -319,7 +331,7 @@ namespace Microsoft.DirectX.Direct3D {
 		}
 
 		public Surface CreateDepthStencilSurface(int width, int height, DepthFormat format, MultiSampleType multiSample, int multiSampleQuality, bool discard) {
-			return null;
+			return new Surface(null);
 		}
 
 		public void Clear(ClearFlags flags, Color color, float zdepth, int stencil) {
