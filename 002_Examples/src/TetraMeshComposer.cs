@@ -51,6 +51,7 @@ namespace Examples
 					throw new FennoniaException(this, "Frame distance must be a number.");
 				}
 				this.frameDistance = value; 
+				paramsChanged = true;
 			}
 		}
 
@@ -93,9 +94,8 @@ namespace Examples
 		/// </summary>
 		public override void Execute()
 		{
-			// A new result is built when MeshCount was changed, when Recompute is set, or when no
-			// result exists yet. Changing FrameDistance alone does not set paramsChanged, so the
-			// cached grid is reused in that case unless Recompute is true.
+			// A new result is built when MeshCount or FrameDistance was changed, when Recompute is
+			// set, or when no result exists yet.
 			if (this.paramsChanged || this.recompute || this.output == null)
 			{
 				// init an empty temporary output
