@@ -249,7 +249,8 @@ namespace Jaldefen.Fennonia.MapEditor
 			// The model is changed first; if it refuses with FennoniaConnectException, nothing here is
 			// touched. Any other FennoniaException is ignored and the local cleanup continues.
 			try {
-				gMap.ModuleMap.RemoveConnection(gOutPort.OutPort, gInPort.InPort);
+				if (gInPort != null)
+					gMap.ModuleMap.RemoveConnection(gOutPort.OutPort, gInPort.InPort);
 				gOutPort.GConnections.Remove(this);
 			}
 			catch (FennoniaConnectException e) {
