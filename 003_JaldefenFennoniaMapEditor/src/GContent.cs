@@ -821,13 +821,26 @@ namespace Jaldefen.Fennonia.MapEditor
 
             ModuleGroup group = gModule.Module as ModuleGroup;
 
+            string oldDescription = group.Description;
+            string oldAuthor = group.Author;
+            string oldCategory = group.Category;
+            string oldDate = group.Date;
+
             group.Description = dialog.GroupDescription;
             group.Author = dialog.GroupAuthor;
             group.Category = dialog.GroupCategory;
             // Stamps the save date on the group before writing.
             group.Date = DateTime.Now.ToShortDateString();
 
-            SaveGroup(dialog.GroupName, dialog.FullFilename);
+            if (!SaveGroup(dialog.GroupName, dialog.FullFilename))
+            {
+                group.Description = oldDescription;
+                group.Author = oldAuthor;
+                group.Category = oldCategory;
+                group.Date = oldDate;
+                MessageBox.Show("The group could not be saved. The file may already exist.", "Save Group",
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
         }
 
         /// <summary>
