@@ -26,6 +26,7 @@ namespace Jaldefen.Fennonia.MapEditor
 		/// </summary>
 		private long[] memUsage = new long[100];
 		private int current = 0;
+		private object sampleLock = new object();
 		private int rate = 500;
 		private PerformanceCounter performanceCounter1;
 		private Process currentProcess;
@@ -255,21 +256,28 @@ namespace Jaldefen.Fennonia.MapEditor
 			performanceCounter1.InstanceName = currentProcess.ProcessName;
         
 			while(true){
-				current++;
-				if(current == memUsage.Length) current = 0;
-				int t = System.Environment.TickCount;
-				currentProcess.Refresh();
-				memUsage[current] = currentProcess.WorkingSet64/1024;
+				lock(sampleLock){
+					current++;
+					if(current >= memUsage.Length) current = 0;
+					int t = System.Environment.TickCount;
+					currentProcess.Refresh();
+					if(memUsage.Length > 0) memUsage[current] = currentProcess.WorkingSet64/1024;
+				}
 		
 				TimeSpan cpu = currentProcess.UserProcessorTime - oldUserProcTime;
 				// Invoke runs the label update on the UI thread, and it is only tried once the
 				// window handle exists.
 				if(this.Created)
 				{
-					lbCPU.Invoke(
-						new stringDelegate(delegate(string text){ lbCPU.Text = text; }),
-						"CPU utilization: " + performanceCounter1.NextValue().ToString() +"%");
-					this.Invalidate();
+					try
+					{
+						lbCPU.Invoke(
+							new stringDelegate(delegate(string text){ lbCPU.Text = text; }),
+							"CPU utilization: " + performanceCounter1.NextValue().ToString() +"%");
+						this.Invalidate();
+					}
+					catch(ObjectDisposedException){}
+					catch(InvalidOperationException){}
 				}
 
 				// rate, in milliseconds, is read on each pass, so a new rate applies from the next
@@ -296,6 +304,7 @@ namespace Jaldefen.Fennonia.MapEditor
 		}
 
 		private void updateSampleCount(){
+			lock(sampleLock){
 			int idx = current;
 			long[] newMem = new long[(int)nmSampleCount.Value];
 
@@ -319,6 +328,7 @@ namespace Jaldefen.Fennonia.MapEditor
 
 			memUsage = newMem;
 			current = idx;
+			}
 		}
 
 		private void numericUpDown1_ValueChanged(object sender, EventArgs e)
