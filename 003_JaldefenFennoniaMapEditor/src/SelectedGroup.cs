@@ -141,16 +141,19 @@ namespace Jaldefen.Fennonia.MapEditor
     {
       // Select modules
       foreach (GModule gm in gMap.Controls)
-        gModules.Add(gm);
+        if (!gModules.Contains(gm))
+          gModules.Add(gm);
       
       // Select connections
       foreach (GConnection gc in gMap.GConnections)
       {
         // Select all control points
         for (int c = 0; c < gc.Count; c++)
-          gControlPoints.Add(gc[c]);
+          if (!gControlPoints.Contains(gc[c]))
+            gControlPoints.Add(gc[c]);
         // Add connection to list
-        gConnections.Add(gc);
+        if (!gConnections.Contains(gc))
+          gConnections.Add(gc);
       }
       ActivateItems();
     }
@@ -849,6 +852,7 @@ namespace Jaldefen.Fennonia.MapEditor
           
           string name = gMap.ModuleMap.FindNonDupliciteName(gc.groupID, true); 
           Jaldefen.Fennonia.Core.ModuleGroup mg = gMap.ModuleMap.CreateGroup(name,ids);
+          nameRecognizer[gc.groupID] = name;
           
           mg.Position = gc.position + (Size)origin;          
           mg.Orientation = gc.orientation;
