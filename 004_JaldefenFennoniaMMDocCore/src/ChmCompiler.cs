@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using Microsoft.Win32;
 
 using Jaldefen.Fennonia.Core;
@@ -83,12 +84,20 @@ namespace Jaldefen.Fennonia.MMDocCore
 						
 				try
 				{
+					StringBuilder output = new StringBuilder();
+					proc.OutputDataReceived += delegate(object sender, DataReceivedEventArgs args)
+					{
+						if (args.Data != null)
+							lock (output) { output.AppendLine(args.Data); }
+					};
 					proc.Start();
+					proc.BeginOutputReadLine();
 					//wait max 5 minutes
 					if( ! proc.WaitForExit(5*60*1000) )
 						throw new FennoniaException(this,"");
+					proc.WaitForExit();
 					//write standard output from compilation
-					Report.Add(proc.StandardOutput.ReadToEnd());
+					lock (output) { Report.Add(output.ToString()); }
 				}
 				catch (Exception e)
 				{
