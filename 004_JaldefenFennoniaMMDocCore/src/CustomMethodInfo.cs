@@ -54,7 +54,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 				{
 					sb.Append('(');
 					foreach (ParameterInfo pi in parameterInfos)
-						sb.Append(pi.ParameterType.FullName.Replace('&', '@') + ",");
+						sb.Append((pi.ParameterType.FullName ?? pi.ParameterType.ToString()).Replace('&', '@') + ",");
 
 					sb.Remove(sb.Length - 1, 1);
 					sb.Append(")");
