@@ -61,7 +61,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 
 		internal void AppendPropertyInfo(XmlElement elem)
 		{
-			elem.SetAttribute("name",member.DeclaringType.FullName);
+			elem.SetAttribute("name",Identifier);
 			elem.SetAttribute("shortname",member.Name);
 			elem.SetAttribute("returns",member.PropertyType.FullName);
 			MethodInfo getmethod, setmethod;
