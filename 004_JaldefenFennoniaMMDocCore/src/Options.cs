@@ -282,13 +282,14 @@ namespace Jaldefen.Fennonia.MMDocCore
 			try{
 				XmlSerializer serializer=new XmlSerializer(typeof(Options));
 				// The writer is only closed on success; if Serialize throws, the file handle stays
-				// open until finalization. Errors are logged to the debug output and not reported
+				// open until finalization. Errors are logged to the debug output and passed on
 				// to the caller.
 				TextWriter textWriter=new StreamWriter(filename);
 				serializer.Serialize(textWriter,this);
 				textWriter.Close();
 			}catch(Exception e){
 				Debug.WriteLine(e.Message);
+				throw;
 			}
 		}
 		
