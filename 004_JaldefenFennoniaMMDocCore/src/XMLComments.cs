@@ -28,12 +28,12 @@ namespace Jaldefen.Fennonia.MMDocCore
 			XmlNode root = sourceDoc.DocumentElement.SelectSingleNode( "members" );
 			XmlElement elem; 
 			String identifier;
-			// A plain prefix also matches other types whose full name starts with this one, e.g.
-			// "Ns.TypeEx" for "Ns.Type".
-			String typname_prefix = "P:" + type.FullName;
-			String funname_prefix = "M:" + type.FullName;
-			String fldname_prefix = "F:" + type.FullName;
-			String evtname_prefix = "E:" + type.FullName;
+			// The trailing dot keeps other types whose full name starts with this one, e.g.
+			// "Ns.TypeEx" for "Ns.Type", from matching; nested types use a dot instead of a plus.
+			String typname_prefix = "P:" + type.FullName.Replace('+', '.') + ".";
+			String funname_prefix = "M:" + type.FullName.Replace('+', '.') + ".";
+			String fldname_prefix = "F:" + type.FullName.Replace('+', '.') + ".";
+			String evtname_prefix = "E:" + type.FullName.Replace('+', '.') + ".";
 
 			// The source document must contain a "members" element under its root; otherwise root
 			// is null here.

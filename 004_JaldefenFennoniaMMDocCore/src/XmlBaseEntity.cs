@@ -234,7 +234,7 @@ namespace Jaldefen.Fennonia.MMDocCore
                 helper = new CustomMethodInfo(info);
                 // The key follows the doc-comment ID format, "M:" plus the identifier produced by
                 // CustomMethodInfo. A mismatch here shows up only as a missing-comment warning.
-                comment = (XmlElement)comments["M:" + helper.Identifier];
+                comment = (XmlElement)comments[("M:" + helper.Identifier).Replace('+', '.')];
 
                 if (comment != null)
                 {
@@ -270,7 +270,7 @@ namespace Jaldefen.Fennonia.MMDocCore
                 helper = new CustomConstructorInfo(info);
                 // Constructors share the "M:" key space with methods, which is why MakeXml passes
                 // comments.Methods for both.
-                comment = (XmlElement)comments["M:" + helper.Identifier];
+                comment = (XmlElement)comments[("M:" + helper.Identifier).Replace('+', '.')];
 
                 if (comment != null)
                 {
@@ -298,7 +298,7 @@ namespace Jaldefen.Fennonia.MMDocCore
             {
                 PropertyInfo info = (PropertyInfo)item.Value;
                 CustomPropertyInfo helper = new CustomPropertyInfo(info);
-                comment = (XmlElement)comments["P:" + helper.Identifier];
+                comment = (XmlElement)comments[("P:" + helper.Identifier).Replace('+', '.')];
 
                 if (comment != null)
                 {
@@ -327,9 +327,9 @@ namespace Jaldefen.Fennonia.MMDocCore
             {
                 FieldInfo info = (FieldInfo)item.Value;
                 // Concatenating the DeclaringType uses Type.ToString(), giving "F:Ns.Type.Field".
-                // For generic or nested types this can differ from the compiler ID, and the lookup
+                // For generic types this can differ from the compiler ID, and the lookup
                 // then misses.
-                comment = (XmlElement)comments["F:" + info.DeclaringType + "." + info.Name];
+                comment = (XmlElement)comments[("F:" + info.DeclaringType + "." + info.Name).Replace('+', '.')];
 
                 if (comment != null)
                 {
@@ -363,7 +363,7 @@ namespace Jaldefen.Fennonia.MMDocCore
             {
                 EventInfo info = (EventInfo)item.Value;
                 // The lookup key is built the same way as for fields, with an "E:" prefix.
-                comment = (XmlElement)comments["E:" + info.DeclaringType + "." + info.Name];
+                comment = (XmlElement)comments[("E:" + info.DeclaringType + "." + info.Name).Replace('+', '.')];
 
                 if (comment != null)
                 {
