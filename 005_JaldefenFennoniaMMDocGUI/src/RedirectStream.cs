@@ -26,22 +26,22 @@ namespace Jaldefen.Fennonia.MMDocGUI
             // Serializes writers from different threads.
             lock(richTextBox)
             {
-                // Invoke runs AppendText on the box's UI thread and blocks until done. It needs
+                // BeginInvoke queues AppendText on the box's UI thread without waiting. It needs
                 // the window handle to exist.
-                richTextBox.Invoke(setText, new object[] { text });
+                richTextBox.BeginInvoke(setText, new object[] { text });
             }
         }
 
         public override void WriteLine()
         {lock(richTextBox)
             {
-                richTextBox.Invoke(setText,new object []{"\n"});
+                richTextBox.BeginInvoke(setText,new object []{"\n"});
             }
         }
         public override void WriteLine(string text)
         {lock(richTextBox)
             {
-                richTextBox.Invoke(setText,new object []{text+"\n"});
+                richTextBox.BeginInvoke(setText,new object []{text+"\n"});
             }
         }
         public void Clear()
