@@ -816,10 +816,13 @@ namespace Jaldefen.Fennonia.Core
 				reader.XmlResolver=null;
 				reader.WhitespaceHandling=WhitespaceHandling.None;
 
+				reader.MoveToContent();
+				bool isEmptyLog=reader.IsEmptyElement;
 				reader.ReadStartElement("ExperimentLog");
 				while(reader.Name=="Experiment")
 					result.Add(new Experiment(reader));
-				reader.ReadEndElement();
+				if (!isEmptyLog)
+					reader.ReadEndElement();
 			}
 
 			// The current list is replaced only after the whole file has been read, so a malformed
@@ -949,6 +952,7 @@ namespace Jaldefen.Fennonia.Core
 		{
 			this.items=new Dictionary<string,Dictionary<string,ExperimentItem>>();
 
+			bool isEmptyExperiment=reader.IsEmptyElement;
 			reader.ReadStartElement("Experiment");
 			while(reader.Name=="Source")
 			{
@@ -969,7 +973,8 @@ namespace Jaldefen.Fennonia.Core
 				}
 				reader.ReadEndElement();
 			}
-			reader.ReadEndElement();
+			if (!isEmptyExperiment)
+				reader.ReadEndElement();
 		}
 
 		/// <summary>Is this experiment still alive?</summary>
