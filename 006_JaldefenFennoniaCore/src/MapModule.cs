@@ -930,8 +930,8 @@ namespace Jaldefen.Fennonia.Core
 			{
 				foreach(Assembly asm in libraries.Values)
 				{
-					// libName is compared against the assembly full name, not its file location.
-					if (!asm.FullName.EndsWith(libName))
+					// libName is compared against the assembly file location.
+					if (!asm.Location.EndsWith(libName))
 						continue;
 					
 					Type[] types = asm.GetTypes();
@@ -945,7 +945,7 @@ namespace Jaldefen.Fennonia.Core
 			{
 				foreach(Assembly asm in libraries.Values)
 				{
-					if (!asm.FullName.EndsWith(libName))
+					if (!asm.Location.EndsWith(libName))
 						continue;
 
 					Type t = asm.GetType(typeName);
@@ -1384,13 +1384,12 @@ namespace Jaldefen.Fennonia.Core
 			foreach(DictionaryEntry entry in modules)
 			{
 				Module module = (Module)entry.Value;
-				// The library table is rebuilt from modules in use, keyed by file name with null
-				// values. After saving, it no longer holds Assembly instances, so FindType finds
-				// nothing until the next load fills it again.
+				// The library table is rebuilt from modules in use, keyed by file name with the
+				// module's Assembly as value, so FindType still works after saving.
 				libraryFileName = System.IO.Path.GetFileName(module.GetType().Assembly.Location);
 				if (!libraries.ContainsKey(libraryFileName))
 				{
-					libraries.Add(libraryFileName, null); //We need libs to collect file names only now, instances are loaded by the MapModule.
+					libraries.Add(libraryFileName, module.GetType().Assembly); //File names are the keys that get saved.
 				}
 			}
 		}
