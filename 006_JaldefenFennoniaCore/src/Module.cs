@@ -422,7 +422,7 @@ namespace Jaldefen.Fennonia.Core
 
         if (propInfo != null)
         {
-          if (propInfo.PropertyType.FullName != type)
+          if (propInfo.PropertyType.FullName != type && propInfo.PropertyType.ToString() != type)
             continue;
 
           Type t = propInfo.PropertyType;
