@@ -150,8 +150,8 @@ namespace Jaldefen.Fennonia.Core {
               break;
             }
           }
-          // outPort connected outside the group or not connected at all
-          if (!isSetConnOut) {
+          // outPort not connected at all
+          if (!isSetConnOut && !outPort.LinkList.GetEnumerator().MoveNext()) {
             AddForeignPort(module.Name + "_" + module.GetInternalPortID(outPort), outPort);
           }
         }
