@@ -89,9 +89,8 @@ namespace Jaldefen.Fennonia.Core
         public void Add(T item)
         {            
             this.internalList.Add(item);
-            // Reports the first index of the item, so with duplicates this is the earlier
-            // position, not the one just appended.
-            OnListChanged(new ListChangedEventArgs<T>(this.internalList.IndexOf(item), item));
+            // Reports the position just appended, even when an equal item occurs earlier.
+            OnListChanged(new ListChangedEventArgs<T>(this.internalList.Count - 1, item));
         }
 
         public void Clear()
