@@ -196,10 +196,12 @@ namespace Jaldefen.Fennonia.Core {
         private void ExecuteModuleRecursively(Module module) {
             if (aborting) return;
             if (module.isGroup) return;
-            if (module.Updated)	return;
-            if (module.State != ModuleState.Waiting) return;
+            lock (module) {
+                if (module.Updated)	return;
+                if (module.State != ModuleState.Waiting) return;
+                module.State = ModuleState.Updating;
+            }
             bool isDelay = module.isDealyModule;
-            module.State = ModuleState.Updating;
             if (isDelay) {
                 InPort initialInPort = module.GetInPort("Initial");
                 InPort dataInPort = module.GetInPort("Input");
@@ -258,15 +260,18 @@ namespace Jaldefen.Fennonia.Core {
                                         // A source already updating on another thread is waited on
                                         // through its StateChanged event until it returns to
                                         // Waiting.
-                                        if (inPort.Link.Owner.State == ModuleState.Updating) {
+                                        if (inPort.Link.Owner.State == ModuleState.Updating || inPort.Link.Owner.State == ModuleState.Running) {
                                             evs[portNum] = new AutoResetEvent(false);
                                             evs[portNum].Reset();
                                             UpdateWaitTask wt = new UpdateWaitTask(evs[portNum], inPort.Link.Owner);
+                                            if (inPort.Link.Owner.State == ModuleState.Waiting)
+                                                evs[portNum].Set();
+                                            portNum += 1;
                                         }
                                         // The last pulled input runs on this thread and the others
-                                        // get their own threads, so only numUpdated - 1 events are
-                                        // waited on below.
-                                        if (portNum == numUpdated - 1) {
+                                        // get their own threads or wait tasks, so every event that
+                                        // was created is waited on below.
+                                        else if (portNum == numUpdated - 1) {
                                             ExecuteModuleRecursively(inPort.Link.Owner);
                                         }
                                         else {
@@ -282,8 +287,9 @@ namespace Jaldefen.Fennonia.Core {
                                 }
                             }
                         }
-                        for (int i = 0; i < numUpdated - 1; i++) {
-                            evs[i].WaitOne();
+                        for (int i = 0; i < numUpdated; i++) {
+                            if (evs[i] != null)
+                                evs[i].WaitOne();
                         }
                     }
                 }
