@@ -307,8 +307,9 @@ namespace Jaldefen.Fennonia.Numerics
 		public static bool Equals(object a, object b)
 		{
 			// The type check is exact, so a Vector2D, a Vector3D or a subclass never equals a
-			// VectorND here, even with the same components. A null argument throws from GetType,
-			// also when reached through ==.
+			// VectorND here, even with the same components. Two nulls are equal; a null and a
+			// non-null object are not.
+			if (a == null || b == null) return a == b;
 			if (a.GetType() != typeof(VectorND) || b.GetType() != typeof(VectorND)) return false;
 			VectorND A = (VectorND)a;
 			VectorND B = (VectorND)b;
