@@ -89,7 +89,7 @@ namespace Jaldefen.Fennonia.Numerics
 			{
 				if (randomize)
 				{
-					output = new Scalar(r.Next());
+					output = new Scalar(r.NextDouble() * val);
 					ProgressInfo(1);
 					SetOutput("Scalar", output);
 				}
