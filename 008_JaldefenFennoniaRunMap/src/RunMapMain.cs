@@ -32,12 +32,15 @@ namespace Jaldefen.Fennonia.RunMap
 			else
 			{
 				// start Windows Forms Application (needed for editLine module)
+				ManualResetEvent hostReady = new ManualResetEvent(false);
 				Thread wfThread = new Thread(delegate()
 				{
 					// The host is created on this STA thread because it must be created on the
 					// thread that pumps its messages.
 					Globals.FormsHost = new FormsHost();
 					Globals.FormsHost.CloseWithLastForm = true;
+					((Form)Globals.FormsHost).HandleCreated += delegate { hostReady.Set(); };
+					if(((Form)Globals.FormsHost).IsHandleCreated) hostReady.Set();
 					Application.Run(Globals.FormsHost);
 				});
 				wfThread.SetApartmentState(ApartmentState.STA);
@@ -80,10 +83,6 @@ namespace Jaldefen.Fennonia.RunMap
 							// provest mapu
 							runtime.Execute(mmap.NRuns);
 						}
-						// When no module opened a form, the host is closed so its thread ends and
-						// the final Join returns; otherwise Join waits for the user to close the
-						// forms.
-						if(Globals.FormsHost.ActiveFormsCount==0) ((Form)Globals.FormsHost).Close();
 						Console.WriteLine("-------------------------------------------------------------------------------");
 					}
 				}
@@ -91,13 +90,29 @@ namespace Jaldefen.Fennonia.RunMap
 				{
 					Console.Error.WriteLine(ex);
 					Debug.WriteLine(ex);
-					if(Globals.FormsHost.ActiveFormsCount==0) ((Form)Globals.FormsHost).Close();
 				}
 				finally
 				{
 					// The timestamp name gives one log file per run, down to the second.
 					Globals.experimentLog.ExportXML(DateTime.Now.ToString("yyyyMMddHHmmss") + "_log.xml");
 					conf.SetAppSettingsEntry("ShowRunningTime", runtime.DisplayModuleRunningTime);
+
+					// When no module opened a form, the host is closed so its thread ends and
+					// the final Join returns; otherwise Join waits for the user to close the
+					// forms.
+					hostReady.WaitOne();
+					Form host = (Form)Globals.FormsHost;
+					try
+					{
+						host.Invoke(new MethodInvoker(delegate
+						{
+							if(Globals.FormsHost.ActiveFormsCount==0) host.Close();
+						}));
+					}
+					catch(InvalidOperationException)
+					{
+						// the host has already closed together with its last form
+					}
 
 					Console.WriteLine("Waiting for forms...");
 					// Waits until the forms thread exits, so the process stays alive while forms
