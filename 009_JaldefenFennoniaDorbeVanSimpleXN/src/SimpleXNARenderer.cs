@@ -66,12 +66,14 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
             // Execute would otherwise let WaitOne return at once, before the new window's meshes
             // are loaded.
             windowDisplayed.Reset(); // synchronization
+            loadError = null;
             windowThread.Start();
             // This blocks until ShowRenderWindow has loaded every frame and set windowDisplayed.
-            // If loading throws anything other than ThreadAbortException, the event is never set
-            // and this wait does not return.
+            // If loading fails, the event is still set and the failure is reported here.
             windowDisplayed.WaitOne(); // synchronization
             RemoveRunningThread( windowThread );
+            if (loadError != null)
+                throw new FennoniaException(this, loadError.Message);
         }
         
         #endregion
@@ -244,8 +246,7 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
         {
             // Create render window.
             renderWindow = new SimpleXNARendererWindow(meshCount, sameConnectivity, showColorAttribute, colorAttributeName, showVectorAttribute, vectorAttributeName, width, height, fullscreen, backgroundColor, antialiasingType, antialiasingQuality);
-            // Only ThreadAbortException is caught. Any other failure leaves windowDisplayed unset,
-            // which keeps Execute waiting.
+            // A loading failure is recorded and windowDisplayed is always set, so Execute stops waiting.
             try
             { 
                 // lets load first mesh to set scene dimensions.
@@ -296,6 +297,20 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
             catch (ThreadAbortException)
             {
             }
+            catch (Exception e)
+            {
+                if (windowDisplayed.WaitOne(0))
+                    throw;
+                loadError = e;
+                // The window, open since its construction, closes with this thread's other forms.
+                foreach (System.Windows.Forms.Form form in new System.Collections.ArrayList(System.Windows.Forms.Application.OpenForms))
+                    if (!form.InvokeRequired)
+                        form.Close();
+            }
+            finally
+            {
+                windowDisplayed.Set();
+            }
         }
 
         /// <summary>
@@ -331,6 +346,9 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
         
         //The number of meshes in the animation.
         int meshCount;
+        
+        // Failure raised while the window thread loads the meshes.
+        volatile Exception loadError;
         #endregion
         #endregion
     }
