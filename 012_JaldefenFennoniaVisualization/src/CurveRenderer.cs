@@ -214,10 +214,16 @@ namespace Jaldefen.Fennonia.Visualization
 				/// Is DrawingPanel already shown?
 				if (panel != null)
 				{
-					// An earlier window is closed and disposed first, so that each run has at most
-					// one live panel.
-					panel.Close();
-					panel.Dispose();
+					// An earlier window is closed and disposed on its own thread, so that each run
+					// has at most one live panel.
+					CurveRendererPanel oldPanel = panel;
+					if (oldPanel.IsHandleCreated)
+						oldPanel.BeginInvoke(new MethodInvoker(delegate { oldPanel.Close(); oldPanel.Dispose(); }));
+					else
+					{
+						oldPanel.Close();
+						oldPanel.Dispose();
+					}
 				}
 				/// Create new DrawingPanel
 				panel = new CurveRendererPanel(this);
