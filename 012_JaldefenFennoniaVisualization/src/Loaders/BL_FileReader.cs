@@ -419,8 +419,8 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             dimT = dataDescription.MaxIndeces[3] - dataDescription.MinIndeces[3] + 1;
 
             // Where to skip.
-            long skip = (dataDescription.MinIndeces[0] + dataDescription.MinIndeces[1] * dataDescription.DataSizes[0] + dataDescription.MinIndeces[2] * dataDescription.DataSizes[1] * dataDescription.DataSizes[0]
-                        + dataDescription.MinIndeces[3] * dataDescription.DataSizes[2] * dataDescription.DataSizes[1] * dataDescription.DataSizes[0]) * dataDescription.SampleSizeInBytes;
+            long skip = (dataDescription.MinIndeces[0] + (long)dataDescription.MinIndeces[1] * dataDescription.DataSizes[0] + (long)dataDescription.MinIndeces[2] * dataDescription.DataSizes[1] * dataDescription.DataSizes[0]
+                        + (long)dataDescription.MinIndeces[3] * dataDescription.DataSizes[2] * dataDescription.DataSizes[1] * dataDescription.DataSizes[0]) * dataDescription.SampleSizeInBytes;
             skip += dataDescription.HeaderSize;
 
             // Slanting skips.
@@ -429,7 +429,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
                             - (dataDescription.MaxIndeces[0] - dataDescription.MinIndeces[0] + 1) * dataDescription.SampleSizeInBytes;
             // The size of one full 3D volume in bytes. It is used as an absolute stride from the
             // block's first corner, not as a relative skip.
-            long skipOneZ = dataDescription.DataSizes[0] * dataDescription.DataSizes[1] * dataDescription.DataSizes[2] * dataDescription.SampleSizeInBytes;
+            long skipOneZ = (long)dataDescription.DataSizes[0] * dataDescription.DataSizes[1] * dataDescription.DataSizes[2] * dataDescription.SampleSizeInBytes;
 
             // Set the reader.
             try
