@@ -247,11 +247,11 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
         }
 
         /// <summary>
-        /// Goes through the reader, so it needs at least one Execute before it is called.
+        /// Returns the grid kept from the last run, so it needs at least one Execute before it is called.
         /// </summary>
         public RegGridND GetOutput()
         {
-            return multipleAttributeFileReader.OutputGrid;
+            return (RegGridND)outpuptGrid;
         }
 
         private void ReadDataDescFromProperties()
