@@ -163,7 +163,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 
                     else
                     {
-                        Console.Error.WriteLine("Selected file is wether a DICOM nor an ACR-NEMA file.");
+                        throw new ArgumentException("Selected file is wether a DICOM nor an ACR-NEMA file.");
                     }
                     LoadData(img, slice);
                     slice++;
