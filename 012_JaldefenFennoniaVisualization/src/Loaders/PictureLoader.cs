@@ -74,15 +74,18 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 				{
 					// Bitmap.FromFile throws OutOfMemoryException for files that are not valid
 					// images, which is why that case is reported as a wrong file type.
-					Bitmap myBitmap = (Bitmap)Bitmap.FromFile(fileName);
+					UniformDataArray2D myPixels;
+					using (Bitmap myBitmap = (Bitmap)Bitmap.FromFile(fileName))
+					{
 					
 					// Rows come first and columns second, so the array cell [i, j] reads pixel (x
 					// = j, y = i). For example, a 640x480 image becomes 480 rows by 640 columns.
-					UniformDataArray2D myPixels = new UniformDataArray2D(typeof(ColorRGBA), myBitmap.Height, myBitmap.Width);
+					myPixels = new UniformDataArray2D(typeof(ColorRGBA), myBitmap.Height, myBitmap.Width);
 					
 					for (int i = 0; i < myPixels.Height; i++)
 						for (int j = 0; j < myPixels.Width; j++)
 							myPixels[i, j] = (ColorRGBA)(myBitmap.GetPixel(j, i));
+					}
 						
 					grid = new RegGrid2D(myPixels.Height, myPixels.Width);
 					grid.AddCellAttrs(typeof(ColorRGBA).Name, myPixels);
