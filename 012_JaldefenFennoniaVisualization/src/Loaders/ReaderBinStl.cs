@@ -141,7 +141,8 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
          Triangle triangle = new Triangle(0, 0, 0);
 
          // create hashtable of vertices (for property reason)
-         if (this.numberOfVertices == 0)
+         if (this.numberOfVertices == 0 && !vertex1.Equals(vertex2) &&
+             !vertex1.Equals(vertex3) && !vertex2.Equals(vertex3))
          {
             this.verticesHash.Add(vertex1, 0);
             this.verticesHash.Add(vertex2, 1);
