@@ -608,7 +608,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
         }
 
         /// <summary>
-        /// Only arrays whose element type is byte are filled, one byte each. Other arrays are
+        /// Only attributes whose ply property type is byte are filled, one byte each. Other arrays are
         /// passed over without moving pos, so a wider property placed before a byte one would shift
         /// the offsets. The returned offset is not used by the callers.
         /// </summary>
@@ -618,7 +618,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             {
                 UniformDataArray current = dataSet.vertexAttrs[j];
 
-                if (current.ElemType == typeof(byte))
+                if (dataSet.vertexPropertyInfoList[j + 3].type == typeof(byte))
                 {
                     current[i] = new Integer(buffer[pos]);
                     pos++;
