@@ -117,9 +117,9 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
         /// </summary>
         private Triangle StoreVertexAndGetTriangle(Point3D vertex1, Point3D vertex2, Point3D vertex3){
             Triangle triangle = new Triangle(0, 0, 0);
-            // The first triangle takes indices 0,1,2 directly; Add throws if two of its corners
-            // are equal, which surfaces as a line error.
-            if (this.numberOfVertices == 0){
+            // The first triangle takes indices 0,1,2 directly when its corners are distinct;
+            // otherwise it goes through the general path below, which merges equal corners.
+            if (this.numberOfVertices == 0 && !vertex1.Equals(vertex2) && !vertex1.Equals(vertex3) && !vertex2.Equals(vertex3)){
                 this.verticesHash.Add(vertex1, 0);
                 this.verticesHash.Add(vertex2, 1);
                 this.verticesHash.Add(vertex3, 2);
