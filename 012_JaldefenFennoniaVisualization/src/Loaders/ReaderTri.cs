@@ -43,13 +43,13 @@ namespace Jaldefen.Fennonia.Visualization.Loaders{
                     actualLine++;
                     line = line.Trim();
                     line = line.ToUpper();
-                    // Index > 0 requires the key text not to start the trimmed line, so a bare
-                    // "NUMBER OF TRI..." line at column 0 is not recognised.
-                    if (line.IndexOf("NUMBER OF TRI") > 0){
+                    // Index >= 0 accepts the key text anywhere in the trimmed line, including at
+                    // column 0.
+                    if (line.IndexOf("NUMBER OF TRI") >= 0){
                         this.numberOfCells = this.IntNumber(line);                       
                         finished--;
                     }
-                    else if (line.IndexOf("NUMBER OF VER") > 0){
+                    else if (line.IndexOf("NUMBER OF VER") >= 0){
                         this.numberOfVertices = this.IntNumber(line);                        
                         finished--;
                     }
