@@ -85,7 +85,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
                     line = reader.ReadLine();
                     while (!line.Contains("]"))
                     {
-                        string[] texts = line.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] texts = line.Split(new string[] { " ", "," }, StringSplitOptions.RemoveEmptyEntries);
 
                         if (texts.Length < 3) { throw new FennoniaException(this, "WRL line contains less that three indices."); }
 
