@@ -111,7 +111,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 				// Stays -1 if opening throws, so a failed open leaves no stale size from an
 				// earlier call.
 				fileSize = -1;
-				FileStream file = new FileStream(settings.DataFilePath, FileMode.Open);
+				FileStream file = new FileStream(settings.DataFilePath, FileMode.Open, FileAccess.Read);
 				fileSize = file.Length;
 				if (!file.CanRead)
 					errors.Add("Unable to read the specified file.");
@@ -181,10 +181,9 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 			attributeNames = new string[attributeParse1.Length];
 			attributesDimension = new int[attributeParse1.Length];
 			attributeDataTypeNames = new string[attributeParse1.Length];
-			// When settings.InvertEndian is set, no local array is created; SetEndian supplies
-			// that array afterwards.
-			if (settings.InvertEndian == null)
-				invertEndian = new bool[attributeParse1.Length];
+			// A local array is always created; when settings.InvertEndian is set, SetEndian
+			// replaces it afterwards.
+			invertEndian = new bool[attributeParse1.Length];
 
 			for (i = 0; i < attributeParse1.Length; i++) {
 				attributeParse2 = attributeParse1[i].Split(',');
@@ -247,7 +246,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 		/// </summary>
 		void ValidateFileSize() {
 			try {
-				FileStream stream = new FileStream(settings.DataFilePath, FileMode.Open);
+				FileStream stream = new FileStream(settings.DataFilePath, FileMode.Open, FileAccess.Read);
 				long in_size = stream.Length;
 				stream.Close();
 
