@@ -96,22 +96,24 @@ namespace Jaldefen.Fennonia.Visualization {
                 try
                 {
                     // Load picture into Image type container
-                    Image image = Image.FromFile(fileName);
-
-                    // Convert to Bitmap
-                    Bitmap bmp = (Bitmap)image;
-
-                    // Create attribute array
-                    UniformDataArray2D attr = new UniformDataArray2D(typeof(ColorRGBA), bmp.Height, bmp.Width);
-
-                    // Copy picture contents to attribute array
-                    for (int row = 0; row < attr.Height; row++)
+                    UniformDataArray2D attr;
+                    using (Image image = Image.FromFile(fileName))
                     {
-                        for (int col = 0; col < attr.Width; col++)
+                        // Convert to Bitmap
+                        Bitmap bmp = (Bitmap)image;
+
+                        // Create attribute array
+                        attr = new UniformDataArray2D(typeof(ColorRGBA), bmp.Height, bmp.Width);
+
+                        // Copy picture contents to attribute array
+                        for (int row = 0; row < attr.Height; row++)
                         {
-                            // The array is indexed [row, col], while GetPixel takes (x, y), so the
-                            // arguments are swapped.
-                            attr[row, col] = (ColorRGBA)bmp.GetPixel(col, row);
+                            for (int col = 0; col < attr.Width; col++)
+                            {
+                                // The array is indexed [row, col], while GetPixel takes (x, y), so the
+                                // arguments are swapped.
+                                attr[row, col] = (ColorRGBA)bmp.GetPixel(col, row);
+                            }
                         }
                     }
 
