@@ -37,11 +37,12 @@ namespace Jaldefen.Fennonia.Visualization {
                     // into FennoniaException; values parse with Globals.nfi regardless of the current
                     // culture.
                     string[] valuesStrings = value.Split(new Char[] { ',' });
-                    coordsValues = new double[valuesStrings.Length];
+                    double[] values = new double[valuesStrings.Length];
                     for (int i=0; i<valuesStrings.Length; i++) {
-                        coordsValues[i] = Double.Parse(valuesStrings[i], Globals.nfi);
+                        values[i] = Double.Parse(valuesStrings[i], Globals.nfi);
                     }
                     // Coords and the values are committed only after every piece parses.
+                    coordsValues = values;
                     coords = value;
                     paramsChanged = true;
                 } catch(FormatException) {
