@@ -47,9 +47,9 @@ namespace Jaldefen.Fennonia.Visualization {
 
 		public void ReadData(System.Xml.XmlTextReader xmlTextReader) {
 			string s = xmlTextReader.ReadString().Trim();
-			// The split takes spaces and tabs; runs of them yield empty items, and int.Parse
-			// rejects those.
-			string[] indices = s.Split(new char[]{' ', '\t'});
+			// The split takes spaces and tabs; runs of them yield empty items, which are
+			// dropped.
+			string[] indices = s.Split(new char[]{' ', '\t'}, StringSplitOptions.RemoveEmptyEntries);
 			Points = new int[indices.Length];
 			for (int i=0; i<indices.Length; i++) 
 				Points[i] = int.Parse(indices[i].Trim());
@@ -59,9 +59,9 @@ namespace Jaldefen.Fennonia.Visualization {
 			string s = "";
 			for (int i=0; i<PointCount; i++) 
 				s += Points[i] + " ";
-			// Removes the trailing space; when there are no points, Substring gets a negative
-			// length.
-			s = s.Substring(0, s.Length-1);
+			// Removes the trailing space; when there are no points, the string stays empty.
+			if (s.Length > 0)
+				s = s.Substring(0, s.Length-1);
 			xmlTextWriter.WriteString(s);
 		}
 
