@@ -161,10 +161,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
 			if(!success)
 			{
-				// Only the text box is reset to the default; the field keeps whatever value it
-				// held before this failed parse, so the box and the stored value can differ until
-				// the next valid edit.
-				tipRadiusTBox.Text = Arrow.DefTipRadius.ToString();
+				// The text box is reset to the value the field still holds from before this
+				// failed parse, so the box and the stored value stay the same.
+				tipRadiusTBox.Text = this.tipRadius.ToString(Globals.nfi);
 				return;
 			}
 
