@@ -140,6 +140,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
       internal void SetColorAttrName(string name, bool isDefault)
       {
          this.colorAttrDefault = isDefault;
+         this.outputGrid = null;
          // When isDefault is true, the supplied name is ignored and the class name is used.
          if (!isDefault)
             this.colorAttrName = name;
@@ -169,6 +170,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
       internal void SetScalarAttrName(string name, bool isDefault)
       {
          this.scalarAttrDefault = isDefault;
+         this.outputGrid = null;
          // When isDefault is true, the supplied name is ignored and the class name is used.
          if (!isDefault)
             this.scalarAttrName = name;
@@ -192,6 +194,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
          {
             // remember choice
             this.colorFunction = value;
+            this.outputGrid = null;
             // select implementation
             switch (value)
             {
