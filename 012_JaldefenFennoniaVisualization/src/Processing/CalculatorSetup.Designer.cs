@@ -507,6 +507,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			this.btComma.Size = new System.Drawing.Size(50, 30);
 			this.btComma.TabIndex = 47;
 			this.btComma.UseVisualStyleBackColor = true;
+			this.btComma.Click += new System.EventHandler(this.btComma_Click);
 			// 
 			// btNum2
 			// 

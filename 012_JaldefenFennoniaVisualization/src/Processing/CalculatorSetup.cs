@@ -400,6 +400,11 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 		{
 			InsertText("9");
 		}
+
+		private void btComma_Click(object sender, EventArgs e)
+		{
+			InsertText(",");
+		}
 		private void cbxOutputType_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			if (!specialFields)
