@@ -120,7 +120,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         private void InitGuiValues()
         {
             // Assigning the TrackBar a resolution above its Maximum of 512 or below 0 throws.
-            resolutionTBar.Value = resolution;
+            resolutionTBar.Value = Math.Min(Math.Max(resolution, resolutionTBar.Minimum), resolutionTBar.Maximum);
             resolutionTBox.Text = resolution.ToString(Globals.nfi);
             radiusTBox.Text = radius.ToString(Globals.nfi);
             heightTBox.Text = heigth.ToString(Globals.nfi);
@@ -219,8 +219,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
         private void resolutionTBox_LostFocus(object sender, EventArgs e)
         {
-            // Typed values are not capped at the slider Maximum. A value above 512 is stored but
-            // would throw the next time InitGuiValues runs.
+            // Typed values are not capped at the slider Maximum. A value above 512 is stored and
+            // InitGuiValues keeps the slider within its range.
             Boolean parse = ParseInt(ref resolution, resolutionTBox.Text, "Coordinates must be positive integers");
             if (!parse)
             {
