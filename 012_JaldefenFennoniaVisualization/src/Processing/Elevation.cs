@@ -353,7 +353,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 		{
 			// The previous output is reused only if the input mesh is unchanged, an output exists,
 			// and the setup has not been opened since.
-			if (IsDataSame("InputMesh") && outputMesh != null && !setupInvoked)
+			if (IsDataSame("InputMesh") && (GetInPort("ElevationVector").Link == null || IsDataSame("ElevationVector")) && outputMesh != null && !setupInvoked)
 			{
 				SetOutput("OutputMesh", outputMesh, true);
 				return;
@@ -551,9 +551,10 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 				green = 1.0f;
 				blue = (elevation - 2.0f / 3.0f) * 3.0f;
 			}
+			float burnRed = red;
 			red = (blue + 7.0f * elevation) / 8.0f;
 			green = (green + 7.0f * elevation) / 8.0f;
-			blue = (red + 7.0f * elevation) / 8.0f;
+			blue = (burnRed + 7.0f * elevation) / 8.0f;
 
 			return new ColorRGBA(red, green, blue);
 
