@@ -120,7 +120,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         public override UniformDataArray Compute(UniformDataArray points)
         {
             int numOfPoints = points.Count;
-            UniformDataArray result = new UniformDataArray(type, numOfPoints);
+            UniformDataArray result = new UniformDataArray((type == typeof(Vector2D) && force3DOutput) ? typeof(Vector3D) : type, numOfPoints);
 
             for(int i = 0; i < numOfPoints; i++)
             {
