@@ -84,8 +84,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing {
             }
             else if (type == typeof(Vector2D)) {
                 // With force3DOutput set, 2D vectors are blended by the functions that produce 3D
-                // vectors. The element type passed to Compute's result array remains the grid
-                // type, though.
+                // vectors. Compute's result array then uses the 3D vector type.
                 if (force3DOutput) {
                     cubicFunction = CubicVector2DTo3D;
                     lerpFunction = LerpVector2DTo3D;
@@ -112,7 +111,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing {
         public override UniformDataArray Compute(UniformDataArray points) {
             int count = points.Count;
 
-            UniformDataArray results = new UniformDataArray(type, count);
+            UniformDataArray results = new UniformDataArray(force3DOutput && type == typeof(Vector2D) ? typeof(Vector3D) : type, count);
 
             for(int i = 0; i < count; i++) {
                 results[i] = InterpolateAtPoint((Point3D)points[i]);
