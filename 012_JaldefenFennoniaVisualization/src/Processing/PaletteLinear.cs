@@ -54,10 +54,11 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             Scalar input = (Scalar)GetInput("Value");
 
             float scaledValue = (float)input.Value;
-            // The clamp makes values below 0 give C2 and values above 1 give C1, which is the
-            // opposite of the property descriptions.
+            // The clamp makes values below 0 give C1 and values above 1 give C2, matching the
+            // property descriptions.
             if (scaledValue < 0.0f) scaledValue = 0.0f;
             if (scaledValue > 1.0f) scaledValue = 1.0f;
+            scaledValue = 1.0f - scaledValue;
             ColorRGBA C = new ColorRGBA(lerp(c1.R, c2.R, scaledValue),
                                          lerp(c1.G, c2.G, scaledValue),
                                          lerp(c1.B, c2.B, scaledValue));
