@@ -57,8 +57,10 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 hue -= 255;
             // Saturation and brightness of C1 are kept, so only the hue changes across the
             // palette.
-            int saturation = (int)(c.GetSaturation() * 255);
-            int brightness = (int)(c.GetBrightness() * 255);
+            int max = Math.Max(Math.Max(c.R, c.G), c.B);
+            int min = Math.Min(Math.Min(c.R, c.G), c.B);
+            int saturation = max == 0 ? 0 : (max - min) * 255 / max;
+            int brightness = max;
 
             Color color = ColorHandler.HSVtoColor(hue, saturation, brightness);
             // Convert the 0..255 bytes to the 0..1 floats that ColorRGBA takes; alpha is not
