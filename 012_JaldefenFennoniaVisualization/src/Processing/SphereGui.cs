@@ -250,7 +250,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
 
             // Pushes the parsed values into the track bars and boxes; a resolution outside 3..512
-            // makes the TrackBar.Value assignment throw.
+            // is kept, and its track bar stops at the end of its range.
             InitGuiValues();
         }
 
@@ -260,10 +260,10 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         /// </summary>
         private void InitGuiValues()
         {
-            trackBar2.Value = thetaRes;
+            trackBar2.Value = Math.Max(trackBar2.Minimum, Math.Min(trackBar2.Maximum, thetaRes));
             thetaTBox.Text = thetaRes.ToString();
             radiusTBox.Text = radius.ToString(Globals.nfi);
-            trackBar1.Value = phiRes;
+            trackBar1.Value = Math.Max(trackBar1.Minimum, Math.Min(trackBar1.Maximum, phiRes));
             phiTBox.Text = phiRes.ToString();
             centerXTBox.Text = center.x.ToString(Globals.nfi);
             centerYTBox.Text = center.y.ToString(Globals.nfi);
