@@ -367,9 +367,10 @@ namespace Jaldefen.Fennonia.Visualization.Processing {
 						result.AddCells(cellName, newTriangles);
 						// Set point attributes
 						for (int i = 0; i < newPointAttrs.Length; i++) {
-							if (!result.ContainsPointAttrs(attrs[i])) {
-								result.AddPointAttrs(attrs[i], newPointAttrs[i]);
+							if (result.ContainsPointAttrs(attrs[i])) {
+								result.RemovePointAttrs(attrs[i]);
 							}
+							result.AddPointAttrs(attrs[i], newPointAttrs[i]);
 						}
 						// The existing normals of the input points are copied into the front of
 						// the new normal array. The old attribute is then replaced by the combined
