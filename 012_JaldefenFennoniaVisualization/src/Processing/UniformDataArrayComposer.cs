@@ -37,7 +37,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             
             // Only the last connected element port may be disconnected, keeping the ports
             // contiguous; it then removes the trailing empty port.
-            if (portTo.Name != ("E" + (portcount - 2)))
+            if (portTo.Name != (portcount == 2 ? "Head" : "E" + (portcount - 2)))
             {
                 allowed = false;
                 return;
