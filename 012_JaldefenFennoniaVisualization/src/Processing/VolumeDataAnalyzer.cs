@@ -168,8 +168,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			Brush evenBars = new SolidBrush(evenBarColor);
 		
 			// Log10 of the smallest and largest occurrence define the logarithmic y range. When
-			// every value occurs equally often the two are equal and the bar height formula
-			// divides by zero.
+			// every value occurs equally often the two are equal and every bar is drawn at full
+			// height.
 			float logMinValue = (float)System.Math.Log10((double)minValue);
 			float logMaxValue = (float)System.Math.Log10((double)maxValue);
 
@@ -232,7 +232,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 				barStartX = leftMargin + x * barWidth;
 
 				// Calculate the height of the bar in Y direction
-				if (logarithmicScale)
+				if (maxValue == minValue)
+					barStartY = (float)2 + axisHeight;
+				else if (logarithmicScale)
 					barStartY = (float)2 + (axisHeight * ((float)System.Math.Log10((double)element.Value) - logMinValue) / (logMaxValue - logMinValue));
 				else
 					barStartY = (float)2 + (float)(axisHeight * (element.Value - minValue)) / (float)(maxValue - minValue);
