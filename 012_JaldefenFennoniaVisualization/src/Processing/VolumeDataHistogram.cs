@@ -163,8 +163,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         }
 
         /// <summary>
-        /// maxValue is updated only when an existing key is incremented. If every value occurs
-        /// exactly once, maxValue stays int.MinValue.
+        /// maxValue is updated whenever a key is added or incremented, so it is at least 1 once
+        /// any value has been added.
         /// </summary>
         private void Add(int key)
         {
@@ -178,7 +178,14 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 }
             }
             else
+            {
                 sortedList.Add(key, 1);
+                if (1 > maxValue)
+                {
+                    maxValue = 1;
+                    maxValueKey = key;
+                }
+            }
         }
 
         /// <summary>
@@ -243,7 +250,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 s = kv.Key.ToString();
                 x = leftMargin + count * w;
 
-                if (logarithmicScale)
+                if (maxValue == minValue)
+                    h = 2 + actualHeight;
+                else if (logarithmicScale)
                     h = 2 + (actualHeight * ((float)Math.Log10((double)kv.Value) - log10Min)) / (log10Max - log10Min);
                 else
                     h = 2 + (((float)actualHeight * ((float)kv.Value - (float)minValue)) / ((float)maxValue - (float)minValue));
