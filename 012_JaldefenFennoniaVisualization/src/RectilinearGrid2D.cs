@@ -71,7 +71,7 @@ namespace Jaldefen.Fennonia.Visualization {
 
 		private void ReadDoubleArray(double[] array, XmlTextReader xmlTextReader) {
 			if (xmlTextReader.NodeType == XmlNodeType.Element) {
-				string str = xmlTextReader.ReadElementString().Trim();
+				string str = xmlTextReader.ReadString().Trim();
 				// Values must be separated by single spaces; repeated spaces change the count and
 				// are rejected.
 				string[] strarr = str.Split(' ');
