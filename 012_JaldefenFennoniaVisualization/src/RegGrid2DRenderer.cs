@@ -51,6 +51,7 @@ namespace Jaldefen.Fennonia.Visualization {
                 if (value != "")
                 {
                     attrName = value;
+                    paramsChanged = true;
                     return;
                 }
                 
