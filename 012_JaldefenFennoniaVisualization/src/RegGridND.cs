@@ -9,8 +9,8 @@ namespace Jaldefen.Fennonia.Visualization {
 	[DataObject("Object represent orthogonal, regular N dimensional grid. Structure consists of points only. Point location is given implicitly.")]
 	public class RegGridND : GridND {
 		/// <summary>
-		/// Spans hold maxs - mins per axis. The Mins and Maxs setters do not refresh spans, so
-		/// GetPoint keeps the old extent.
+		/// Spans hold maxs - mins per axis. The Mins and Maxs setters refresh spans, so
+		/// GetPoint follows the current extent.
 		/// </summary>
 		double[] mins;
 		double[] maxs;
@@ -20,8 +20,10 @@ namespace Jaldefen.Fennonia.Visualization {
 				return mins;
 			}
 			set {
-				if (value.Length == mins.Length)
+				if (mins == null || value.Length == mins.Length) {
 					mins = value;
+					UpdateSpans();
+				}
 				else
 					throw new FennoniaException(this, "Incorrect number of dimensions of the mins array");
 			}
@@ -31,11 +33,20 @@ namespace Jaldefen.Fennonia.Visualization {
 				return maxs;
 			}
 			set {
-				if (value.Length == maxs.Length)
+				if (maxs == null || value.Length == maxs.Length) {
 					maxs = value;
+					UpdateSpans();
+				}
 				else
 					throw new FennoniaException(this, "Incorrect number of dimensions of the maxs array");
 			}
+		}
+		private void UpdateSpans() {
+			if (mins == null || maxs == null || mins.Length != maxs.Length)
+				return;
+			spans = new double[mins.Length];
+			for (int i=0; i<mins.Length; i++)
+				spans[i] = maxs[i] - mins[i];
 		}
 		public RegGridND() {
 			UpdateModificationTime();
