@@ -297,6 +297,7 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
                 Graphics g = this.CreateGraphics();
 
                 this.RenderCurve(g);
+                g.Dispose();
                 base.Refresh();
             }
         }
@@ -452,6 +453,8 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
         {
             // Initialize a rectangle that must be mapped on the corners of rendering area. 
             RectangleF src = new RectangleF(minX, minY, maxX - minX, maxY - minY);
+            if (src.Width == 0f) src.Inflate(0.5f, 0f);
+            if (src.Height == 0f) src.Inflate(0f, 0.5f);
 
             // Corners of the renderer area.
             PointF p0 = new PointF(SPACING_LEFT, SPACING_TOP + height);
