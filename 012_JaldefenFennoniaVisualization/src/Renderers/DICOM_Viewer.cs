@@ -80,9 +80,11 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
 
             if (data == null)
 				throw new ArgumentException("Passed variable 'data' cannot be null.");
-			if (data.UserTags.ContainsKey("Min"))
+			bool computeMin = !data.UserTags.ContainsKey("Min");
+			bool computeMax = !data.UserTags.ContainsKey("Max");
+			if (!computeMin)
 				minValue = (double)((Scalar)data.UserTags["Min"]);
-			if (data.UserTags.ContainsKey("Max"))
+			if (!computeMax)
 				maxValue = (double)((Scalar)data.UserTags["Max"]);
 
 			FennoniaArray tmp = data.GetPointAttrs(pointAttributName);
@@ -110,6 +112,17 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
 				}
 			}
 			Console.WriteLine("\t\tDone ({0} ms)", Environment.TickCount - start);
+			if (computeMin || computeMax)
+			{
+				int lo = int.MaxValue, hi = int.MinValue;
+				foreach (int v in dataArrayInt)
+				{
+					if (v < lo) lo = v;
+					if (v > hi) hi = v;
+				}
+				if (computeMin) minValue = lo;
+				if (computeMax) maxValue = hi;
+			}
 			tmp = null;
 			data = null;
 			#region clean mem
@@ -122,7 +135,7 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
 			bmp = new Bitmap(width, height);
 			rect = new Rectangle(0, 0, width, height);
 			//compute inverse of data values interval
-			inverseDataValuesInterval = (double)0xFF / (maxValue - minValue);
+			inverseDataValuesInterval = maxValue > minValue ? (double)0xFF / (maxValue - minValue) : 0.0;
 			//critical section - run new thread (Form is UI and must run in different thread)
 			text = (FennoniaString)(imageIndex + 1 + " / " + slices);
 			bmp = RegGridNDtoBitmap();
