@@ -137,19 +137,19 @@ namespace Jaldefen.Fennonia.Visualization.Renderers {
     /// </summary>
     void SwitchCamera() {
       if (viewer.plane == Plane.YZ) {
-        if (viewer.imageIndex > viewer.width)
+        if (viewer.imageIndex >= viewer.width)
           viewer.imageIndex = (int)viewer.width - 1;
         trackBarSlice.Maximum = (int)viewer.width;
         // The status shows the slice's own dimensions, which are the two axes other than the one
         // being stepped through.
         this.panel1.Text = " Resolution:  " + (int)viewer.height + " x " + (int)viewer.slices + "   Dataset:  " + viewer.datasetName;
       } else if (viewer.plane == Plane.XZ) {
-        if (viewer.imageIndex > viewer.height)
+        if (viewer.imageIndex >= viewer.height)
           viewer.imageIndex = (int)viewer.height - 1;
         trackBarSlice.Maximum = (int)viewer.height;
         this.panel1.Text = " Resolution:  " + (int)viewer.width + " x " + (int)viewer.slices + "   Dataset:  " + viewer.datasetName;
       } else if (viewer.plane == Plane.XY) {
-        if (viewer.imageIndex > viewer.slices)
+        if (viewer.imageIndex >= viewer.slices)
           viewer.imageIndex = (int)viewer.slices - 1;
         trackBarSlice.Maximum = (int)viewer.slices;
         this.panel1.Text = " Resolution:  " + (int)viewer.width + " x " + (int)viewer.height + "   Dataset:  " + viewer.datasetName;
