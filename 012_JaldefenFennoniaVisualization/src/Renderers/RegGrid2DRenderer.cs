@@ -31,7 +31,10 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
             set
             {
                 if (value != "")
+                {
                     attrName = value;
+                    paramsChanged = true;
+                }
                 else
                     throw new FennoniaException(this, "Input attribute name cannot be an empty string.");
             }
@@ -102,8 +105,14 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
 
             // Each call starts a new thread with its own modal dialog, so Execute returns without
             // waiting for the window to close.
-            Thread thr = new Thread(new ThreadStart(RunRenderer));
-            thr.Start();
+            Thread thr = new Thread(new ParameterizedThreadStart(RunRendererWith));
+            thr.Start(bmp.Clone());
+        }
+
+        private void RunRendererWith(object image)
+        {
+            panel = new RegGrid2DRendererPanel((Bitmap)image);
+            panel.ShowDialog();
         }
 
         public void RunRenderer()
