@@ -180,6 +180,10 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
             width = size[0];
             slices = size[1];
             height = size[2];
+
+            int axisLength = plane == Plane.YZ ? width : (plane == Plane.XZ ? height : slices);
+            if (imageIndex >= axisLength)
+                imageIndex = 0;
             #endregion
 
             Console.Write("Converting data...");
