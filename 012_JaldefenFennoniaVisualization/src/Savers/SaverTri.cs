@@ -50,6 +50,10 @@ namespace Jaldefen.Fennonia.Visualization.Savers
 			// get number of cells
 			numberOfCells = SumNumberOfCells();
 
+			verticesNormalsArrayList.Clear();
+			cellNormalsArrayList.Clear();
+			cellNeighborsArrayList.Clear();
+
 			// read all needed vertices' attributs {Normals}
 			ReadAttributsVertices(mesh);
 			// read all needed cells' atributs {Normals, Neighbors}
