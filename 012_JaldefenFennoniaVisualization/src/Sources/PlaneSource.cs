@@ -90,10 +90,10 @@ namespace Jaldefen.Fennonia.Visualization.Sources
 				// xs by ys vertices stored row-major by x: vertex (x, y) sits at index x*ys + y.
 				UniformDataArray vertices = new UniformDataArray(typeof(Point3D), xs * ys);
 
-				// Steps are 1/xs, so the last row reaches A + V1*(xs-1)/xs and never A+V1 itself;
-				// e.g. xs=10 stops at 0.9.
-				double mulx = 1.0 / xs;
-				double muly = 1.0 / ys;
+				// Steps are 1/(xs-1), so the last row reaches A+V1 itself;
+				// with a single vertex in a direction it stays at A.
+				double mulx = xs > 1 ? 1.0 / (xs - 1) : 0.0;
+				double muly = ys > 1 ? 1.0 / (ys - 1) : 0.0;
 				for (int x = 0; x < xs; x++)
 				{
 					for (int y = 0; y < ys; y++)
