@@ -1,6 +1,7 @@
 using System;
 using Jaldefen.Fennonia.Core;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace Jaldefen.Fennonia.Visualization.Sources
 {
@@ -103,14 +104,14 @@ namespace Jaldefen.Fennonia.Visualization.Sources
 					throw new FennoniaException(this, "Number of minimums is different from number of sizes");
 				double[] mi = new double[bits.Length];
 				for (int i = 0; i < bits.Length; i++)
-					mi[i] = double.Parse(bits[i]);
+					mi[i] = double.Parse(bits[i], CultureInfo.InvariantCulture);
 
 				bits = maxs.Split(',');
 				if (bits.Length != siz.Length)
 					throw new FennoniaException(this, "Number of maximums is different from number of sizes");
 				double[] ma = new double[bits.Length];
 				for (int i = 0; i < bits.Length; i++)
-					ma[i] = double.Parse(bits[i]);
+					ma[i] = double.Parse(bits[i], CultureInfo.InvariantCulture);
 
 				result = new RegGridND(mi, ma, siz);
 				SetOutput("RegGridND", result);
