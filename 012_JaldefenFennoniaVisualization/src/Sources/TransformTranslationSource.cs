@@ -20,7 +20,7 @@ namespace Jaldefen.Fennonia.Visualization.Sources
         public double X 
         {
             get { return this.x; }
-            set { this.x = value; }
+            set { this.x = value; paramsChanged = true; }
 
         }
 
@@ -29,7 +29,7 @@ namespace Jaldefen.Fennonia.Visualization.Sources
         public double Y 
         {
             get { return this.y; }
-            set { this.y = value; }
+            set { this.y = value; paramsChanged = true; }
         }
 
         [System.ComponentModel.Description("Translation coefficient in the Z direction." +
@@ -37,7 +37,7 @@ namespace Jaldefen.Fennonia.Visualization.Sources
         public double Z 
         {
             get { return this.z; }
-            set { this.z = value; }
+            set { this.z = value; paramsChanged = true; }
         }
         
         /// <summary>
@@ -73,8 +73,8 @@ namespace Jaldefen.Fennonia.Visualization.Sources
                 this.z = ((Scalar)this.GetInput("Z")).Value;
                 paramsChanged = true;
             }
-            // Changing a property does not set paramsChanged, so a new X, Y or Z property value
-            // takes effect only once a port value changes.
+            // Changing a property sets paramsChanged, so a new X, Y or Z property value
+            // takes effect on the next Execute.
             if (paramsChanged == true || this.result == null)
             {
                 result = new Transform3D();
