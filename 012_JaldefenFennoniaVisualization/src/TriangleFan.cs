@@ -181,6 +181,8 @@ namespace Jaldefen.Fennonia.Visualization
     public IDataObject DeepCopy()
     {
       // The constructor clones Points, so the copy shares no array with this fan.
+      if (Points == null)
+        return default(TriangleFan);
       return new TriangleFan(Points);
     }
 
