@@ -128,9 +128,9 @@ namespace Jaldefen.Fennonia.Visualization
 		public void WriteData(XmlTextWriter xmlTextWriter)
 		{
 			string write = "";
-			for (int i = 0; i < Points.Length; i++) write += Points[i].ToString() + " ";
+			for (int i = 0; i < PointCount; i++) write += Points[i].ToString() + " ";
 			// Drops the trailing space, so the text matches what ReadData expects.
-			write = write.Substring(0, write.Length - 1);
+			if (write.Length > 0) write = write.Substring(0, write.Length - 1);
 
 			xmlTextWriter.WriteString(write);
 		}
