@@ -98,7 +98,7 @@ namespace Jaldefen.Fennonia.Visualization
 						output = uinput.ShallowCopy();
 						// The new matrix is the left operand, so it is composed with the grid's
 						// existing transform rather than replacing it.
-						output.Transform = tinput * (Transform3D) uinput.Transform;
+						output.Transform = uinput.Transform == null ? tinput : tinput * (Transform3D) uinput.Transform;
 						break;
 				}
 				SetOutput("outData",output);
