@@ -173,11 +173,11 @@ namespace Jaldefen.Fennonia.Visualization
         public void ReadData(XmlTextReader xmlTextReader)
         {
             NumberFormatInfo numberFormat = new CultureInfo("en-US", false).NumberFormat;
-            // Expects space separated integers; an empty string or repeated spaces yield an empty
-            // entry and Int32.Parse throws.
+            // Expects space separated integers; an empty string yields no neighbors and repeated
+            // spaces are skipped.
             string dataString = xmlTextReader.ReadString().Trim();
 
-            String[] values = dataString.Split(' ');
+            String[] values = dataString.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             neighbors = new int[values.Length];
             // Set before the loop so that Neighbors returns the new array and the writes below
             // land in it.
