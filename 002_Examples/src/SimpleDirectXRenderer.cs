@@ -111,6 +111,8 @@ namespace Examples
         /// </summary>
         Thread windowThread;
 
+        Exception windowThreadError;
+
         /// <summary>
         /// Initialize SimpleDirectXRenderer with one input and one output.
         /// </summary>
@@ -141,12 +143,18 @@ namespace Examples
 
             // wait for the window to be fully displayed
             windowDisplayed.Reset();
+            windowThreadError = null;
             windowThread.Start();
             // Blocks until the window thread has loaded every mesh and signalled, so Execute
             // returns only once the scene is shown. If the loop throws anything but a
-            // thread abort, the event is never set and this wait does not return.
+            // thread abort, the event is set and the error is thrown here.
             windowDisplayed.WaitOne();
             this.RemoveRunningThread(windowThread);
+
+            if (windowThreadError != null)
+            {
+                throw windowThreadError;
+            }
         }
 
         /// <summary>
@@ -198,6 +206,12 @@ namespace Examples
             {
                 // An abort during loading exits before the window is shown and before
                 // windowDisplayed is set.
+                return;
+            }
+            catch (Exception ex)
+            {
+                windowThreadError = ex;
+                windowDisplayed.Set();
                 return;
             }
 
