@@ -66,7 +66,7 @@ namespace Jaldefen.Fennonia.MMDocCore
                 // has no members element, comments is null and the loop throws a
                 // NullReferenceException, which the IOException handler does not catch.
                 XmlNode comments = doc.DocumentElement.SelectSingleNode("members");
-                string name = "T:" + this.type.FullName;
+                string name = "T:" + this.type.FullName.Replace('+', '.');
                 foreach (XmlElement commentElement in comments.SelectNodes("member"))
                     if (commentElement.GetAttribute("name").Equals(name))
                         return commentElement.SelectSingleNode("summary");
