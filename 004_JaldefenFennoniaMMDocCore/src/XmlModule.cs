@@ -205,7 +205,7 @@ namespace Jaldefen.Fennonia.MMDocCore {
 		/// <returns></returns>
 		private XmlNode ModuleMethodsComment(XmlDocument doc) 
 		{
-			string invString = "M:" + type.FullName + ".";
+			string invString = "M:" + type.FullName.Replace('+', '.') + ".";
 			string member_name;
 			XmlDocument d = this.chief.OwnerDocument;
 			XmlElement elem = d.CreateElement("methods");
