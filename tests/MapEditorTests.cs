@@ -223,6 +223,21 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void SelectAllAfterASelectionMovesEachModuleOnce()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Open(editor, HelloMap);
+				GModule src = Tile(gMap, "src");
+				Point start = src.Location;
+				gMap.SelectedGroup.SelectModule(src);
+				gMap.SelectedGroup.SelectAll();
+				gMap.SelectedGroup.Move(new Size(10, 0));
+				Assert.Equal(start + new Size(10, 0), src.Location);
+			});
+		}
+
+		[Fact]
 		public void CutModulesLeaveTheMapAndPasteIntoAnother()
 		{
 			WithEditor(editor =>
