@@ -327,12 +327,11 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 
 
         /// <summary>
-        /// Returns the grid held by the reader created in the last Execute; before any run that
-        /// reader is null.
+        /// Returns the grid kept from the last Execute; before any run it is null.
         /// </summary>
         public RegGridND GetOutput()
         {
-            return multipleAttributeFileReader.OutputGrid;
+            return (RegGridND)outputGrid;
         }
 
 
