@@ -63,8 +63,8 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
                     while (!line.Contains("]"))
                     {
                         // Only the first three tokens are used and later ones on the line are
-                        // ignored; tokens are split on spaces only.
-                        string[] texts = line.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                        // ignored; tokens are split on spaces and commas.
+                        string[] texts = line.Split(new string[] { " ", "," }, StringSplitOptions.RemoveEmptyEntries);
 
                         if (texts.Length < 3) { throw new FennoniaException(this, "WRL line contains less that three coordinates."); }
 
