@@ -26,9 +26,10 @@ namespace Jaldefen.Fennonia.Visualization.Sources
                     // Every field must parse, so "1,2," fails on the trailing empty field; a
                     // failed parse keeps the previous string and values.
                     string[] coordsValuesStr = value.Split(',');
-                    coordsValues = new double[coordsValuesStr.Length];
+                    double[] values = new double[coordsValuesStr.Length];
                     for (int i = 0; i < coordsValuesStr.Length; i++)
-                        coordsValues[i] = double.Parse(coordsValuesStr[i], Globals.nfi);
+                        values[i] = double.Parse(coordsValuesStr[i], Globals.nfi);
+                    coordsValues = values;
                     coords = value;
                     paramsChanged = true;
                 }
