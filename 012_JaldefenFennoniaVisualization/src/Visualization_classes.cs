@@ -84,10 +84,10 @@ namespace Jaldefen.Fennonia.Visualization
 
         public void ReadData(XmlTextReader xmlTextReader)
         {
-            // Indices are separated by spaces or tabs; two separators in a row give an empty item
-            // and int.Parse throws.
+            // Indices are separated by spaces or tabs; two separators in a row give an empty item,
+            // which is dropped.
             string data = xmlTextReader.ReadString().Trim();
-            string[] s = data.Split(' ', '\t');
+            string[] s = data.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             Points = new int[s.Length];
             
             for(int i = 0; i < s.Length; i++)
@@ -101,8 +101,9 @@ namespace Jaldefen.Fennonia.Visualization
             for (int i = 0; i < PointCount; i++)
                 s += Points[i].ToString() + " ";
 
-            // Drops the trailing space; with no points the string is empty and Substring throws.
-            s = s.Substring(0, s.Length - 1);
+            // Drops the trailing space; with no points the string stays empty.
+            if (s.Length > 0)
+                s = s.Substring(0, s.Length - 1);
 
             xmlTextWriter.WriteString(s);
         }
