@@ -196,7 +196,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
 			if(!success)
 			{
-				tipLengthTBox.Text = Arrow.DefTipLength.ToString();
+				tipLengthTBox.Text = this.tipLength.ToString(Globals.nfi);
 				return;
 			}
 
@@ -222,12 +222,12 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 		/// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
 		private void ShaftResTBox_LostFocus(object sender, EventArgs e)
 		{
-			// A rejected entry restores the default text, and the field keeps its previous value.
+			// A rejected entry restores the text of the field, which keeps its previous value.
 			bool success = ParseInt(ref this.shaftResolution, shaftResTBox.Text, "Coordinates must be positive integers");
 
 			if(!success)
 			{
-				shaftResTBox.Text = Arrow.DefShaftResoluion.ToString();
+				shaftResTBox.Text = this.shaftResolution.ToString(Globals.nfi);
 				return;
 			}
 
@@ -258,7 +258,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
 			if(!success)
 			{
-				shaftRadiusTBox.Text = Arrow.DefShaftRadius.ToString();
+				shaftRadiusTBox.Text = this.shaftRadius.ToString(Globals.nfi);
 				return;
 			}
 
@@ -288,7 +288,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
 			if(!success)
 			{
-				tipResTBox.Text = Arrow.DefTipResolution.ToString();
+				tipResTBox.Text = this.tipResolution.ToString(Globals.nfi);
 				return;
 			}
 
@@ -321,9 +321,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
 			if(!success)
 			{
-				// Like the other boxes, a failed parse shows Arrow.DefArrowLength again but leaves
-				// arrowLength unchanged.
-				ArrowLengthTbox.Text = Arrow.DefArrowLength.ToString();
+				// Like the other boxes, a failed parse shows arrowLength again and leaves it
+				// unchanged.
+				ArrowLengthTbox.Text = this.arrowLength.ToString(Globals.nfi);
 				return;
 			}
 
