@@ -146,9 +146,9 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             Boolean parse = ParseDouble(ref radius, radiusTBox.Text, "Radius must be positive double", false);
             if (!parse)
             {
-                // On failure only the text box is reset to the default. The field keeps its last
-                // valid value, so the two can disagree until the box is edited again.
-                radiusTBox.Text = Cone.DefRadius.ToString();
+                // On failure the text box is reset to the field, which keeps its last valid
+                // value.
+                radiusTBox.Text = radius.ToString(Globals.nfi);
             }
             else
             {
@@ -161,7 +161,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             Boolean parse = ParseDouble(ref heigth, heightTBox.Text, "Height must be positive double", false);
             if (!parse)
             {
-                heightTBox.Text = Cone.DefHeigth.ToString();
+                heightTBox.Text = heigth.ToString(Globals.nfi);
             }
             else
             {
@@ -175,7 +175,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             Boolean parse = ParseDouble(ref center.x, centerXTBox.Text, "Coordinates must be positive integers", true);
             if (!parse)
             {
-                centerXTBox.Text = Cone.DefCenter.x.ToString();
+                centerXTBox.Text = center.x.ToString(Globals.nfi);
             }
             else
             {
@@ -188,7 +188,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             Boolean parse = ParseDouble(ref center.y, centerYTBox.Text, "Coordinates must be positive integers", true);
             if (!parse)
             {
-                centerYTBox.Text = Cone.DefCenter.y.ToString();
+                centerYTBox.Text = center.y.ToString(Globals.nfi);
             }
             else
             {
@@ -201,7 +201,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             Boolean parse = ParseDouble(ref center.z, centerZTBox.Text, "Coordinates must be positive integers", true);
             if (!parse)
             {
-                centerZTBox.Text = Cone.DefCenter.z.ToString();
+                centerZTBox.Text = center.z.ToString(Globals.nfi);
             }
             else
             {
@@ -224,7 +224,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             Boolean parse = ParseInt(ref resolution, resolutionTBox.Text, "Coordinates must be positive integers");
             if (!parse)
             {
-                resolutionTBox.Text = Cone.DefResolution.ToString();
+                resolutionTBox.Text = resolution.ToString(Globals.nfi);
             }
             else
             {
