@@ -288,8 +288,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
         }
 
         /// <summary>
-        /// On a failed parse the box shows the default radius, formatted with the current culture
-        /// rather than Globals.nfi.
+        /// On a failed parse the box shows the radius still held, formatted with Globals.nfi as
+        /// InitGuiValues does.
         /// </summary>
         private void radiusTBox_LostFocus(object sender, EventArgs e)
         {
@@ -299,7 +299,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 radiusTBox.Text, "Radius must be positiv float", false);
             if (!correctState)
             {
-                this.radiusTBox.Text = (Sphere.DefRadius).ToString();
+                this.radiusTBox.Text = radius.ToString(Globals.nfi);
                 return;
             }
             else
@@ -308,7 +308,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 
         /// <summary>
         /// Each center coordinate is validated separately; a bad entry resets only that
-        /// coordinate's box text to the Sphere default.
+        /// coordinate's box text to the value it still holds.
         /// </summary>
         private void centerYTBox_LostFocus(object sender, EventArgs e)
         {
@@ -316,7 +316,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 centerYTBox.Text, "Coordinate must be positiv integer", true);
             if (!correctState)
             {
-                this.centerYTBox.Text = (Sphere.DefCenter.y).ToString();
+                this.centerYTBox.Text = center.y.ToString(Globals.nfi);
                 return;
             }
             else
@@ -329,7 +329,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 centerZTBox.Text, "Coordinate must be positiv integer", true);
             if (!correctState)
             {
-                this.centerZTBox.Text = (Sphere.DefCenter.z).ToString();
+                this.centerZTBox.Text = center.z.ToString(Globals.nfi);
                 return;
             }
             else
@@ -342,7 +342,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 centerXTBox.Text, "Coordinate must be positiv integer", true);
             if (!correctState)
             {
-                this.centerXTBox.Text = (Sphere.DefCenter.x).ToString();
+                this.centerXTBox.Text = center.x.ToString(Globals.nfi);
                 return;
             }
             else
@@ -359,7 +359,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 thetaTBox.Text, "ThetaRes must be positiv integer");
             if (!correctState)
             {
-                this.thetaTBox.Text = (Sphere.DefThetaRes).ToString();
+                this.thetaTBox.Text = thetaRes.ToString();
                 return;
             }
             else
@@ -372,7 +372,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                 phiTBox.Text, "Coordinate must be positiv integer");
             if (!correctState)
             {
-                this.phiTBox.Text = (Sphere.DefPhiRes).ToString();
+                this.phiTBox.Text = phiRes.ToString();
                 return;
             }
             else
