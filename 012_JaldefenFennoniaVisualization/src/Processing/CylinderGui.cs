@@ -263,15 +263,15 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 		}
 
 		/// <summary>
-		/// On a parse failure only the text box is reset to the default. The field keeps whatever
-		/// ParseInt left in it, and no change is flagged.
+		/// On a parse failure the text box is reset to the value the field keeps, and no change is
+		/// flagged.
 		/// </summary>
 		private void resolutionTBox_LostFocus(object sender, System.EventArgs e)
 		{
 			bool ok = ParseInt(ref resolution, resolutionTBox.Text, "Coordinates must be positive integers");
 			if(!ok)
 			{
-				resolutionTBox.Text = Cylinder.DefResolution.ToString();
+				resolutionTBox.Text = resolution.ToString(Globals.nfi);
 				return;
 			}
 			glyphParametrsChanged = true;		
@@ -284,7 +284,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			bool ok = ParseDouble(ref radius, radiusTBox.Text, "Coordinates must be positive integers", false);
 			if(!ok)
 			{
-				radiusTBox.Text = Cylinder.DefRadius.ToString();
+				radiusTBox.Text = radius.ToString(Globals.nfi);
 				return;
 			}
 			glyphParametrsChanged = true;
@@ -295,7 +295,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			bool ok = ParseDouble(ref height, heightTBox.Text, "Coordinates must be positive integers",false);
 			if(!ok)
 			{
-				heightTBox.Text = Cylinder.DefHeigth.ToString();
+				heightTBox.Text = height.ToString(Globals.nfi);
 				return;
 			}
 			glyphParametrsChanged = true;
@@ -306,7 +306,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
             bool ok = ParseDouble(ref center.x, centerXTBox.Text, "Coordinates must be positive integers", true);
 			if(!ok)
 			{
-				centerXTBox.Text = Cylinder.DefCenter.x.ToString();
+				centerXTBox.Text = center.x.ToString(Globals.nfi);
 				return;
 			}
 			glyphParametrsChanged = true;
@@ -317,7 +317,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			bool ok = ParseDouble(ref center.y, centerYTBox.Text, "Coordinates must be positive integers", true);
 			if(!ok)
 			{
-				centerYTBox.Text = Cylinder.DefCenter.y.ToString();
+				centerYTBox.Text = center.y.ToString(Globals.nfi);
 				return;
 			}
 			glyphParametrsChanged = true;
@@ -328,7 +328,7 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 			bool ok = ParseDouble(ref center.z, centerZTBox.Text, "Coordinates must be positive integers", true);
 			if(!ok)
 			{
-				centerZTBox.Text = Cylinder.DefCenter.z.ToString();
+				centerZTBox.Text = center.z.ToString(Globals.nfi);
 				return;
 			}
 			glyphParametrsChanged = true;
