@@ -431,6 +431,44 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void StlWhoseFirstFacetHasTwoEqualCornersLoads(bool binary)
+		{
+			int[][] faces = new[] { new[] { 0, 1, 1 } }.Concat(TetraFaces).ToArray();
+			if (binary)
+				using (BinaryWriter w = new BinaryWriter(File.Create(F("d.stl"))))
+				{
+					w.Write(Encoding.ASCII.GetBytes("binary tetra".PadRight(80)));
+					w.Write(faces.Length);
+					foreach (int[] f in faces)
+					{
+						w.Write(new byte[12]);
+						foreach (int v in f)
+							foreach (double c in Tetra[v])
+								w.Write((float)c);
+						w.Write((short)0);
+					}
+				}
+			else
+				File.WriteAllText(F("d.stl"), "solid tetra\n" + string.Concat(faces.Select(f => "facet normal 0 0 0\nouter loop\n" +
+					string.Concat(f.Select(v => "vertex " + string.Join(" ", Tetra[v]) + "\n")) + "endloop\nendfacet\n")) + "endsolid tetra\n");
+			Mesh mesh = Run<Mesh>(LoadMesh(F("d.stl")), "Output");
+			Assert.Equal(4, mesh.Points.Count);
+			Assert.Equal(new Triangle(0, 1, 1), (Triangle)mesh.GetCells("Triangle")[0]);
+			Assert.Equal(5, mesh.GetCells("Triangle").Count);
+		}
+
+		[Fact]
+		public void WrlWithCommasAfterPointsAndIndicesLoads()
+		{
+			File.WriteAllText(F("c.wrl"), "#VRML V2.0 utf8\nShape { geometry IndexedFaceSet {\ncoord Coordinate { point [\n" +
+				string.Join("\n", Tetra.Select(v => string.Join(" ", v.Select(c => c.ToString("0.0", Globals.nfi))) + ",")) + "\n]\n}\ncoordIndex [\n" +
+				string.Join("\n", TetraFaces.Select(f => string.Join(", ", f) + ", -1,")) + "\n]\n} }\n");
+			AssertTetra(Run<Mesh>(LoadMesh(F("c.wrl")), "Output"));
+		}
+
+		[Theory]
 		[InlineData("ascii")]
 		[InlineData("binary_little_endian")]
 		[InlineData("binary_big_endian")]

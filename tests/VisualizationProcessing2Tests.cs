@@ -318,6 +318,25 @@ namespace Jaldefen.Fennonia.Tests
 			Near(0, ((Scalar)heights[1, 2]).Value);
 		}
 
+		[Fact]
+		public void HeightMapFollowsAColourFunctionChosenBetweenRuns()
+		{
+			// XmlLoader, unlike PictureLoader, passes its grid on as unchanged in the second simulation.
+			RegGrid2D picture = new RegGrid2D(1, 1);
+			UniformDataArray2D colours = new UniformDataArray2D(typeof(ColorRGBA), 1, 1);
+			colours[0, 0] = (ColorRGBA)Color.Red;
+			picture.AddCellAttrs("ColorRGBA", colours);
+			ModuleMap map = Run("<mod name='pic' type='XmlLoader'>" + Props("<FileName type='System.String'>" + SaveXml(picture) + "</FileName>") + "</mod>" +
+				"<mod name='disp' type='Jaldefen.Fennonia.Visualization.Processing.CalculateDisplace'/>",
+				"<conn modfrom='pic' modto='disp'/><conn modfrom='disp' modto='print'/>");
+			Near(1 / 3.0, ((Scalar)Output<RegGrid2D>(map, "disp", "OutputGrid").GetPointAttrs("Scalar")[0, 0]).Value);
+			ModuleSetup setup = map.GetModule("disp").InvokeSetup();
+			((RadioButton)setup.Controls.Find("radioButtonRed", true)[0]).Checked = true;
+			Assert.True(setup.OnOkClick());
+			MapRunner.Run(map);
+			Near(1, ((Scalar)Output<RegGrid2D>(map, "disp", "OutputGrid").GetPointAttrs("Scalar")[0, 0]).Value);
+		}
+
 		#endregion
 
 		#region Palettes
