@@ -252,8 +252,8 @@ namespace Jaldefen.Fennonia.Visualization.Processing
 		{
 			resolutionTBox.Text = resolution.ToString(Globals.nfi);
 			// TrackBar.Value throws if the value is outside 3 to 512, so a resolution set outside
-			// that range fails here.
-			resolutionTBar.Value = this.resolution;
+			// that range is kept, and only the slider stops at the end of its range.
+			resolutionTBar.Value = Math.Min(Math.Max(this.resolution, resolutionTBar.Minimum), resolutionTBar.Maximum);
 			heightTBox.Text = height.ToString(Globals.nfi);
 			radiusTBox.Text = radius.ToString(Globals.nfi);
 			centerXTBox.Text = center.x.ToString(Globals.nfi);
