@@ -181,6 +181,20 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Contains("wasn't found", e.ToString());
 		}
 
+		[Theory]
+		[InlineData("Cone", "600;0.5;1;0;0;0;True")]
+		[InlineData("Cylinder", "1;0.5;0;0;0;True;600")]
+		[InlineData("Sphere", "600;0.5;600;0;0;0")]
+		public void AShapesPanelOpensWithAResolutionAboveItsSlider(string shape, string parameters)
+		{
+			Glyphs glyphs = (Glyphs)MapRunner.Load("<modulemap>" + Libs + "<modules><mod name='glyphs' type='GlyphsFromUnstrGrid'>" +
+				Props("<GlyphType type='Jaldefen.Fennonia.Visualization.Processing.GlyphType'>" + shape + "</GlyphType>" +
+				"<GlyphParameters type='System.String'>" + parameters + "</GlyphParameters>") + "</mod></modules><connections/></modulemap>").GetModule("glyphs");
+			// The slider ends at 512; the panel keeps the saved resolution.
+			GlyphGui panel = glyphs.InvokeSetup().Controls.OfType<GlyphGui>().Single();
+			Assert.Equal(parameters, string.Join(";", panel.GetParametrs().ToArray()));
+		}
+
 		#endregion
 
 		#region Tubes
@@ -206,6 +220,19 @@ namespace Jaldefen.Fennonia.Tests
 				Near(0.1, Math.Sqrt(p.Y * p.Y + p.Z * p.Z));
 			}
 			Assert.Equal(0.25, ((Scalar)tubes.GetPointAttrs("s")[18 + 4]).Value);
+		}
+
+		[Fact]
+		public void AnAddedInputsAttributesCoverTheNewPoints()
+		{
+			ModuleMap map = Run(Loader("load", "UnstrGrid", Grid) +
+				"<mod name='tube' type='Jaldefen.Fennonia.Visualization.Processing.Tube'>" + Props("<SphereNumberOfSides type='System.Int32'>2</SphereNumberOfSides>" +
+				"<TubeNumberOfSides type='System.Int32'>4</TubeNumberOfSides><AddInput type='System.Boolean'>true</AddInput>") + "</mod>",
+				"<conn modfrom='load' modto='tube'/><conn modfrom='tube' modto='print'/>");
+			UnstrGrid tubes = Output<UnstrGrid>(map, "tube", "Output");
+			// The 3 input points come first, then the spheres of 6 points and the tubes.
+			Assert.Equal(3 + 3 * 6 + 2 * 8, tubes.GetPointAttrs("s").Count);
+			Assert.Equal(0.25, ((Scalar)tubes.GetPointAttrs("s")[3 + 6]).Value);
 		}
 
 		#endregion
@@ -253,6 +280,28 @@ namespace Jaldefen.Fennonia.Tests
 			Colour(0, 0, 0, c[0]);
 			Colour(1, 0.8f, 0.5f, c[1]);
 			Assert.ThrowsAny<Exception>(() => Elevate("<colorMapping>Rainbow</colorMapping>", null));
+		}
+
+		[Fact]
+		public void XrayTurnsTheBurnColoursRound()
+		{
+			// Halfway, burn's (1, 0.5, 0) goes to (0, 0.5, 1), blended with seven eighths of the elevation.
+			Colour(0.4375f, 0.5f, 0.5625f, Elevate("<colorMapping>Xray</colorMapping>", null)[1]);
+		}
+
+		[Fact]
+		public void ANewVectorOnThePortRecoloursTheSameMesh()
+		{
+			ModuleMap map = Run(Loader("load", "TriangleMesh", Mesh) + "<mod name='elev' type='Jaldefen.Fennonia.Visualization.Processing.Elevation'/>" +
+				"<mod name='vec' type='VectorSource'><config type='Vector3D'>0 0 1</config></mod>",
+				"<conn modfrom='load' modto='elev' portto='InputMesh'/><conn modfrom='elev' modto='print'/><conn modfrom='vec' modto='elev' portto='ElevationVector'/>");
+			XmlElement config = new XmlDocument().CreateElement("config");
+			config.SetAttribute("type", "Vector3D");
+			config.InnerText = "0 0 -1";
+			map.GetModule("vec").ReadConfig(config);
+			MapRunner.Run(map);
+			// The lowest point is now the highest.
+			Colour(1, 0, 0, (ColorRGBA)Output<TriangleMesh>(map, "elev", "OutputMesh").GetPointAttrs("ColorRGBA")[0]);
 		}
 
 		[Fact]
