@@ -127,8 +127,13 @@ namespace Jaldefen.Fennonia.Visualization {
             }
             // The panel is shown modally on its own thread so Execute returns at once. Each call
             // opens another window.
-            Thread t = new Thread(new ThreadStart(RunRenderer));
-            t.Start();
+            Thread t = new Thread(new ParameterizedThreadStart(RunRendererWith));
+            t.Start(bmp.Clone());
+        }
+
+        private void RunRendererWith(object image) {
+            panel = new RegGrid2DRendererPanel((Bitmap)image);
+            panel.ShowDialog();
         }
         /// <summary>
         /// Shows the panel
