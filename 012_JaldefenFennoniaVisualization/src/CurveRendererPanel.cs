@@ -283,7 +283,8 @@ namespace Jaldefen.Fennonia.Visualization
                 segmentX = width / renderer.x_segment_count;
                 segmentY = height / renderer.y_segment_count;                       
 
-                RenderCurve(this.CreateGraphics());
+                using (Graphics g = this.CreateGraphics())
+                    RenderCurve(g);
 
                 base.Refresh();
             }
@@ -407,6 +408,8 @@ namespace Jaldefen.Fennonia.Visualization
         {  
 			//RectangleF tvaru [X, Y, width, height]
 			RectangleF src = new RectangleF(minX, minY, maxX-minX, maxY-minY);
+			if (src.Width == 0f) src.Inflate(0.5f, 0f);
+			if (src.Height == 0f) src.Inflate(0f, 0.5f);
 
 			//cilovy trojuhelnik (levy dolni, pravy dolni a levy horni vrchol)
 			PointF pDestFirstPoint = new PointF(SPACING_LEFT, SPACING_TOP + height);
