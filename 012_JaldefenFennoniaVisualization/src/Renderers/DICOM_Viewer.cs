@@ -92,6 +92,8 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
 			width = size[0];
 			slices = size[1];
 			height = size[2];
+			if (imageIndex >= slices)
+				imageIndex = 0;
 			dataArrayInt = new int[width, height, slices];
 
 			Console.Write("Converting data...");
