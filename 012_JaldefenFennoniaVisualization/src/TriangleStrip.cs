@@ -109,9 +109,9 @@ namespace Jaldefen.Fennonia.Visualization
 		public void ReadData(XmlTextReader xmlTextReader)
 		{
 			string text = xmlTextReader.ReadString().Trim();
-			// Indices must be separated by single spaces. Any other separator leaves an empty or
-			// invalid token for int.Parse.
-			string[] strNums = text.Split(' ');
+			// Indices are separated by spaces; an empty text, as WriteData writes for a strip
+			// without points, gives no indices.
+			string[] strNums = text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
 			ArrayList res = new ArrayList();
 			for (int i = 0; i < strNums.Length; i++)
@@ -142,6 +142,8 @@ namespace Jaldefen.Fennonia.Visualization
 		public IDataObject DeepCopy()
 		{
 			// The constructor clones Points, so the copy does not share its array with this cell.
+			if (Points == null)
+				return default(TriangleStrip);
 			return new TriangleStrip(Points);
 		}
 
