@@ -140,9 +140,9 @@ namespace Jaldefen.Fennonia.Visualization
     {
       string data = xmlTextReader.ReadString().Trim();
 
-      // Expects integers separated by single spaces, as WriteData writes them; any other token
-      // makes int.Parse throw.
-      string[] datasplit = data.Split(' ');
+      // Expects integers separated by spaces, as WriteData writes them; an empty string gives no
+      // points, and any other token makes int.Parse throw.
+      string[] datasplit = data.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
       ArrayList al = new ArrayList();
 
@@ -160,16 +160,16 @@ namespace Jaldefen.Fennonia.Visualization
     /// <param name="xmlTextWriter">XMl writer.</param>
     public void WriteData(System.Xml.XmlTextWriter xmlTextWriter)
     {
-      // With no points, data stays empty and the Substring below throws, so at least one point is
-      // required.
+      // With no points, data stays empty and is written as an empty string.
       string data = "";
-      for (int i = 0; i < Points.Length; i++)
+      for (int i = 0; i < PointCount; i++)
       {
         data += Points[i].ToString() + " ";
       }
 
       // remove last white space
-      data = data.Substring(0, data.Length - 1);
+      if (data.Length > 0)
+        data = data.Substring(0, data.Length - 1);
 
       xmlTextWriter.WriteString(data);
     }
