@@ -7,8 +7,8 @@ namespace Jaldefen.Fennonia.Visualization {
 	/// </summary>
 	public struct PolyLine : ICell, IDataObject {
 		/// <summary>
-		/// In a default struct this stays null: PointCount reports 0, but the indexer and DeepCopy
-		/// dereference it.
+		/// In a default struct this stays null: PointCount reports 0, but the indexer dereferences
+		/// it.
 		/// </summary>
 		int [] Points;		
 		public PolyLine(params int [] points) {
@@ -67,7 +67,8 @@ namespace Jaldefen.Fennonia.Visualization {
 
 		public IDataObject DeepCopy() {
 			PolyLine a = new PolyLine();
-			a.Points = (int[])Points.Clone();
+			if (Points != null)
+				a.Points = (int[])Points.Clone();
 			return a;
 		}
 
