@@ -631,6 +631,68 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal((int)(23 * 255.0 / 123), viewer.bmp.GetPixel(3, 2).R);
 		}
 
+		private ModuleMap SliceViewerMap(string plane)
+		{
+			File.WriteAllBytes(F("v.vol"), Bytes(Samples(false), 2, false));
+			File.WriteAllText(F("v.vif"), Vif(2, "no", 0));
+			return MapRunner.Load("<modulemap>" + Libs + "<modules>" + Mod("VolLoader", P("FileName", F("v.vol"))) +
+				Mod("VolumeSliceViewer", P("Plane", plane, "Jaldefen.Fennonia.Visualization.Renderers.Plane"), "view") +
+				"</modules><connections><conn modfrom='load' modto='view'/></connections></modulemap>");
+		}
+
+		[Fact]
+		public void VolumeSliceViewerFallsBackToTheFirstSliceOfAShorterPlane()
+		{
+			ModuleMap map = SliceViewerMap("XY");
+			Task<string> first = CloseWindow();
+			MapRunner.Run(map);
+			first.Wait();
+			// The third of three XY slices, then XZ, which has two.
+			VolumeSliceViewer viewer = (VolumeSliceViewer)map.GetModule("view");
+			viewer.Index = 3;
+			viewer.Plane = Plane.XZ;
+			Task<string> title = CloseWindow();
+			MapRunner.Run(map);
+			Assert.Contains("1 / 2", title.Result);
+		}
+
+		[Fact]
+		public void SliceWindowKeepsTheSliceInRangeWhenThePlaneChanges()
+		{
+			Task<string> title = Task.Run(() =>
+			{
+				Form form = Window<Form>();
+				return (string)form.Invoke((Func<string>)(() =>
+				{
+					try
+					{
+						((TrackBar)Field(form, "trackBarSlice")).Value = 3;
+						((ComboBox)Field(form, "comboBoxPlane")).SelectedIndex = (int)Plane.XZ;
+						return form.Text;
+					}
+					finally
+					{
+						form.Close();
+					}
+				}));
+			});
+			MapRunner.Run(SliceViewerMap("XY"));
+			Assert.Contains("2 / 2", title.Result);
+		}
+
+		[Fact]
+		public void DicomViewerScalesAGridWithoutMinAndMaxTagsToItsValues()
+		{
+			File.WriteAllBytes(F("s.raw"), Bytes(Samples(true), 2, false));
+			File.WriteAllText(F("s.vif"), Vif(2, "no", 0));
+			Task<string> title = CloseWindow();
+			MapRunner.Run("<modulemap>" + Libs + "<modules>" + Mod("BinaryReaderSingleAttribute", P("DataFilePath", F("s.raw")) + P("HeaderFilePath", F("s.vif"))) +
+				"<mod name='view' type='DICOM_Viewer'/></modules><connections><conn modfrom='load' portfrom='OutputDataGrid' modto='view'/></connections></modulemap>");
+			title.Wait();
+			// Values 0..123 and no Min or Max tag; pixel (3, 1) of the first slice is x = 3, z = 1, value 103.
+			Assert.Equal((int)(103 * 255.0 / 123), DICOM_Viewer.RegGridNDtoBitmap().GetPixel(3, 1).R);
+		}
+
 		[Fact]
 		public void DicomViewerOpensTheFirstSlice()
 		{
@@ -687,6 +749,23 @@ namespace Jaldefen.Fennonia.Tests
 			System.Drawing.Size size = (System.Drawing.Size)panel.Invoke((Func<System.Drawing.Size>)(() => panel.ClientSize));
 			panel.Invoke((Action)panel.Close);
 			Assert.Equal(new System.Drawing.Size(500, 300), size);
+		}
+
+		[Fact]
+		public void CurveRendererDrawsAConstantFunction()
+		{
+			string data = SaveXml(UniformDataArray.FromList(new List<Point2D> { new Point2D(0, 1), new Point2D(1, 1), new Point2D(2, 1) }));
+			RunMap(Mod("XmlLoader", P("FileName", data)) + "<mod name='curve' type='CurveRenderer'/>", "Output", "<conn modfrom='load' modto='curve' portto='Input'/>");
+			CurveRendererPanel panel = Window<CurveRendererPanel>();
+			Assert.NotNull(panel);
+			try
+			{
+				panel.Invoke((Action)panel.Refresh);
+			}
+			finally
+			{
+				panel.Invoke((Action)panel.Close);
+			}
 		}
 
 		private static string RendererMap(string file, string wrapperProperties, string more = "", string links = "")

@@ -311,6 +311,20 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void CellsWithoutPointsRoundTripThroughXml()
+		{
+			UniformDataArray neighbours = UniformDataArray.FromList(new List<VertexNeighbor> { new VertexNeighbor(new int[0]), new VertexNeighbor(new[] { 1, 2 }) });
+			UniformDataArray neighboursBack = (UniformDataArray)RoundTrip(neighbours);
+			Assert.Equal(0, ((VertexNeighbor)neighboursBack[0]).Count);
+			Assert.Equal(new[] { 1, 2 }, ((VertexNeighbor)neighboursBack[1]).Neighbors);
+
+			UniformDataArray strips = UniformDataArray.FromList(new List<TriangleStrip> { new TriangleStrip(), new TriangleStrip(0, 1, 2, 3) });
+			UniformDataArray stripsBack = (UniformDataArray)RoundTrip(strips);
+			Assert.Equal(0, ((TriangleStrip)stripsBack[0]).PointCount);
+			Assert.Equal(new[] { 0, 1, 2, 3 }, ((TriangleStrip)stripsBack[1]).Points);
+		}
+
+		[Fact]
 		public void TransformsComposeAsMatrixProducts()
 		{
 			Transform3D rotate = new Transform3D();
