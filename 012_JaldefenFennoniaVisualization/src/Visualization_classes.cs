@@ -391,7 +391,8 @@ namespace Jaldefen.Fennonia.Visualization
         /// <returns>True if a and b are equal, false otherwise.</returns>
         public static new bool Equals(object a, object b)
         {
-            // Throws if a or b is null, because GetType is called before the check.
+            // Two nulls are equal; a null and a non-null object are not.
+            if (a == null || b == null) return a == b;
             if (a.GetType() != typeof(NormalND) || b.GetType() != typeof(NormalND))
                 return false;
 
