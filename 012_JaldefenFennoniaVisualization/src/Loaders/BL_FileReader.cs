@@ -346,7 +346,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
             dimZ = dataDescription.MaxIndeces[2] - dataDescription.MinIndeces[2] + 1;
 
             // Where to skip.
-            long skip = (dataDescription.MinIndeces[0] + dataDescription.MinIndeces[1] * dataDescription.DataSizes[0] + dataDescription.MinIndeces[2] * dataDescription.DataSizes[0] * dataDescription.DataSizes[1]) * dataDescription.SampleSizeInBytes;
+            long skip = (dataDescription.MinIndeces[0] + (long)dataDescription.MinIndeces[1] * dataDescription.DataSizes[0] + (long)dataDescription.MinIndeces[2] * dataDescription.DataSizes[0] * dataDescription.DataSizes[1]) * dataDescription.SampleSizeInBytes;
             // Example: sizes 10 x 8 x ..., a minimum of (2, 3, 1) and 4-byte samples give (2 + 30
             // + 80) * 4 = 448 bytes, plus the header.
             skip += dataDescription.HeaderSize;
