@@ -49,6 +49,32 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void ParallelUpdateWaitsForASharedSourceRunningOnAnotherThread()
+		{
+			// s feeds both inputs of sum through a and b; the branch on the run thread comes to s while the other thread runs it.
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Scalar("s", -2) +
+				"<mod name='a' type='ScalarAbsoluteValue'/><mod name='b' type='ScalarAbsoluteValue'/><mod name='sum' type='ScalarBinaryOp'/><mod name='print' type='ConsolePrinter'/></modules><connections>" +
+				Conn("s", "Scalar", "a", "Arg") + Conn("s", "Scalar", "b", "Arg") + Conn("a", "Result", "sum", "Arg1") + Conn("b", "Result", "sum", "Arg2") +
+				"<conn modfrom='sum' modto='print'/></connections></modulemap>");
+			Thread runThread = Thread.CurrentThread;
+			ManualResetEvent sRunning = new ManualResetEvent(false);
+			map.GetModule("s").StateChanged += delegate(object source, ModuleState state)
+			{
+				if (state == ModuleState.Running) { sRunning.Set(); Thread.Sleep(300); }
+			};
+			foreach (string branch in new[] { "a", "b" })
+				map.GetModule(branch).StateChanged += delegate(object source, ModuleState state)
+				{
+					if (state == ModuleState.Updating && Thread.CurrentThread == runThread) sRunning.WaitOne(5000);
+				};
+			Runtime runtime = new Runtime();
+			runtime.Map = map;
+			runtime.PerformParallelUpdates = true;
+			runtime.Execute(1);
+			Assert.Equal(4, Output<Jaldefen.Fennonia.Numerics.Scalar>(map, "sum", "Result").Value);
+		}
+
+		[Fact]
 		public void ConnectChecksPortTypes()
 		{
 			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Str("s", "x") +
@@ -153,6 +179,18 @@ namespace Jaldefen.Fennonia.Tests
 			runtime.AutoExperimentIncrement = false;
 			runtime.Execute(2);
 			Assert.Equal("a.txt", Assert.Single(Globals.experimentLog.Experiments).Items["dir"]["File Name"].Item);
+		}
+
+		[Fact]
+		public void EmptyExperimentLogIsImportedFromItsExport()
+		{
+			// as RunMap writes the log of a map that failed to load
+			string file = TempFile(".xml");
+			new ExperimentLog().ExportXML(file);
+			ExperimentLog restored = new ExperimentLog();
+			restored.NewExperiment();
+			restored.ImportXML(file);
+			Assert.Empty(restored.Experiments);
 		}
 
 		[Fact]

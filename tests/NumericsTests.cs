@@ -36,5 +36,15 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Contains("Scalar: 5", output);
 			Assert.Contains("p2: \r\nVector2D: [3; 6]", output);
 		}
+
+		[Fact]
+		public void ZeroToARealComplexPowerIsZero()
+		{
+			string output = MapRunner.Run("<modulemap>" + Libs + "<modules><mod name='zero' type='ComplexSource'/>" +
+				Mod("two", "ComplexSource", "<Real type='System.Double'>2</Real>") + Mod("pow", "ComplexBinaryOp", "<Operation type='System.String'>Power</Operation>") +
+				"<mod name='print' type='ConsolePrinter'/></modules><connections>" +
+				"<conn modfrom='zero' modto='pow' portto='Arg1'/><conn modfrom='two' modto='pow' portto='Arg2'/><conn modfrom='pow' modto='print'/></connections></modulemap>");
+			Assert.Contains("0+i0", output);
+		}
 	}
 }

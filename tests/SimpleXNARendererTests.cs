@@ -106,6 +106,29 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void MeshThatFailsToLoadIsReportedAndItsWindowCloses()
+		{
+			Exception error = null;
+			Thread run = new Thread(delegate()
+			{
+				try
+				{
+					MapRunner.Run("<modulemap><libraries><lib>Visualization.dll</lib><lib>SimpleXNARenderer.dll</lib></libraries><modules>" +
+						"<mod name='load' type='TriangleLoader'><config><Properties><FileName type='System.String'>missing.tri</FileName></Properties></config></mod>" +
+						"<mod name='xna' type='SimpleXNARenderer'/></modules><connections><conn modfrom='load' portfrom='Output' modto='xna' portto='UnstrGrid'/></connections></modulemap>");
+				}
+				catch (Exception e) { error = e; }
+			});
+			run.IsBackground = true;
+			run.Start();
+			// the run ends instead of waiting for a window that never finished loading
+			Assert.True(run.Join(20000));
+			Assert.IsType<Core.FennoniaException>(error);
+			Assert.Contains("can not find file", error.Message);
+			Assert.False(XnaWindowOpen());
+		}
+
+		[Fact]
 		public void DrawHandsTheCurrentFrameAndTheTrianglesInThePanelsRange()
 		{
 			ControlsWindow controls = RunSpheres();
