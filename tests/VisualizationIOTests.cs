@@ -431,6 +431,44 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void StlWhoseFirstFacetHasTwoEqualCornersLoads(bool binary)
+		{
+			int[][] faces = new[] { new[] { 0, 1, 1 } }.Concat(TetraFaces).ToArray();
+			if (binary)
+				using (BinaryWriter w = new BinaryWriter(File.Create(F("d.stl"))))
+				{
+					w.Write(Encoding.ASCII.GetBytes("binary tetra".PadRight(80)));
+					w.Write(faces.Length);
+					foreach (int[] f in faces)
+					{
+						w.Write(new byte[12]);
+						foreach (int v in f)
+							foreach (double c in Tetra[v])
+								w.Write((float)c);
+						w.Write((short)0);
+					}
+				}
+			else
+				File.WriteAllText(F("d.stl"), "solid tetra\n" + string.Concat(faces.Select(f => "facet normal 0 0 0\nouter loop\n" +
+					string.Concat(f.Select(v => "vertex " + string.Join(" ", Tetra[v]) + "\n")) + "endloop\nendfacet\n")) + "endsolid tetra\n");
+			Mesh mesh = Run<Mesh>(LoadMesh(F("d.stl")), "Output");
+			Assert.Equal(4, mesh.Points.Count);
+			Assert.Equal(new Triangle(0, 1, 1), (Triangle)mesh.GetCells("Triangle")[0]);
+			Assert.Equal(5, mesh.GetCells("Triangle").Count);
+		}
+
+		[Fact]
+		public void WrlWithCommasAfterPointsAndIndicesLoads()
+		{
+			File.WriteAllText(F("c.wrl"), "#VRML V2.0 utf8\nShape { geometry IndexedFaceSet {\ncoord Coordinate { point [\n" +
+				string.Join("\n", Tetra.Select(v => string.Join(" ", v.Select(c => c.ToString("0.0", Globals.nfi))) + ",")) + "\n]\n}\ncoordIndex [\n" +
+				string.Join("\n", TetraFaces.Select(f => string.Join(", ", f) + ", -1,")) + "\n]\n} }\n");
+			AssertTetra(Run<Mesh>(LoadMesh(F("c.wrl")), "Output"));
+		}
+
+		[Theory]
 		[InlineData("ascii")]
 		[InlineData("binary_little_endian")]
 		[InlineData("binary_big_endian")]
@@ -593,6 +631,68 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal((int)(23 * 255.0 / 123), viewer.bmp.GetPixel(3, 2).R);
 		}
 
+		private ModuleMap SliceViewerMap(string plane)
+		{
+			File.WriteAllBytes(F("v.vol"), Bytes(Samples(false), 2, false));
+			File.WriteAllText(F("v.vif"), Vif(2, "no", 0));
+			return MapRunner.Load("<modulemap>" + Libs + "<modules>" + Mod("VolLoader", P("FileName", F("v.vol"))) +
+				Mod("VolumeSliceViewer", P("Plane", plane, "Jaldefen.Fennonia.Visualization.Renderers.Plane"), "view") +
+				"</modules><connections><conn modfrom='load' modto='view'/></connections></modulemap>");
+		}
+
+		[Fact]
+		public void VolumeSliceViewerFallsBackToTheFirstSliceOfAShorterPlane()
+		{
+			ModuleMap map = SliceViewerMap("XY");
+			Task<string> first = CloseWindow();
+			MapRunner.Run(map);
+			first.Wait();
+			// The third of three XY slices, then XZ, which has two.
+			VolumeSliceViewer viewer = (VolumeSliceViewer)map.GetModule("view");
+			viewer.Index = 3;
+			viewer.Plane = Plane.XZ;
+			Task<string> title = CloseWindow();
+			MapRunner.Run(map);
+			Assert.Contains("1 / 2", title.Result);
+		}
+
+		[Fact]
+		public void SliceWindowKeepsTheSliceInRangeWhenThePlaneChanges()
+		{
+			Task<string> title = Task.Run(() =>
+			{
+				Form form = Window<Form>();
+				return (string)form.Invoke((Func<string>)(() =>
+				{
+					try
+					{
+						((TrackBar)Field(form, "trackBarSlice")).Value = 3;
+						((ComboBox)Field(form, "comboBoxPlane")).SelectedIndex = (int)Plane.XZ;
+						return form.Text;
+					}
+					finally
+					{
+						form.Close();
+					}
+				}));
+			});
+			MapRunner.Run(SliceViewerMap("XY"));
+			Assert.Contains("2 / 2", title.Result);
+		}
+
+		[Fact]
+		public void DicomViewerScalesAGridWithoutMinAndMaxTagsToItsValues()
+		{
+			File.WriteAllBytes(F("s.raw"), Bytes(Samples(true), 2, false));
+			File.WriteAllText(F("s.vif"), Vif(2, "no", 0));
+			Task<string> title = CloseWindow();
+			MapRunner.Run("<modulemap>" + Libs + "<modules>" + Mod("BinaryReaderSingleAttribute", P("DataFilePath", F("s.raw")) + P("HeaderFilePath", F("s.vif"))) +
+				"<mod name='view' type='DICOM_Viewer'/></modules><connections><conn modfrom='load' portfrom='OutputDataGrid' modto='view'/></connections></modulemap>");
+			title.Wait();
+			// Values 0..123 and no Min or Max tag; pixel (3, 1) of the first slice is x = 3, z = 1, value 103.
+			Assert.Equal((int)(103 * 255.0 / 123), DICOM_Viewer.RegGridNDtoBitmap().GetPixel(3, 1).R);
+		}
+
 		[Fact]
 		public void DicomViewerOpensTheFirstSlice()
 		{
@@ -649,6 +749,23 @@ namespace Jaldefen.Fennonia.Tests
 			System.Drawing.Size size = (System.Drawing.Size)panel.Invoke((Func<System.Drawing.Size>)(() => panel.ClientSize));
 			panel.Invoke((Action)panel.Close);
 			Assert.Equal(new System.Drawing.Size(500, 300), size);
+		}
+
+		[Fact]
+		public void CurveRendererDrawsAConstantFunction()
+		{
+			string data = SaveXml(UniformDataArray.FromList(new List<Point2D> { new Point2D(0, 1), new Point2D(1, 1), new Point2D(2, 1) }));
+			RunMap(Mod("XmlLoader", P("FileName", data)) + "<mod name='curve' type='CurveRenderer'/>", "Output", "<conn modfrom='load' modto='curve' portto='Input'/>");
+			CurveRendererPanel panel = Window<CurveRendererPanel>();
+			Assert.NotNull(panel);
+			try
+			{
+				panel.Invoke((Action)panel.Refresh);
+			}
+			finally
+			{
+				panel.Invoke((Action)panel.Close);
+			}
 		}
 
 		private static string RendererMap(string file, string wrapperProperties, string more = "", string links = "")

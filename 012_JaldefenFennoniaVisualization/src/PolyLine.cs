@@ -7,8 +7,8 @@ namespace Jaldefen.Fennonia.Visualization {
 	/// </summary>
 	public struct PolyLine : ICell, IDataObject {
 		/// <summary>
-		/// In a default struct this stays null: PointCount reports 0, but the indexer and DeepCopy
-		/// dereference it.
+		/// In a default struct this stays null: PointCount reports 0, but the indexer dereferences
+		/// it.
 		/// </summary>
 		int [] Points;		
 		public PolyLine(params int [] points) {
@@ -47,9 +47,9 @@ namespace Jaldefen.Fennonia.Visualization {
 
 		public void ReadData(System.Xml.XmlTextReader xmlTextReader) {
 			string s = xmlTextReader.ReadString().Trim();
-			// The split takes spaces and tabs; runs of them yield empty items, and int.Parse
-			// rejects those.
-			string[] indices = s.Split(new char[]{' ', '\t'});
+			// The split takes spaces and tabs; runs of them yield empty items, which are
+			// dropped.
+			string[] indices = s.Split(new char[]{' ', '\t'}, StringSplitOptions.RemoveEmptyEntries);
 			Points = new int[indices.Length];
 			for (int i=0; i<indices.Length; i++) 
 				Points[i] = int.Parse(indices[i].Trim());
@@ -59,15 +59,16 @@ namespace Jaldefen.Fennonia.Visualization {
 			string s = "";
 			for (int i=0; i<PointCount; i++) 
 				s += Points[i] + " ";
-			// Removes the trailing space; when there are no points, Substring gets a negative
-			// length.
-			s = s.Substring(0, s.Length-1);
+			// Removes the trailing space; when there are no points, the string stays empty.
+			if (s.Length > 0)
+				s = s.Substring(0, s.Length-1);
 			xmlTextWriter.WriteString(s);
 		}
 
 		public IDataObject DeepCopy() {
 			PolyLine a = new PolyLine();
-			a.Points = (int[])Points.Clone();
+			if (Points != null)
+				a.Points = (int[])Points.Clone();
 			return a;
 		}
 
