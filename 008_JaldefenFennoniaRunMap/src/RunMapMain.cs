@@ -39,8 +39,8 @@ namespace Jaldefen.Fennonia.RunMap
 					// thread that pumps its messages.
 					Globals.FormsHost = new FormsHost();
 					Globals.FormsHost.CloseWithLastForm = true;
-					((Form)Globals.FormsHost).HandleCreated += delegate { hostReady.Set(); };
-					if(((Form)Globals.FormsHost).IsHandleCreated) hostReady.Set();
+					Globals.FormsHost.HandleCreated += delegate { hostReady.Set(); };
+					if(Globals.FormsHost.IsHandleCreated) hostReady.Set();
 					Application.Run(Globals.FormsHost);
 				});
 				wfThread.SetApartmentState(ApartmentState.STA);
@@ -101,12 +101,11 @@ namespace Jaldefen.Fennonia.RunMap
 					// the final Join returns; otherwise Join waits for the user to close the
 					// forms.
 					hostReady.WaitOne();
-					Form host = (Form)Globals.FormsHost;
 					try
 					{
-						host.Invoke(new MethodInvoker(delegate
+						Globals.FormsHost.Invoke(new MethodInvoker(delegate
 						{
-							if(Globals.FormsHost.ActiveFormsCount==0) host.Close();
+							if(Globals.FormsHost.ActiveFormsCount==0) Globals.FormsHost.Close();
 						}));
 					}
 					catch(InvalidOperationException)
