@@ -15,7 +15,7 @@ using static Jaldefen.Fennonia.Tests.MapRunner;
 namespace Jaldefen.Fennonia.Tests
 {
 	/// <summary>
-	/// Processing part 2: glyphs, tubes, elevation, height maps, palettes and the calculator.
+	/// Processing: glyphs, tubes, elevation, height maps, palettes and the calculator.
 	/// </summary>
 	public class VisualizationProcessing2Tests
 	{
