@@ -363,6 +363,26 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal(new Point3D(0, 0, 1), (Point3D)mesh.Points[last.V3]);
 		}
 
+		/// <summary>
+		/// Writes the faces of the tetrahedron as a binary STL file with zero normals.
+		/// </summary>
+		private void WriteBinaryStl(string name, int[][] faces)
+		{
+			using (BinaryWriter w = new BinaryWriter(File.Create(F(name))))
+			{
+				w.Write(Encoding.ASCII.GetBytes("binary tetra".PadRight(80)));
+				w.Write(faces.Length);
+				foreach (int[] f in faces)
+				{
+					w.Write(new byte[12]);
+					foreach (int v in f)
+						foreach (double c in Tetra[v])
+							w.Write((float)c);
+					w.Write((short)0);
+				}
+			}
+		}
+
 		[Theory]
 		[InlineData(".tri")]
 		[InlineData(".stl")]
@@ -380,19 +400,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void MeshLoaderReadsBinaryStlCmxAndWrl()
 		{
-			using (BinaryWriter w = new BinaryWriter(File.Create(F("t.stl"))))
-			{
-				w.Write(Encoding.ASCII.GetBytes("binary tetra".PadRight(80)));
-				w.Write(4);
-				foreach (int[] f in TetraFaces)
-				{
-					w.Write(new byte[12]);
-					foreach (int v in f)
-						foreach (double c in Tetra[v])
-							w.Write((float)c);
-					w.Write((short)0);
-				}
-			}
+			WriteBinaryStl("t.stl", TetraFaces);
 			Mesh stl = Run<Mesh>(LoadMesh(F("t.stl")), "Output");
 			AssertTetra(stl);
 			Assert.NotNull(stl.GetCellAttrs("Triangle", "Normal3D"));
@@ -437,19 +445,7 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			int[][] faces = new[] { new[] { 0, 1, 1 } }.Concat(TetraFaces).ToArray();
 			if (binary)
-				using (BinaryWriter w = new BinaryWriter(File.Create(F("d.stl"))))
-				{
-					w.Write(Encoding.ASCII.GetBytes("binary tetra".PadRight(80)));
-					w.Write(faces.Length);
-					foreach (int[] f in faces)
-					{
-						w.Write(new byte[12]);
-						foreach (int v in f)
-							foreach (double c in Tetra[v])
-								w.Write((float)c);
-						w.Write((short)0);
-					}
-				}
+				WriteBinaryStl("d.stl", faces);
 			else
 				File.WriteAllText(F("d.stl"), "solid tetra\n" + string.Concat(faces.Select(f => "facet normal 0 0 0\nouter loop\n" +
 					string.Concat(f.Select(v => "vertex " + string.Join(" ", Tetra[v]) + "\n")) + "endloop\nendfacet\n")) + "endsolid tetra\n");
