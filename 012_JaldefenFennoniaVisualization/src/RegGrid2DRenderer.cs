@@ -127,11 +127,12 @@ namespace Jaldefen.Fennonia.Visualization {
             }
             // The panel is shown modally on its own thread so Execute returns at once. Each call
             // opens another window.
-            Thread t = new Thread(new ParameterizedThreadStart(RunRendererWith));
+            Thread t = new Thread(new ParameterizedThreadStart(RunRenderer));
             t.Start(bmp.Clone());
         }
 
-        private void RunRendererWith(object image) {
+        private void RunRenderer(object image) {
+            // Rendering itself is implemented in RegGrid2DRendererPanel
             panel = new RegGrid2DRendererPanel((Bitmap)image);
             panel.ShowDialog();
         }
@@ -139,9 +140,7 @@ namespace Jaldefen.Fennonia.Visualization {
         /// Shows the panel
         /// </summary>
         public void RunRenderer() {
-            // Rendering itself is implemented in RegGrid2DRendererPanel
-            panel = new RegGrid2DRendererPanel(bmp);
-            panel.ShowDialog();
+            RunRenderer(bmp);
         }
     }
 }

@@ -105,11 +105,11 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
 
             // Each call starts a new thread with its own modal dialog, so Execute returns without
             // waiting for the window to close.
-            Thread thr = new Thread(new ParameterizedThreadStart(RunRendererWith));
+            Thread thr = new Thread(new ParameterizedThreadStart(RunRenderer));
             thr.Start(bmp.Clone());
         }
 
-        private void RunRendererWith(object image)
+        private void RunRenderer(object image)
         {
             panel = new RegGrid2DRendererPanel((Bitmap)image);
             panel.ShowDialog();
@@ -117,8 +117,7 @@ namespace Jaldefen.Fennonia.Visualization.Renderers
 
         public void RunRenderer()
         {
-            panel = new RegGrid2DRendererPanel(bmp);
-            panel.ShowDialog();
+            RunRenderer(bmp);
         }
     }
 }
