@@ -30,10 +30,11 @@ namespace Jaldefen.Fennonia.MMDocCore
 			String identifier;
 			// The trailing dot keeps other types whose full name starts with this one, e.g.
 			// "Ns.TypeEx" for "Ns.Type", from matching; nested types use a dot instead of a plus.
-			String typname_prefix = "P:" + type.FullName.Replace('+', '.') + ".";
-			String funname_prefix = "M:" + type.FullName.Replace('+', '.') + ".";
-			String fldname_prefix = "F:" + type.FullName.Replace('+', '.') + ".";
-			String evtname_prefix = "E:" + type.FullName.Replace('+', '.') + ".";
+			String memberPrefix = type.FullName.Replace('+', '.') + ".";
+			String typname_prefix = "P:" + memberPrefix;
+			String funname_prefix = "M:" + memberPrefix;
+			String fldname_prefix = "F:" + memberPrefix;
+			String evtname_prefix = "E:" + memberPrefix;
 
 			// The source document must contain a "members" element under its root; otherwise root
 			// is null here.

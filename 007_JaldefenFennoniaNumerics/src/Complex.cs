@@ -94,8 +94,10 @@ namespace Jaldefen.Fennonia.Numerics {
             // Principal value of exp(exp * ln z). Example i.Power(2): modulus 1, argument π/2, f =
             // 1, angle 2*π/2 = π, so the result is about (-1, 0) with a tiny nonzero imaginary
             // part from rounding.
-            res.Real = f * System.Math.Cos (exp.Real * argument + (exp.Imag == 0 ? 0 : exp.Imag * System.Math.Log(modulus)));
-            res.Imag = f * System.Math.Sin (exp.Real * argument + (exp.Imag == 0 ? 0 : exp.Imag * System.Math.Log(modulus)));
+            // A real exponent leaves out the ln term, since 0 * ln 0 would be NaN.
+            double angle = exp.Real * argument + (exp.Imag == 0 ? 0 : exp.Imag * System.Math.Log(modulus));
+            res.Real = f * System.Math.Cos (angle);
+            res.Imag = f * System.Math.Sin (angle);
             return res;
         }
 
