@@ -146,8 +146,8 @@ namespace Examples
             windowThreadError = null;
             windowThread.Start();
             // Blocks until the window thread has loaded every mesh and signalled, so Execute
-            // returns only once the scene is shown. If the loop throws anything but a
-            // thread abort, the event is set and the error is thrown here.
+            // returns only once the scene is shown. If the loop throws, the event is set too,
+            // and an error other than a thread abort is thrown here.
             windowDisplayed.WaitOne();
             this.RemoveRunningThread(windowThread);
 
@@ -204,8 +204,9 @@ namespace Examples
             }
             catch (ThreadAbortException)
             {
-                // An abort during loading exits before the window is shown and before
-                // windowDisplayed is set.
+                // An abort during loading exits before the window is shown; windowDisplayed is
+                // set so that Execute stops waiting.
+                windowDisplayed.Set();
                 return;
             }
             catch (Exception ex)

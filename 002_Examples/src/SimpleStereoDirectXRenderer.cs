@@ -210,7 +210,9 @@ namespace Examples
 			}
 			catch (ThreadAbortException) 
 			{
-				// An abort during loading ends the thread without showing the window.
+				// An abort during loading ends the thread without showing the window; Execute
+				// stops waiting.
+				this.windowDisplayed.Set();
 				return;
 			}
 			catch (Exception ex)
