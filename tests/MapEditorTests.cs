@@ -407,6 +407,24 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void ValuesStayUnderTheirColumnsAfterTheColumnListIsReordered()
+		{
+			WithEditor(editor =>
+			{
+				ExperimentLogView view = LogView(Open(editor, HelloMap));
+				ListBox list = (ListBox)Field(view, "listBox");
+				Rectangle first = list.GetItemRectangle(0), second = list.GetItemRectangle(1);
+				Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, second.X + 2, second.Y + 2, 0));
+				Raise(list, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, first.X + 2, first.Y + 2, 0));
+				((Button)Field(view, "refreshButton")).PerformClick();
+				DataGridView grid = (DataGridView)Field(view, "dataGridView");
+				string pattern = grid.Columns.Cast<DataGridViewColumn>().Single(column => column.Name.EndsWith("pattern")).Name;
+				Assert.Equal(new object[] { "b", "c", "a" }, grid.Rows.Cast<DataGridViewRow>().Select(row => row.Cells[pattern].Value));
+				view.Dispose();
+			});
+		}
+
+		[Fact]
 		public void SettingsAreKeptAcrossStarts()
 		{
 			lock (consoleLock)

@@ -422,8 +422,9 @@ namespace Jaldefen.Fennonia.MapEditor
                             if (exp.Items[col.Category].ContainsKey(col.Identifier))
                             {
                                 // Values an experiment did not record stay null, so they sort
-                                // last.
-                                rowVals[j] = exp.Items[col.Category][col.Identifier].Item;
+                                // last. Cells are made in the grid's column order, which a drag
+                                // in the list does not change.
+                                rowVals[dataGridView.Columns[col.ToString()].Index] = exp.Items[col.Category][col.Identifier].Item;
                             }
                         }
                     }
