@@ -560,6 +560,10 @@ namespace Jaldefen.Fennonia.Tests
 			setup.Controls.OfType<TextBox>().Single().Text = F("t.stl");
 			Assert.True(setup.OnOkClick());
 			Assert.Equal(F("t.stl"), meshLoader.FileName);
+			File.WriteAllText(F("t.wrl"), "point [\n0 0 0\n]\n");
+			setup.Controls.OfType<TextBox>().Single().Text = F("t.wrl");
+			Assert.True(setup.OnOkClick());
+			Assert.Equal(F("t.wrl"), meshLoader.FileName);
 
 			TriangleLoader triangleLoader = new TriangleLoader();
 			ModuleSetup triangleSetup = triangleLoader.InvokeSetup();

@@ -72,7 +72,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 		private void browse_Click(object sender, EventArgs e)
 		{
 			openFileDialog = new OpenFileDialog();
-			openFileDialog.Filter = "All supported files|*.tri; *.stl; *.ply; *.cmx|TRI files|*.tri|STL files|*.stl|PLY files|*.ply|CMX files|*.cmx";
+			openFileDialog.Filter = "All supported files|*.tri; *.stl; *.ply; *.cmx; *.wrl|TRI files|*.tri|STL files|*.stl|PLY files|*.ply|CMX files|*.cmx|WRL files|*.wrl";
 			openFileDialog.ShowDialog();
 
 			// FileName stays empty when the user cancels, so the path already typed is kept.
@@ -91,12 +91,14 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 		/// <returns>Returns type of file.</returns>
 		private byte tellFileType(String path)
 		{
-			// Codes 1 to 4 follow the order of the extensions in the browse filter; 0 means
-			// unknown. The caller lowercases the path first, so ".STL" also matches.
+			// Codes 1 to 5 follow the order of the extensions in the browse filter, as MeshLoader
+			// numbers them; 0 means unknown. The caller lowercases the path first, so ".STL" also
+			// matches.
 			if(path.EndsWith(".tri")) return 1;
 			if(path.EndsWith(".stl")) return 2;
 			if(path.EndsWith(".ply")) return 3;
 			if(path.EndsWith(".cmx")) return 4;
+			if(path.EndsWith(".wrl")) return 5;
 			return 0;
 		}
 
@@ -123,7 +125,7 @@ namespace Jaldefen.Fennonia.Visualization.Loaders
 			}
 
 			meshLoader.FileName = filePath.Text;
-			// typeOfFile is always 1 to 4 at this point, because 0 returned above.
+			// typeOfFile is always 1 to 5 at this point, because 0 returned above.
 			meshLoader.typeOfFile = t;
 			// The flag is only ever set here, never cleared. Confirming the same path again does
 			// not clear an earlier true value.
