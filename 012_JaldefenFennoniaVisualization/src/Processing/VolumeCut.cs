@@ -64,9 +64,10 @@ namespace Jaldefen.Fennonia.Visualization.Processing
                         for (int j = 0; j < lengths[2]; j++)
                         {
                             int[] index = new int[] { ii, i, j };
-                            // The cutting attribute is always read as Scalar, whatever the element
-                            // type of the point attribute.
-                            double cuttingValue = ((Scalar)cuttingArray.Array.GetValue(index)).Value;
+                            // The cutting attribute is read as Integer or Scalar, whatever the
+                            // element type of the point attribute.
+                            object cutting = cuttingArray.Array.GetValue(index);
+                            double cuttingValue = cutting is Integer ? ((Integer)cutting).Value : ((Scalar)cutting).Value;
                             // The element type of the point attribute decides whether the
                             // replacement is written as Scalar or as Integer.
                             if (pointsArray.ElemType.Equals(typeof(Scalar)))
