@@ -381,6 +381,9 @@ namespace Jaldefen.Fennonia.Tests
 			// A triangle mesh takes triangle cells only.
 			Assert.ThrowsAny<Exception>(() => mesh.AddCells("lines", UniformDataArray.FromList(new List<Line> { new Line(0, 1) })));
 			Assert.IsType<TriangleMesh>(Square().ShallowCopy());
+			// A grid may have no points yet.
+			Assert.Null(new UnstrGrid().ShallowCopy().Points);
+			Assert.Null(new TriangleMesh().ShallowCopy().Points);
 			Assert.Equal(new ColorRGBA((byte)255, 128, 0, 255), new ColorRGBA(1f, 0.5f, 0f));
 		}
 

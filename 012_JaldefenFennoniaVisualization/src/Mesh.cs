@@ -40,7 +40,8 @@ namespace Jaldefen.Fennonia.Visualization
     {
       // Creates the grid's own type, so a TriangleMesh copies into a TriangleMesh.
       Mesh output = (Mesh)System.Activator.CreateInstance(this.GetType());
-      output.Points =  this.Points;
+      if (this.Points != null)
+        output.Points =  this.Points;
       System.Collections.Generic.ICollection<string> cellIds = this.GetCellIds();
       foreach (string cellId in cellIds)
       {

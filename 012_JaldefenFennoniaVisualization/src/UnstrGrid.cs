@@ -621,7 +621,9 @@ namespace Jaldefen.Fennonia.Visualization
       // The transform object is shared, not copied, so a transform tied to a display stays the
       // same instance.
       output.Transform = this.Transform; // Transformation can be a matrix that is bounded to a display
-      output.Points = this.Points;
+      // A grid without points yet gives a copy without points.
+      if (this.Points != null)
+        output.Points = this.Points;
       System.Collections.Generic.ICollection<string> attrPtsIds = this.GetPointAttrsIds();
       foreach (string ptAttrId in attrPtsIds)
       {
