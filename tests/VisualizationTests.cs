@@ -325,6 +325,20 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void ArraysWithEmptySlotsAreCopiedWrittenAndSearched()
+		{
+			PointND point = new PointND(1, 2);
+			FennoniaArray slots = new FennoniaArray(typeof(PointND), 2, 2);
+			slots[0, 1] = point;
+			FennoniaArray back = (FennoniaArray)RoundTrip(slots), copy = (FennoniaArray)slots.DeepCopy();
+			Assert.Null(back[0, 0]);
+			Assert.Equal(new double[] { 1, 2 }, ((PointND)back[0, 1]).Values);
+			Assert.Null(copy[0, 0]);
+			Assert.NotSame(point, copy[0, 1]);
+			Assert.Equal(1, slots.IndexOf(point));
+		}
+
+		[Fact]
 		public void TransformsComposeAsMatrixProducts()
 		{
 			Transform3D rotate = new Transform3D();

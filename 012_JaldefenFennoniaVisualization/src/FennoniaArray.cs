@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Xml;
 
 using Jaldefen.Fennonia.Core;
@@ -194,7 +195,9 @@ namespace Jaldefen.Fennonia.Visualization
                 indices [Rank - dim] = 0;
                 while (indices[Rank - dim] < target.GetLength(Rank - dim))
                 {
-                    target.SetValue (((IDataObject)array.GetValue(indices)).DeepCopy(), indices);
+                    // A null slot stays null in the copy.
+                    if (array.GetValue(indices) != null)
+                        target.SetValue (((IDataObject)array.GetValue(indices)).DeepCopy(), indices);
                     indices[Rank - dim]++;
                 }
             }
@@ -427,7 +430,11 @@ namespace Jaldefen.Fennonia.Visualization
                 while (indices[Rank - dim] < Lengths[Rank - dim])
                 {
                     writer.WriteStartElement("i");
-                    ((IDataObject)array.GetValue(indices)).WriteData(writer);
+                    // A null slot is flagged isnull, which ReadData leaves null.
+                    if (array.GetValue(indices) == null)
+                        writer.WriteAttributeString("isnull", "true");
+                    else
+                        ((IDataObject)array.GetValue(indices)).WriteData(writer);
                     writer.WriteEndElement();
                     indices[Rank - dim]++;
                 }
@@ -469,9 +476,10 @@ namespace Jaldefen.Fennonia.Visualization
         /// <returns>Item index, or -1 if the item was not found.</returns>
         public int IndexOf(IDataObject o)
         {
-            // Array.IndexOf compares with Equals. For a multidimensional array it does not return
-            // an index, because Array.IndexOf supports only one-dimensional arrays.
-            return Array.IndexOf(array, o);
+            // Array.IndexOf compares with Equals and supports only one-dimensional arrays, so a
+            // multidimensional array is searched in its enumeration order (the last index
+            // changing fastest), and the position in that order is returned.
+            return Array.IndexOf(array.Cast<object>().ToArray(), o);
         }
         #endregion ......................................................................
     }
