@@ -193,6 +193,30 @@ namespace Jaldefen.Fennonia.Tests
 			}, new StringWriter());
 		}
 
+		[Fact]
+		public void ClosingAChangedMapWithoutSavingStopsItsRun()
+		{
+			WithEditor(editor =>
+			{
+				GMap gMap = Shown(editor, HelloMap.Replace("runs='3'", "runs='1000000'"));
+				gMap.SetMapModified();
+				gMap.Start(false, false);
+				// answers No to the save prompt
+				System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 };
+				answer.Tick += delegate
+				{
+					Button no = Application.OpenForms.Cast<Form>().SelectMany(form => form.Controls.OfType<Button>()).FirstOrDefault(button => button.Text.Replace("&", "") == "No");
+					if (no == null) return;
+					answer.Stop();
+					no.PerformClick();
+				};
+				answer.Start();
+				gMap.Close();
+				// stopped before the window goes, not left to fail on the closed window's tiles
+				Assert.Equal(MapState.Idle, gMap.State);
+			}, new StringWriter());
+		}
+
 		private static GModule Tile(GMap gMap, string name)
 		{
 			return gMap.FindModule(gMap.ModuleMap.GetModule(name));

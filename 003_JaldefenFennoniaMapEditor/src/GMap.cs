@@ -585,6 +585,9 @@ namespace Jaldefen.Fennonia.MapEditor
             if (mapSave) mapEditor.itemSave_Click(this, evn);
             else mapEditor.itemSaveAs_Click(this, evn);
             break;
+          case DialogResult.No:
+            Stop(mapEditor.StopTimeoutMS);
+            break;
           case DialogResult.Cancel:
             evn.Cancel = true;
             // Cancel also tells the editor to abort a multi-window close.
