@@ -14,10 +14,16 @@ namespace Jaldefen.Fennonia.Tests
 		public void XmlSaverFileIsReadBackByXmlLoader()
 		{
 			string file = TempFile(".xml");
-			MapRunner.Run("<modulemap>" + Libs + "<modules>" + Str("s", "kept text") +
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Str("s", "kept text") +
 				"<mod name='save' type='XmlSaver'><config>" + file + "</config></mod><mod name='check' type='DataChecker'/></modules>" +
 				"<connections><conn modfrom='s' modto='save'/><conn modfrom='save' modto='check'/></connections></modulemap>");
+			MapRunner.Run(map);
 			Assert.Contains("<lib>Strings.dll</lib>", File.ReadAllText(file));
+			// A new file name is written on the next run, though the data are the same.
+			string second = TempFile(".xml");
+			((Jaldefen.Fennonia.Elementals.XmlSaver)map.GetModule("save")).FileName = second;
+			MapRunner.Run(map);
+			Assert.True(File.Exists(second));
 			string output = MapRunner.Run("<modulemap>" + Libs + "<modules>" +
 				"<mod name='load' type='XmlLoader'><config><Properties><FileName type='System.String'>" + file + "</FileName></Properties></config></mod>" +
 				"<mod name='print' type='ConsolePrinter'/></modules><connections><conn modfrom='load' modto='print'/></connections></modulemap>");

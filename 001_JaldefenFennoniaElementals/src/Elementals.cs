@@ -288,7 +288,7 @@ namespace Jaldefen.Fennonia.Elementals
 		public string FileName
 		{
 			get {return fileName;}
-			set {fileName = value;}
+			set {fileName = value; dataSaved = false;}
 		}
 
 		public override void Execute()
