@@ -194,6 +194,17 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Fact]
+		public void ModuleAddedUnderAUsedNameIsRemovedByTheNameItGets()
+		{
+			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Str("s", "x") + "</modules></modulemap>");
+			Module copy = map.GetModule("s", typeof(Jaldefen.Fennonia.Strings.StringSource));
+			map.AddModule("s", copy);
+			Assert.Same(copy, map.GetModule(copy.Name));
+			map.RemoveModule(copy);
+			Assert.Equal(1, map.Modules.Count);
+		}
+
+		[Fact]
 		public void GroupIsAddedToAMapAfterItWasSaved()
 		{
 			ModuleMap map = MapRunner.Load("<modulemap>" + Libs + "<modules>" + Str("s", "x") + Int("i", 1) + "<mod name='print' type='ConsolePrinter'/></modules></modulemap>");

@@ -271,6 +271,7 @@ namespace Jaldefen.Fennonia.Core
 			if (modules.ContainsKey( moduleName))
 				moduleName = FindNonDupliciteName(moduleName, true);
 
+			module.SetName(moduleName);
 			modules.Add( moduleName, module);
             return module;
 		}
