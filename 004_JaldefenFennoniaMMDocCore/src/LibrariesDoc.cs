@@ -620,6 +620,9 @@ namespace Jaldefen.Fennonia.MMDocCore
 			// passed to Convert differ.
 			TransformXmlByXsl(doc, XmlTextWriter((string)st, true),
 				"linearHTML-doc.xslt", xslArg);
+
+			// The converter resolves a relative path elsewhere, as for DOC.
+			st = Path.GetFullPath(st);
 			
 			try
 			{
