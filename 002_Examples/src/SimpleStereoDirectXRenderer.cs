@@ -210,8 +210,13 @@ namespace Examples
 			}
 			catch (ThreadAbortException) 
 			{
-				// An abort during loading ends the thread without showing the window; Execute
-				// stops waiting.
+				// An abort during loading ends the thread without showing the window; the eye
+				// windows close with this thread's other forms, and Execute stops waiting. Mono
+				// raises the abort again inside this block unless it is reset.
+				Thread.ResetAbort();
+				foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+					if (!form.InvokeRequired)
+						form.Close();
 				this.windowDisplayed.Set();
 				return;
 			}
